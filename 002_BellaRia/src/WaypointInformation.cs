@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+
+namespace BellaRia
+{
+    public class WaypointInformation : IComparable
+    {
+        public double latitude;  // lat
+        public double longitude; // lon
+        public double heading;   // true_heading
+        public double bearingDiff;   // Bearing difference from actual heading to next waypoint
+        /// <summary>
+        /// Built on first access from latitude and longitude; later changes to them are not
+        /// reflected.
+        /// </summary>
+        private GeoLocation myLocation = null;
+        public GeoLocation MyLocation
+        {
+            get
+            {
+                if (myLocation == null)
+                {
+                    myLocation = new GeoLocation(latitude, longitude);
+                }
+                return myLocation;
+            }
+        }
+
+        /// <summary>
+        /// Sorting orders waypoints by bearing difference, smallest first; obj must be a
+        /// WaypointInformation.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            return bearingDiff.CompareTo(((WaypointInformation)obj).bearingDiff);
+        }
+    }
+}
