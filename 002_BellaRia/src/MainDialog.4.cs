@@ -210,12 +210,12 @@ namespace BellaRia
         #endregion
 
         /// <summary>
-        /// In ground mode every live aircraft's obsoleteCount is raised before an update;
+        /// In live mode every live aircraft's obsoleteCount is raised before an update;
         /// RemoveObsolete later removes those that have reached 15.
         /// </summary>
         public void PrepareForUpdate()
         {
-            if (profile.mode == PLAYERPOSITION.GROUND)
+            if (profile.mode == OPERATION_MODE.LIVE)
             {
                 foreach (AiAircraft toCreate in aiHandler.liveAI)
                 {

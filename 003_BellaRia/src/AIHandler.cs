@@ -336,7 +336,7 @@ namespace BellaRia
 
                         // For these route types and sources the plan uses only a few hand-placed
                         // points, not the stored waypoints.
-                        if (profile.RouteType == RouteTypeEnum.PlaneQuest || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
+                        if (profile.RouteType == ROUTING_TYPE.STRAIGHT || Definitions.Instance.Datasource == DATASOURCE.OPENSKY)
                         {
                             newAc.aifp.waypoints.Clear();
 

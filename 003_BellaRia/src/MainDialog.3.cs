@@ -74,7 +74,7 @@ namespace BellaRia {
 		private void simconnect_OnRecvTrafficSettings(SimConnect sender, SIMCONNECT_RECV_TRAFFIC_SETTINGS data) {
 			switch (data.dwRequestID) {
 				// get old values
-				case (uint)DATA_REQUESTS.REQUEST_TRAFFIC_SETTINGS:
+				case (uint)DATA_REQUESTS.SET_AI_SLIDERS:
 
 					// Airline density defaults to 0 and is raised to the profile percentage only
 					// while belowAiThreshold holds; every other density is written back unchanged.
@@ -98,7 +98,7 @@ namespace BellaRia {
 
 				// On deregistration the airline density is always forced to 0 regardless of
 				// belowAiThreshold, keeping the other densities as received.
-				case (uint)DATA_REQUESTS.REQUEST_TRAFFIC_SETTINGS_DEREGISTER:
+				case (uint)DATA_REQUESTS.SET_AI_SLIDERS_ZERO:
 					simconnect.SetTrafficSettings(
 							0,        // Airline Airplanes 
 							data.uGADensity,
@@ -350,7 +350,7 @@ namespace BellaRia {
 				switch (recEvent.uEventID) {
 					// A newly added object is only queried here; its classification happens in the
 					// REQUEST_OBJECT_CHECK data reply.
-					case (uint)EVENT_ID.EVENT_OBJECT_ADDED:
+					case (uint)EVENTS.ADDED_OBJECT:
 						method = "ADDED_OBJECT";
 
 						// get Data
@@ -365,7 +365,7 @@ namespace BellaRia {
 								0);
 						break;
 
-					case (uint)EVENT_ID.EVENT_OBJECT_REMOVED:
+					case (uint)EVENTS.REMOVED_OBJECT:
 						method = "REMOVED_OBJECT";
 
 						uint objectId = recEvent.dwData;
@@ -436,7 +436,7 @@ namespace BellaRia {
 		private void simconnect_OnRecvEvent(SimConnect sender, SIMCONNECT_RECV_EVENT recEvent) {
 			switch (recEvent.uEventID) {
 				// PAUSE
-				case (uint)EVENT_ID.EVENT_SIM_PAUSE:
+				case (uint)EVENTS.PAUSE:
 					uint pauseBit = recEvent.dwData;
 					// ShowDialog blocks inside this handler until the window is closed, which
 					// happens in the unpause branch or on sim quit.
@@ -460,7 +460,7 @@ namespace BellaRia {
 
 					break;
 
-				case (uint)EVENT_ID.EVENT_WEATHER:
+				case (uint)EVENTS.POS_CHANGE:
 					// Backdating lastMetar by one minute makes the next weather refresh check
 					// treat the METAR as due.
 					if (profile.AutoRefreshWeather)

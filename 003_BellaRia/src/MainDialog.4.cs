@@ -690,7 +690,7 @@ namespace BellaRia {
 												double angleDiff = -1;
 												for (int i = 0; i < startNodes.Count; i++)
 												{
-													EdgeDeviation dev = startNodes[i].LowestDeviation(ac.runwayPoint.heading);
+													EdgeDeviation dev = startNodes[i].LowestDeviation(ac.runwayPoint.heading, false);
 													if (dev != null)
 													{
 														angleToGoal = GeoCalc.degreeBearing(startNodes[i].Point, endNode.Point);
@@ -2764,7 +2764,7 @@ namespace BellaRia {
 										if (profile.AddStaticAircraft) PopulateAirportMap(GetAirportMap(ap));
 									}
 									//populate pads
-									PopulateVirtualPads(profile.GetVirtualHelipadsInRange(userPosition, 0, 30));
+									PopulateVirtualPads(profile.GetVirtualHelipadsInRange(userPosition, 0, 30, null));
 								}
 
 								//remove maps far away

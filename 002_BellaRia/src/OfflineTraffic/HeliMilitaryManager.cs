@@ -1,8 +1,5 @@
-using BellaRia.Airlines;
-using BellaRia.Square;
 using System;
 using System.Windows.Forms;
-using BellaRia.Themes;
 
 namespace BellaRia.OfflineTraffic
 {

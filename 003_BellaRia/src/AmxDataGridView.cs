@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace BellaRia
+{
+    public class AmxDataGridView : DataGridView
+    {
+    }
+}
