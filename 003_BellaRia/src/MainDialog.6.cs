@@ -677,8 +677,9 @@ namespace BellaRia
         RouteFinderWindow = new RouteFinderInternal();
       if (profile.RouteType == ROUTING_TYPE.ROUTEFINDER)
         RouteFinderWindow = new RouteFinderBrowserClient();
-      // ShowDialog blocks this thread until the finder window closes.
-      RouteFinderWindow.ShowDialog();
+      // Application.Run blocks this thread until the finder window closes; a modal loop would,
+      // under Mono, disable the main window of the UI thread as well.
+      Application.Run(RouteFinderWindow);
     }
 
     private void RouteFinderWindow_FormClosed(object sender, FormClosedEventArgs e)

@@ -589,21 +589,23 @@ namespace BellaRia
         {
             myOnlineClient = new FlightAwareClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
-            myOnlineClient.ShowDialog();
+            // The client's own message loop on this thread; a modal loop (ShowDialog) would, under
+            // Mono, disable the main window of the UI thread as well.
+            Application.Run(myOnlineClient);
         }
 
         private void ThreadProcRealTraffic()
         {
             myOnlineClient = new RealTrafficClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
-            myOnlineClient.ShowDialog();
+            Application.Run(myOnlineClient);
         }
 
         private void ThreadProcOpenSky()
         {
             myOnlineClient = new OpenSkyClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
-            myOnlineClient.ShowDialog();
+            Application.Run(myOnlineClient);
         }
 
         private void MyOnlineClient_ShutDownClient(object sender, EventArgs e)

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using BellaRia;
+using BellaRia.Database;
+
+namespace BellaRia.Tests
+{
+    /// <summary>
+    /// Starts the program once per test run through its own Main, on a UI thread of its own, and
+    /// runs test code on that thread. HOME and the XDG folders point at a scratch folder (see
+    /// test.runsettings), which is emptied before the start.
+    /// </summary>
+    public static class App
+    {
+        static MainDialog form;
+
+        public static MainDialog Form { get { return Start(); } }
+
+        public static MainDialog Start()
+        {
+            lock (typeof(App))
+            {
+                if (form != null) return form;
+                string home = Environment.GetEnvironmentVariable("HOME");
+                if (home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
+                Directory.CreateDirectory(home);
+                var ready = new ManualResetEventSlim();
+                Exception failure = null;
+                var ui = new Thread(() =>
+                {
+                    try
+                    {
+                        Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MainDialog).Assembly.Location));
+                        // An airport in the table keeps the start from asking for a scenery scan.
+                        if (Definitions.Instance.rwDB.GetNumberOfAirports() == 0)
+                            Definitions.Instance.rwDB.AddAirport(new AirportInformation { icao = "LSZH", latitude = 47.4647, longitude = 8.5492, altitude = 1416, rwlength = 12000, civillian = true });
+                        EventHandler idle = null;
+                        idle = (s, e) => { Application.Idle -= idle; form = MainDialog.Instance; ready.Set(); };
+                        Application.Idle += idle;
+                        typeof(MainDialog).Assembly.GetType("BellaRia.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+                    }
+                    catch (Exception e) { failure = e; ready.Set(); }
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                if (!ready.Wait(60000)) throw new TimeoutException("the main window did not open");
+                if (failure != null) throw new Exception("start failed", failure);
+                return form;
+            }
+        }
+
+        public static T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
+
+        public static void Ui(Action a) { Form.Invoke(a); }
+
+        /// <summary>Waits, letting the UI thread run, until the condition (checked on the UI thread) holds.</summary>
+        public static bool WaitFor(Func<bool> condition, int ms = 20000)
+        {
+            var until = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < until)
+            {
+                if (Ui(condition)) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+    }
+}
