@@ -8,5 +8,18 @@ out="$root/bin/Debug/net48"
 export MONO_IOMAP=all
 # the user aircraft of the simulator stand-in: lat,lon,altitude ft,heading deg,on ground
 export BELLARIA_SIM_USER="${BELLARIA_SIM_USER:-47.4582,8.5556,1416,160,1}"
+# the weather and clock stand-in (stubs/weather) on a free port of 127.0.0.1, and the program's
+# settings MetarUrl and TimeUrl pointed at it; it ends when the program ends
+wport="$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')"
+python3 "$root/stubs/weather/weather.py" "$wport" "$root/stubs/weather/stations.json" &
+python3 - "$out/BellaRia.exe.config" "http://127.0.0.1:$wport" <<'PY'
+import re, sys
+text = open(sys.argv[1], encoding="utf-8").read()
+text = re.sub(r'(key="MetarUrl" value=")[^"]*', r'\g<1>' + sys.argv[2] + "/adds/dataserver_current/", text)
+text = re.sub(r'(key="TimeUrl" value=")[^"]*', r'\g<1>' + sys.argv[2] + "/", text)
+open(sys.argv[1], "w", encoding="utf-8").write(text)
+PY
+# the stand-in opener of files and addresses (globe-viewer KML files)
+export PATH="$root/stubs/opener:$PATH"
 cd "$out"
 if [ -n "${DISPLAY:-}" ]; then exec mono BellaRia.exe; else exec xvfb-run -a -s "-screen 0 1400x900x24" mono BellaRia.exe; fi

@@ -368,7 +368,7 @@ namespace BellaRia
         {
           // For example, a report observed 45 minutes ago is sent, and one observed 61 minutes ago
           // is skipped.
-          var diff = new TimeSpan(now.Ticks - m.ObservationTime.Ticks);
+          var diff = new TimeSpan(now.Ticks - m.ObservationTime.ToUniversalTime().Ticks);
           if (diff.TotalMinutes < 60)
           {
             simMetar = m.GetSimMetar(false);
@@ -571,7 +571,7 @@ namespace BellaRia
 
     private void SetCurrentTime()
     {
-      var request = (HttpWebRequest) WebRequest.Create("http://www.microsoft.com");
+      var request = (HttpWebRequest) WebRequest.Create(ServiceAddress.Get("TimeUrl"));
 
       using (var response = request.GetResponse())
       {

@@ -44,7 +44,7 @@ namespace BellaRia
             // the current culture, which may write a comma, hence the Replace. Example: 48,35 and
             // 11,79 become "11.79,48.35".
             string sLatLon = longitude.Replace(',', '.') + "," + latitude.Replace(',', '.');
-            string reqUriString = "http://www.aviationweather.gov/adds/dataserver_current/httpparam?dataSource=metars&requestType=retrieve&format=xml&radialDistance=120;" + sLatLon + "&hoursBeforeNow=1";
+            string reqUriString = ServiceAddress.Get("MetarUrl") + "httpparam?dataSource=metars&requestType=retrieve&format=xml&radialDistance=120;" + sLatLon + "&hoursBeforeNow=1";
 
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(reqUriString);
             webRequest.Method = "GET";
@@ -330,7 +330,7 @@ namespace BellaRia
             string longitude = Math.Round(loc.Longitude, 2).ToString();
 
             string sLatLon = longitude.Replace(',', '.') + "," + latitude.Replace(',', '.');
-            string reqUriString = "http://www.aviationweather.gov/adds/dataserver_current/httpparam?dataSource=aircraftreports&requestType=retrieve&format=xml&radialDistance=500;" + sLatLon + "&mostRecent=true";
+            string reqUriString = ServiceAddress.Get("MetarUrl") + "httpparam?dataSource=aircraftreports&requestType=retrieve&format=xml&radialDistance=500;" + sLatLon + "&mostRecent=true";
 
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(reqUriString);
             webRequest.Method = "GET";
@@ -575,7 +575,7 @@ namespace BellaRia
                 string longitude = Math.Round(gloc.Longitude, 2).ToString();
 
                 string sLatLon = longitude.Replace(',', '.') + "," + latitude.Replace(',', '.');
-                string reqUriString = "http://www.aviationweather.gov/adds/dataserver_current/httpparam?dataSource=metars&requestType=retrieve&format=xml&radialDistance=40;" + sLatLon + "&hoursBeforeNow=1";
+                string reqUriString = ServiceAddress.Get("MetarUrl") + "httpparam?dataSource=metars&requestType=retrieve&format=xml&radialDistance=40;" + sLatLon + "&hoursBeforeNow=1";
 
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(reqUriString);
                 webRequest.Method = "GET";
