@@ -17,6 +17,9 @@ namespace BellaRia.Tests
     [Collection("program")]
     public class KmlTests
     {
+        // the program starts (and empties its scratch home) before a test touches its profile
+        public KmlTests() { App.Start(); }
+
         static Control Find(string name) { return App.Form.Controls.Find(name, true).Single(); }
 
         static void Connect()

@@ -43,7 +43,6 @@ namespace BellaRia.Tests
             File.WriteAllText(data, Stations);
             string metar = Start(data, null);
             string clock = Start(data, "2024-02-29T23:58:00Z");
-            App.Start();
             var config = ConfigurationManager.OpenExeConfiguration(typeof(MainDialog).Assembly.Location);
             config.AppSettings.Settings["MetarUrl"].Value = metar + "/adds/dataserver_current/";
             config.AppSettings.Settings["TimeUrl"].Value = clock + "/";
@@ -78,6 +77,9 @@ namespace BellaRia.Tests
     [Collection("program")]
     public class WeatherTests : IClassFixture<WeatherStandIn>
     {
+        // the program starts (and empties its scratch home) before a test touches its profile
+        public WeatherTests() { App.Start(); }
+
         static Control Find(string name) { return App.Form.Controls.Find(name, true).Single(); }
 
         static void Click(string name) { App.Ui(() => ((Button)Find(name)).PerformClick()); }
