@@ -8,5 +8,10 @@ out="$root/bin/Debug/net48"
 export MONO_IOMAP=all
 # the user aircraft of the simulator stand-in: lat,lon,altitude ft,heading deg,on ground
 export BELLARIA_SIM_USER="${BELLARIA_SIM_USER:-47.4582,8.5556,1416,160,1}"
+# the route-finder stand-in on a free port, stopped when the program ends; RouteFinderUrl points at it
+rfport="$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')"
+python3 "$root/stubs/routefinder/routefinder.py" "$rfport" & rfpid=$!
+( while kill -0 $$ 2>/dev/null; do sleep 2; done; kill $rfpid ) &
+sed -i "s#key=\"RouteFinderUrl\" value=\"[^\"]*\"#key=\"RouteFinderUrl\" value=\"http://127.0.0.1:$rfport/free/\"#" "$out/BellaRia.exe.config"
 cd "$out"
 if [ -n "${DISPLAY:-}" ]; then exec mono BellaRia.exe; else exec xvfb-run -a -s "-screen 0 1400x900x24" mono BellaRia.exe; fi

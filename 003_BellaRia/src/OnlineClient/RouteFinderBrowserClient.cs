@@ -65,7 +65,7 @@ namespace BellaRia.OnlineClient
                     if (requestCount >= 5)
                     {
                         requestCount = 0;
-                        this.webBrowser.Navigate("http://rfinder.asalink.net/free/");
+                        this.webBrowser.Navigate(ServiceAddress.Get("RouteFinderUrl"));
                         break;
                     }
                 }
@@ -75,7 +75,7 @@ namespace BellaRia.OnlineClient
 
         private void RouteFinderBrowserClient_Load(object sender, EventArgs e)
         {
-            this.webBrowser.Navigate("http://rfinder.asalink.net/free/");
+            this.webBrowser.Navigate(ServiceAddress.Get("RouteFinderUrl"));
             this.refreshTimer.Start();
         }
 
@@ -157,10 +157,14 @@ namespace BellaRia.OnlineClient
                 // Remembered so the next page reload refills the same airports.
                 this.lastFromIcao = APFrom ?? "";
                 this.lastToIcao = APTo ?? "";
-                webBrowser.Document.GetElementById("id1").InnerText = this.lastFromIcao;
-                webBrowser.Document.GetElementById("id2").InnerText = this.lastToIcao;
+                // Without a loaded page (Mono's WebBrowser has no engine) the form is not refilled.
+                if (webBrowser.Document != null)
+                {
+                    webBrowser.Document.GetElementById("id1").InnerText = this.lastFromIcao;
+                    webBrowser.Document.GetElementById("id2").InnerText = this.lastToIcao;
+                }
 
-                WebRequest req = WebRequest.Create("http://rfinder.asalink.net/free/autoroute_rtx.php");
+                WebRequest req = WebRequest.Create(ServiceAddress.Get("RouteFinderUrl") + "autoroute_rtx.php");
                 string postData =
                     "id1=" + APFrom + "&ic1=&id2=" + APTo + "&ic2=&minalt=FL200&maxalt=FL420&lvl=B&dbid=" + this.cycle + "&usesid=N&usestar=N&easet=Y&rnav=Y&tacan=N&nats=R&k=" +
                         this.sessionId.ToString();

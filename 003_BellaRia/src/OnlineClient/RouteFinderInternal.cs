@@ -271,9 +271,11 @@ namespace BellaRia.OnlineClient
             // Remove unnecessary waypoints
             List<GeoLocation> newWps = new List<GeoLocation>();
             // Skips points lying on exactly the same bearing from point i as the point after them.
-            for (int i = 0; i < newAc.aifp.waypoints.Count - 2; i++)
+            // The last two points have no point after them to compare and are kept.
+            for (int i = 0; i < newAc.aifp.waypoints.Count; i++)
             {
                 newWps.Add(newAc.aifp.waypoints[i]);
+                if (i >= newAc.aifp.waypoints.Count - 2) continue;
                 double hdst1 = GeoCalc.degreeBearing(newAc.aifp.waypoints[i], newAc.aifp.waypoints[i + 1]);
                 double hdst2 = GeoCalc.degreeBearing(newAc.aifp.waypoints[i], newAc.aifp.waypoints[i + 2]);
                 while (hdst1 == hdst2 && i < newAc.aifp.waypoints.Count)
