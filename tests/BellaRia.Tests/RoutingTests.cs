@@ -26,9 +26,13 @@ namespace BellaRia.Tests
     [Collection("program")]
     public class RoutingTests
     {
+        // The program first: its profile and databases open only in the scratch folder it prepares.
+        public RoutingTests() { App.Start(); }
+
         static Control Find(string name) { return App.Form.Controls.Find(name, true).Single(); }
 
-        // An aircraft 8 NM north of LSZH at FL200, flying to EDDF, as the live feed hands it to AiHandler.
+        // An aircraft 8 NM north of LSZH at FL200, flying to EDDF, its type known, as the live feed
+        // hands it to AiHandler.
         static AiAircraft Flight(string callsign)
         {
             var ac = new AiAircraft(callsign, callsign, 0, "Stand-in Airliner", new GeoLocation(47.60, 8.55, 20000, 0, 0, 0, 300));
@@ -36,6 +40,7 @@ namespace BellaRia.Tests
             ac.toICAO = "EDDF";
             ac.heading = 0;
             ac.flightnumber = "101";
+            ac.displayedType = "A320";
             return ac;
         }
 
@@ -78,7 +83,7 @@ namespace BellaRia.Tests
             });
             Assert.True(App.WaitFor(() => App.Form.aiHandler != null && Find("buttonDisconnect").Enabled));
             // the finder window runs on its own thread; it takes the requests once it is up
-            Thread.Sleep(routing == "rbSimple" ? 0 : 1500);
+            if (routing != "rbSimple") Assert.True(App.WaitFor(() => Application.OpenForms.OfType<RouteFinderSC>().Any(f => !f._StopMe)));
             Assert.True(App.Ui(() => App.Form.aiHandler.dispatchAiAircraft(ac)));
             Assert.True(App.WaitFor(() => ac.trafficState == TRAFFICSTATE.SIMAI_ENROUTE));
             string plan = File.ReadAllText(ac.aifp.flightPlanFile);
@@ -149,7 +154,7 @@ namespace BellaRia.Tests
                 {
                     SetService("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
                     App.Ui(() => AddAirport("EDDF", 50.0333, 8.5706));
-                    Thread.Sleep(500);
+                    Assert.True(App.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }));
                     var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight("RRTF1")));
                     // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
                     Assert.Equal(3, wps.Count);
