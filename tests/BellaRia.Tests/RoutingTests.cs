@@ -50,11 +50,13 @@ namespace BellaRia.Tests
                 Definitions.Instance.rwDB.AddAirport(new AirportInformation { icao = icao, latitude = lat, longitude = lon, altitude = 300, rwlength = 10000, civillian = true });
         }
 
+        // Waypoints of an airway in order; a point's name comes from its position, so airways that
+        // cross share it, as in the scanned data.
         static void AddAirway(string airway, params double[] latLon)
         {
             for (int i = 0; i < latLon.Length / 2; i++)
                 if (Definitions.Instance.routeDB.GetClosestWaypoint(new GeoLocation(latLon[2 * i], latLon[2 * i + 1]), 0.01)?.airway != airway)
-                    Definitions.Instance.routeDB.InsertWaypoint(new Waypoint { airway = airway, sequence = i + 1, pointname = airway + "P" + i, latitude = latLon[2 * i], longitude = latLon[2 * i + 1] });
+                    Definitions.Instance.routeDB.InsertWaypoint(new Waypoint { airway = airway, sequence = i + 1, pointname = "P" + (int)Math.Round(latLon[2 * i] * 100) + "_" + (int)Math.Round(Math.Abs(latLon[2 * i + 1]) * 100), latitude = latLon[2 * i], longitude = latLon[2 * i + 1] });
         }
 
         /// <summary>
@@ -64,6 +66,11 @@ namespace BellaRia.Tests
         /// </summary>
         static string PlanFor(string routing, AiAircraft ac)
         {
+            App.Ui(() =>
+            {
+                AddAirport("LSZH", 47.4647, 8.5492);
+                AddAirport("EDDF", 50.0333, 8.5706);
+            });
             var rb = Find("rbSimAi");
             var down = new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0);
             App.Form.BeginInvoke((Action)(() => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rb, new object[] { down })));
@@ -115,7 +122,6 @@ namespace BellaRia.Tests
         [Fact]
         public void DirectRoutingWritesThePlanWithTheHandPlacedPoints()
         {
-            App.Ui(() => AddAirport("EDDF", 50.0333, 8.5706));
             string plan = PlanFor("rbSimple", Flight("RDIR1"));
             Assert.Contains("<DepartureID>LSZH</DepartureID>", plan);
             Assert.Contains("<DestinationID>EDDF</DestinationID>", plan);
@@ -130,11 +136,7 @@ namespace BellaRia.Tests
         [Fact]
         public void ComplexRoutingWritesTheAirwayWaypointsInOrder()
         {
-            App.Ui(() =>
-            {
-                AddAirport("EDDF", 50.0333, 8.5706);
-                AddAirway("TJ1", 48.40, 8.56, 48.80, 8.57, 49.10, 8.58);
-            });
+            App.Ui(() => AddAirway("TJ1", 48.40, 8.56, 48.80, 8.57, 49.10, 8.58));
             var wps = UserWaypoints(PlanFor("rbComplex", Flight("RCPX1")));
             Assert.Equal(3, wps.Count);
             Near(48.40, 8.56, wps[0]);
@@ -153,7 +155,6 @@ namespace BellaRia.Tests
                 try
                 {
                     SetService("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
-                    App.Ui(() => AddAirport("EDDF", 50.0333, 8.5706));
                     Assert.True(App.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }));
                     var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight("RRTF1")));
                     // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
