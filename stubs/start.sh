@@ -6,6 +6,8 @@ root="$(cd "$(dirname "$0")/.." && pwd)"
 dotnet build "$root/BellaRia.csproj" -v q -nologo
 out="$root/bin/Debug/net48"
 export MONO_IOMAP=all
+# the simulator install stand-in: registry key, FSX.cfg, scenery.cfg, add-ons.cfg, BGL scenery
+"$root/stubs/sim/setup.sh"
 # the user aircraft of the simulator stand-in: lat,lon,altitude ft,heading deg,on ground
 export BELLARIA_SIM_USER="${BELLARIA_SIM_USER:-47.4582,8.5556,1416,160,1}"
 cd "$out"

@@ -17,6 +17,7 @@ namespace BellaRia {
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle9 = new System.Windows.Forms.DataGridViewCellStyle();
             this.listboxContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.buttonClose = new System.Windows.Forms.Button();
+            this.bScDisp = new System.Windows.Forms.Button();
             this.buttonDisconnect = new System.Windows.Forms.Button();
             this.buttonConnect = new System.Windows.Forms.Button();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
@@ -123,6 +124,13 @@ namespace BellaRia {
             this.buttonClose.Name = "buttonClose";
             this.buttonClose.UseVisualStyleBackColor = true;
             this.buttonClose.Click += new System.EventHandler(this.button1_Click);
+            // 
+            // bScDisp
+            // 
+            resources.ApplyResources(this.bScDisp, "bScDisp");
+            this.bScDisp.Name = "bScDisp";
+            this.bScDisp.UseVisualStyleBackColor = true;
+            this.bScDisp.Click += new System.EventHandler(this.bScDisp_Click);
             // 
             // buttonDisconnect
             // 
@@ -733,6 +741,7 @@ namespace BellaRia {
             this.Controls.Add(this.buttonDisconnect);
             this.Controls.Add(this.buttonConnect);
             this.Controls.Add(this.buttonClose);
+            this.Controls.Add(this.bScDisp);
             this.Controls.Add(this.dataGridView1);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
@@ -769,5 +778,7 @@ namespace BellaRia {
             this.PerformLayout();
 
         }
+
+        private System.Windows.Forms.Button bScDisp;
     }
 }
