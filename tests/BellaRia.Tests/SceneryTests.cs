@@ -168,6 +168,55 @@ namespace BellaRia.Tests
         }
 
         [Fact]
+        public void AnOlderDatabaseVersionIsRebuiltAndTheCurrentOneKept()
+        {
+            App.Start();
+            string file = Path.Combine(Path.GetTempPath(), "bellaria-dbversion-" + Guid.NewGuid() + ".sqlite");
+            try
+            {
+                using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file + ";Version=3;"))
+                {
+                    c.Open();
+                    foreach (var sql in new[] { "create table dbversion(versionNumber int)", "insert into dbversion values (9)",
+                        "create table airport(icao varchar(10), latitude real, longitude real, altitude real, rwlength INT, numpark INT, civillian INT, military INT)",
+                        "insert into airport values ('OLD', 1, 2, 3, 4, 5, 1, 0)" })
+                        new System.Data.SQLite.SQLiteCommand(sql, c).ExecuteNonQuery();
+                    var db = new RunwayInformationDbHandler(c);
+                    Assert.Equal(0, db.GetNumberOfAirports());
+                    db.AddAirport(new AirportInformation { icao = "NEW", latitude = 1, longitude = 2, rwlength = 5000 });
+                    Assert.Equal(1, new RunwayInformationDbHandler(c).GetNumberOfAirports());
+                }
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void AStarTakesTheShortestLinkedRouteAndNoneWhenCutOff()
+        {
+            // a -> b -> d is short; a -> c -> d starts towards d but c's link to d is long
+            var map = new Map();
+            Node node(double lat, double lon) { var n = new Node { Point = new GeoLocation(lat, lon) }; map.Nodes.Add(n); return n; }
+            void link(Node x, Node y, double extra = 0)
+            {
+                double len = GeoCalc.distanceFeet(x.Point, y.Point) + extra;
+                x.Connections.Add(new Edge { ConnectedNode = y, Length = len });
+                y.Connections.Add(new Edge { ConnectedNode = x, Length = len });
+            }
+            Node a = node(47.0, 8.0), b = node(47.002, 8.003), c = node(47.0, 8.003), d = node(47.0, 8.006), e = node(47.01, 8.01);
+            link(a, b); link(b, d); link(a, c); link(c, d, 5000);
+            map.StartNode = a;
+            map.EndNode = d;
+            var searcher = new TaxiRouteSearcher();
+            Assert.Equal(3, searcher.GetShortestPathMelbetra(map).Count);
+            Assert.Equal(new[] { a, b, d }, map.ShortestPath);
+            Assert.All(map.Nodes, n => Assert.False(n.Visited));
+
+            map.EndNode = e;
+            Assert.Empty(searcher.GetShortestPathMelbetra(map));
+            Assert.Empty(map.ShortestPath);
+        }
+
+        [Fact]
         public void SceneryDisplayShowsTheRunwayEndsOfTheChosenAirportAsMarkers()
         {
             Scan();
