@@ -76,9 +76,9 @@ namespace BellaRia.Tests
             App.Ui(() =>
             {
                 var db = Profile.rwDB;
-                Assert.Equal(2, db.GetNumberOfAirports());
-                // two runways at LSZH, one at LSMD, each stored from both ends
-                Assert.Equal(6, db.GetNumberOfRunways() * 2);
+                Assert.Equal(4, db.GetNumberOfAirports());
+                // two runways at LSZH, one at LSMD, LSGS and ETNS each, every one stored from both ends
+                Assert.Equal(5, db.GetNumberOfRunways());
                 var lszh = db.GetAirport("LSZH");
                 Assert.InRange(lszh.latitude, 47.4646, 47.4648);
                 Assert.Equal(12139, lszh.rwlength);
