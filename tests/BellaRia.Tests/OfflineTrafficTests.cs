@@ -24,11 +24,11 @@ namespace BellaRia.Tests
             typeof(MainDialog).GetMethod(name + "_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(App.Form, new object[] { null, EventArgs.Empty });
         }
 
-        static string WaitForCall(Func<string, bool> match, int ms = 40000)
+        static string WaitForCall(Func<string, bool> match, int ms = 40000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
             string found = null;
             App.WaitFor(() => (found = SimConnect.StandIn.CallLog.FirstOrDefault(match)) != null, ms);
-            Assert.True(found != null, "no such simulator call");
+            Assert.True(found != null, "no such simulator call (line " + line + ")");
             return found;
         }
 
@@ -109,22 +109,36 @@ namespace BellaRia.Tests
             try
             {
                 WaitForCall(c => c.StartsWith("AICreateSimulatedObject(\"LLTX_Helipad_Concrete\", {Latitude=47.43 Longitude=8.5 "));
-                WaitForCall(c => c.StartsWith("AICreateParkedATCAircraft(") && c.Contains("\"LSMD\", CREATE_OFFLINE_AIRCRAFT"));
-                WaitForCall(c => c.StartsWith("AICreateParkedATCAircraft(") && c.Contains("\"LSZH\", CREATE_OFFLINE_AIRCRAFT"));
+                // military traffic at LSMD and GA traffic at LSZH: parked for departure (made in the
+                // simulator at once) or waiting for an inbound flight
+                Assert.True(App.WaitFor(() => new[] { "LSMD", "LSZH" }.All(icao => App.Form.aiHandler.offlineTraffic.Any(a => !a.isHelicopter && a.fromICAO.StartsWith(icao)))));
+                var log = SimConnect.StandIn.CallLog;
+                foreach (var a in App.Ui(() => App.Form.aiHandler.offlineTraffic.Where(a => a.trafficState == TRAFFICSTATE.OUTBOUND && !a.isHelicopter).ToList()))
+                    Assert.Contains(log, c => c.StartsWith("AICreateParkedATCAircraft(\"" + a.title + "\", ") && c.Contains("\"" + a.fromICAO.Substring(0, 4) + "\", CREATE_OFFLINE_AIRCRAFT"));
 
-                // the one-second loop dispatches a parked aircraft at random: take that step now
-                AiAircraft parked = null;
-                Assert.True(App.WaitFor(() => (parked = App.Form.aiHandler.offlineTraffic.FirstOrDefault(a => a.trafficState == TRAFFICSTATE.OUTBOUND && !a.isHelicopter && a.objectId != 0 && a.objectId != Definitions.createId)) != null));
-                string plan = null;
+                // the one-second loop dispatches at random: take that step now for one of them
+                AiAircraft ai = null;
+                Assert.True(App.WaitFor(() => (ai = App.Form.aiHandler.offlineTraffic.FirstOrDefault(a => !a.isHelicopter && (a.trafficState == TRAFFICSTATE.INBOUND
+                    || a.trafficState == TRAFFICSTATE.OUTBOUND && a.objectId != 0 && a.objectId != Definitions.createId))) != null));
                 App.Ui(() =>
                 {
-                    parked.trafficState = TRAFFICSTATE.ENROUTE;
-                    App.Form.aiHandler.DispatchOfflineTrafficOutbound(parked);
-                    string call = SimConnect.StandIn.CallLog.LastOrDefault(c => c.StartsWith("AISetAircraftFlightPlan(" + parked.objectId + ", "));
+                    string icao = ai.fromICAO.Substring(0, 4), call;
+                    if (ai.trafficState == TRAFFICSTATE.OUTBOUND)
+                    {
+                        ai.trafficState = TRAFFICSTATE.ENROUTE;
+                        App.Form.aiHandler.DispatchOfflineTrafficOutbound(ai);
+                        call = SimConnect.StandIn.CallLog.LastOrDefault(c => c.StartsWith("AISetAircraftFlightPlan(" + ai.objectId + ", "));
+                    }
+                    else
+                    {
+                        ai.trafficState = TRAFFICSTATE.LANDING;
+                        App.Form.aiHandler.DispatchOfflineTrafficInbound(ai);
+                        call = SimConnect.StandIn.CallLog.LastOrDefault(c => c.StartsWith("AICreateEnrouteATCAircraft(") && c.Contains("\"" + ai.callsign + "\""));
+                    }
                     Assert.NotNull(call);
-                    plan = Regex.Match(call, "\"(.*)\"").Groups[1].Value;
+                    string plan = Regex.Match(call, "\"(/[^\"]*)\"").Groups[1].Value;
                     plan = System.IO.File.Exists(plan) ? plan : plan + ".pln";
-                    Assert.Contains("<DepartureID>" + parked.fromICAO.Substring(0, 4), System.IO.File.ReadAllText(plan));
+                    Assert.Contains("ID>" + icao + "</", System.IO.File.ReadAllText(plan));
                 });
             }
             finally
@@ -135,6 +149,75 @@ namespace BellaRia.Tests
                     Definitions.Instance.offlineDB.virtualHelipads.Remove(pad);
                     SetChecked("cbHeliMil", offlineOn);
                     SetChecked("cbStaticAc", staticOn);
+                });
+            }
+        }
+        static void RightClick(string checkBox, string handler)
+        {
+            App.Form.BeginInvoke((Action)(() => typeof(MainDialog).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(App.Form, new object[] { Find(checkBox), new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0) })));
+        }
+
+        [Fact]
+        public void RightClickChoicesTakeStaticAirlinesFromTrafficAndLeaveOutMilitaryAndHelicopters()
+        {
+            SceneryTests.Scan();
+            bool byGateCodes = true, staticOn = false, offlineOn = false;
+            decimal percentage = 0, mil = 0, heli = 0;
+            App.Ui(() =>
+            {
+                Definitions.Instance.AddModelToDataBase("SWR A320", "Swiss", "Swiss", "SWR A320 Model", "A320", "SWR", "GATE");
+                byGateCodes = Definitions.Instance.StaticByGateCodes;
+                staticOn = ((CheckBox)Find("cbStaticAc")).Checked;
+                offlineOn = ((CheckBox)Find("cbHeliMil")).Checked;
+                percentage = ((NumericUpDown)Find("nudStaticCount")).Value;
+            });
+            RightClick("cbStaticAc", "cbStaticAc_MouseDown");
+            Assert.True(App.WaitFor(() => Application.OpenForms.OfType<BellaRia.Helpers.ParkingSourceChoice>().Any()));
+            App.Ui(() =>
+            {
+                var choice = Application.OpenForms.OfType<BellaRia.Helpers.ParkingSourceChoice>().Single();
+                ((RadioButton)choice.Controls.Find("rbTraffic", true)[0]).PerformClick();
+                ((Button)choice.Controls.Find("button1", true)[0]).PerformClick();
+            });
+            RightClick("cbHeliMil", "cbHeliMil_MouseClick");
+            Assert.True(App.WaitFor(() => Application.OpenForms.OfType<BellaRia.OfflineTraffic.OfflineTrafficPercentages>().Any()));
+            App.Ui(() =>
+            {
+                var shares = Application.OpenForms.OfType<BellaRia.OfflineTraffic.OfflineTrafficPercentages>().Single();
+                mil = ((NumericUpDown)shares.Controls.Find("nudMilPerc", true)[0]).Value;
+                heli = ((NumericUpDown)shares.Controls.Find("nudHeliPerc", true)[0]).Value;
+                ((NumericUpDown)shares.Controls.Find("nudMilPerc", true)[0]).Value = 0;
+                ((NumericUpDown)shares.Controls.Find("nudHeliPerc", true)[0]).Value = 0;
+                ((Button)shares.Controls.Find("bClose", true)[0]).PerformClick();
+                ((NumericUpDown)Find("nudStaticCount")).Value = 100;
+                SetChecked("cbStaticAc", true);
+                SetChecked("cbHeliMil", true);
+            });
+            SimConnect.StandIn.ClearCallLog();
+            Connect();
+            try
+            {
+                App.Ui(() => Assert.False(Definitions.Instance.StaticByGateCodes));
+                // the first pass over the airports in range runs in the first one-second loop, which
+                // begins with the airport list request: wait for the second loop
+                Assert.True(App.WaitFor(() => SimConnect.StandIn.CallLog.Count(c => c.StartsWith("RequestFacilitiesList(")) >= 2));
+                var log = SimConnect.StandIn.CallLog;
+                Assert.DoesNotContain(log, c => c.Contains("\"SWR A320 Model\""));
+                Assert.DoesNotContain(log, c => c.Contains("\"LSMD\", CREATE_OFFLINE_AIRCRAFT"));
+                Assert.DoesNotContain(log, c => c.Contains("CREATE_OFFLINE_AIRCRAFT") && c.Contains("\"Bell "));
+            }
+            finally
+            {
+                Disconnect();
+                App.Ui(() =>
+                {
+                    Definitions.Instance.StaticByGateCodes = byGateCodes;
+                    Definitions.Instance.OfflineTrafficPercentMil = (double)mil;
+                    Definitions.Instance.OfflineTrafficPercentHelo = (double)heli;
+                    ((NumericUpDown)Find("nudStaticCount")).Value = percentage;
+                    SetChecked("cbStaticAc", staticOn);
+                    SetChecked("cbHeliMil", offlineOn);
                 });
             }
         }
