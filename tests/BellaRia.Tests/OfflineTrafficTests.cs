@@ -69,9 +69,11 @@ namespace BellaRia.Tests
             Connect();
             try
             {
-                string created = WaitForCall(c => c.StartsWith("AICreateSimulatedObject(\"SWR A320 Model\"") && c.Contains("CREATE_STATIC_AIRCRAFT"));
-                string id = Regex.Match(created, @"-> object (\d+)").Groups[1].Value;
-                string moved = WaitForCall(c => c.StartsWith("SetDataOnSimObject(REPOSITION_STRUCT, " + id + ","));
+                // the first of them that finds a free gate (gates of earlier sessions may still be taken)
+                Func<string, bool> created = c => c.StartsWith("AICreateSimulatedObject(\"SWR A320 Model\"") && c.Contains("CREATE_STATIC_AIRCRAFT");
+                string moved = WaitForCall(c => c.StartsWith("SetDataOnSimObject(REPOSITION_STRUCT, ")
+                    && SimConnect.StandIn.CallLog.Where(created).Any(k => k.EndsWith("-> object " + c.Split(',')[1].Trim() + "\")")));
+                string id = moved.Split(',')[1].Trim();
                 var at = new GeoLocation(Number(moved, "latitude"), Number(moved, "longitude"));
                 // the stand-in's models span 100 ft: on a gate of 25 m radius that is the third tee (8 m)
                 var gates = App.Ui(() => Definitions.Instance.rwDB.GetGatesForAirport("LSZH"));
