@@ -649,9 +649,9 @@ namespace BellaRia
         {
             if (MessageBox.Show("Do you really want to revert to the default list?", "BellaRia", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
             {
-                // The aircraft file is deleted and the null-sender reload reads the database again
-                // for the current library.
-                File.Delete(this.profile.aircraftFile);
+                // The aircraft file in the documents folder is deleted, so the null-sender reload
+                // copies the bundled default for the current library again.
+                File.Delete(Path.Combine(this.profile.documentsPath, this.profile.aircraftFile));
                 this.dgvAirPlanes.Rows.Clear();
                 this.radioButton_CheckedChanged(null, null);
             }
@@ -1139,9 +1139,11 @@ namespace BellaRia
 
         private void bResetBroken_Click(object sender, EventArgs e)
         {
-            // The list is cleared in the profile and the grid is reloaded so that the OrangeRed
-            // marks disappear. The cleared list is written only on save.
+            // The list is cleared in the profile and written, since the reload reads the file
+            // again, and the grid is emptied and reloaded so that the OrangeRed marks disappear.
             this.profile.aiDB.brokenModels.Clear();
+            this.profile.WriteAircraftDatabase();
+            this.dgvAirPlanes.Rows.Clear();
             this.radioButton_CheckedChanged(null, null);
             this.changes = true;
             this.buttonSubmit.Enabled = true;

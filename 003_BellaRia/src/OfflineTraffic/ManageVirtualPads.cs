@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace BellaRia.OfflineTraffic
@@ -24,6 +25,11 @@ namespace BellaRia.OfflineTraffic
         private Button bDelete;
         private Button bClose;
 
+        // Pads whose cells were edited. A pad builds its Node (position, flags) once, on first
+        // read, and the offline traffic reads it every second while connected, so an edited pad
+        // is replaced on close by a copy that builds its Node from the edited values.
+        private List<VirtualHelipad> editedPads = new List<VirtualHelipad>();
+
         private System.ComponentModel.IContainer components = null;
 
         public ManageVirtualPads()
@@ -42,6 +48,22 @@ namespace BellaRia.OfflineTraffic
         {
             // Commits a cell still being edited before the profile is written.
             dgvPads.EndEdit();
+            foreach (VirtualHelipad pad in editedPads)
+            {
+                int i = profile.offlineDB.virtualHelipads.IndexOf(pad);
+                if (i >= 0)
+                {
+                    VirtualHelipad copy = new VirtualHelipad();
+                    copy.icao = pad.icao;
+                    copy.latitude = pad.latitude;
+                    copy.longitude = pad.longitude;
+                    copy.altitude = pad.altitude;
+                    copy.headingDegrees = pad.headingDegrees;
+                    copy.isMilitary = pad.isMilitary;
+                    copy.showPadObject = pad.showPadObject;
+                    profile.offlineDB.virtualHelipads[i] = copy;
+                }
+            }
             profile.WriteXML();
         }
 
@@ -89,6 +111,8 @@ namespace BellaRia.OfflineTraffic
         {
             // ICAO codes are stored in upper case. A null cell is left as it is.
             if (e.ColumnIndex == 0 && dgvPads.Rows[e.RowIndex].Cells[0].Value != null) dgvPads.Rows[e.RowIndex].Cells[0].Value = dgvPads.Rows[e.RowIndex].Cells[0].Value.ToString().ToUpper();
+            VirtualHelipad pad = dgvPads.Rows[e.RowIndex].DataBoundItem as VirtualHelipad;
+            if (pad != null && !editedPads.Contains(pad)) editedPads.Add(pad);
         }
 
         /// <summary>
