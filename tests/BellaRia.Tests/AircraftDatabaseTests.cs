@@ -99,7 +99,7 @@ namespace BellaRia.Tests
             }
             finally
             {
-                Close(db, "buttonCancel");
+                CloseDialogs();
                 StartFromDefaultCustomSet();
             }
         }
@@ -140,7 +140,7 @@ namespace BellaRia.Tests
                 Assert.Equal("AI Boeing 747-400F Lufthansa Cargo", live.title);
                 Assert.False(live.isDefaultModel);
             }
-            finally { Close(db, "buttonCancel"); }
+            finally { CloseDialogs(); }
         }
 
         [Fact]
@@ -184,7 +184,7 @@ namespace BellaRia.Tests
             }
             finally
             {
-                Close(db, "buttonCancel");
+                CloseDialogs();
                 File.WriteAllText(icaoFile, original);
                 App.Ui(() => Profile.ReadXML());
             }
@@ -202,11 +202,11 @@ namespace BellaRia.Tests
                 App.Ui(() => Assert.Equal(0, Models(db).Rows.Count));
                 App.Ui(() => ((Button)Find(db, "buttonScan")).PerformClick());
                 ClickAndAnswer(db, "buttonDefault", "Yes");
-                App.Ui(() => Assert.Equal(0, Models(db).Rows.Count));
+                Assert.True(App.WaitFor(() => Models(db).Rows.Count == 0, 5000));
                 Assert.Empty(ReadDocumentsFile("BellaRia_Aircraft_DB_custom.xml").models);
                 Assert.Empty(App.Ui(() => Profile.aiDB.models));
             }
-            finally { Close(db, "buttonCancel"); }
+            finally { CloseDialogs(); }
         }
 
         [Fact]
@@ -242,7 +242,7 @@ namespace BellaRia.Tests
                 // A model the program found broken while running is written to the file at once.
                 ClickAndAnswer(db, "buttonSubmit", "OK");
                 App.Ui(() => Profile.SetModelAsBroken(broken));
-                Close(db, "buttonCancel");
+                CloseDialogs();
                 db = OpenAircraftDatabase();
                 App.Ui(() =>
                 {
@@ -256,7 +256,7 @@ namespace BellaRia.Tests
                 });
                 Assert.Empty(ReadDocumentsFile("BellaRia_Aircraft_DB_custom.xml").brokenModels);
             }
-            finally { Close(db, "buttonCancel"); }
+            finally { CloseDialogs(); }
         }
 
         [Fact]
@@ -276,7 +276,7 @@ namespace BellaRia.Tests
             }
             finally
             {
-                Close(db, "buttonCancel");
+                CloseDialogs();
                 App.Ui(() => { Profile.UseLongAirlineNames = longNames; Profile.AddFlightInfo = flightInfo; });
             }
         }

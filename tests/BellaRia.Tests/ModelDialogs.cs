@@ -16,12 +16,12 @@ namespace BellaRia.Tests
     {
         public static Control Find(Control parent, string name) { return parent.Controls.Find(name, true).Single(); }
 
-        /// <summary>Clicks a button that opens a modal dialog and returns the dialog once shown.</summary>
+        /// <summary>Clicks a button that opens a modal dialog and returns the dialog (found by its class) once shown.</summary>
         public static Form Open(Control parent, string button, string formName)
         {
             App.Form.BeginInvoke((Action)(() => ((Button)Find(parent, button)).PerformClick()));
             Form f = null;
-            if (!App.WaitFor(() => (f = Application.OpenForms[formName]) != null && f.Visible)) throw new TimeoutException(formName + " did not open");
+            if (!App.WaitFor(() => (f = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o.GetType().Name == formName && o.Visible)) != null)) throw new TimeoutException(formName + " did not open");
             return f;
         }
 
@@ -39,7 +39,7 @@ namespace BellaRia.Tests
         public static string Answer(string answer)
         {
             Form box = null;
-            if (!App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null)) throw new TimeoutException("no message box");
+            if (!App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null)) throw new TimeoutException("no message box; open: " + App.Ui(() => string.Join(", ", Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => f.GetType().Name + " " + f.Text + " " + string.Join("/", f.Controls.Cast<Control>().Select(c => c.Text))))));
             return App.Ui(() =>
             {
                 string text = box.Text + ": " + GetAllText(box);
@@ -54,13 +54,21 @@ namespace BellaRia.Tests
             return field != null ? (string)field.GetValue(box) : "";
         }
 
-        /// <summary>Closes a dialog with its close button, confirming a question about unsaved changes.</summary>
+        /// <summary>Closes a dialog with its close button.</summary>
         public static void Close(Form f, string button)
         {
-            App.Form.BeginInvoke((Action)(() => ((Button)Find(f, button)).PerformClick()));
-            App.WaitFor(() => !f.Visible || Application.OpenForms.Cast<Form>().Any(b => b.GetType().Name == "MessageBoxForm" && b.Visible));
-            if (App.Ui(() => f.Visible)) Answer("Yes");
+            App.Ui(() => ((Button)Find(f, button)).PerformClick());
             if (!App.WaitFor(() => !f.Visible)) throw new TimeoutException(f.Name + " did not close");
+        }
+
+        /// <summary>Closes every dialog still open over the main window, the topmost first.</summary>
+        public static void CloseDialogs()
+        {
+            foreach (var f in App.Ui(() => Application.OpenForms.Cast<Form>().Where(o => o.Visible && o.Modal).Reverse().ToArray()))
+            {
+                App.Ui(() => f.Close());
+                App.WaitFor(() => !f.Visible);
+            }
         }
 
         /// <summary>Calls a handler that the form wires to one of its controls.</summary>
@@ -94,6 +102,7 @@ namespace BellaRia.Tests
         /// </summary>
         public static void SetUpSimulatorInstall()
         {
+            App.Start();
             string install = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "sim");
             Directory.CreateDirectory(install);
             using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).CreateSubKey(@"SOFTWARE\Microsoft\Microsoft Games\Flight Simulator\10.0"))

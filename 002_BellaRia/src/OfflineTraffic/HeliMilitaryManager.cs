@@ -99,6 +99,9 @@ namespace BellaRia.OfflineTraffic
             // Clearing first forces a rebind. Assigning the same list again would not show added
             // or removed entries.
             dgvModels.DataSource = null;
+            // A fresh binding context drops the old list position, which may lie past the end of
+            // the list after a delete (Mono's grid then throws while binding).
+            dgvModels.BindingContext = new BindingContext();
             if (rbHelos.Checked)
             {
                 dgvModels.DataSource = profile.offlineDB.helicopters;

@@ -72,6 +72,9 @@ namespace BellaRia.OfflineTraffic
             // Clearing first forces a rebind. Assigning the same list again would not show added
             // or removed entries.
             dgvPads.DataSource = null;
+            // A fresh binding context drops the old list position, which may lie past the end of
+            // the list after a delete (Mono's grid then throws while binding).
+            dgvPads.BindingContext = new BindingContext();
             dgvPads.DataSource = profile.offlineDB.virtualHelipads;
             dgvPads.Refresh();
         }
