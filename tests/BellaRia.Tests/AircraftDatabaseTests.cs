@@ -280,5 +280,53 @@ namespace BellaRia.Tests
                 App.Ui(() => { Profile.UseLongAirlineNames = longNames; Profile.AddFlightInfo = flightInfo; });
             }
         }
+
+        [Fact]
+        public void ScanReadsEachFltsimSectionOfAircraftCfgOrElseSimCfgAndMergesRescansByTitle()
+        {
+            App.Start();
+            string root = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "scan-rules");
+            Directory.CreateDirectory(Path.Combine(root, "Airplanes", "Both"));
+            Directory.CreateDirectory(Path.Combine(root, "Airplanes", "SimOnly"));
+            File.WriteAllText(Path.Combine(root, "Airplanes", "Both", "aircraft.cfg"),
+                "[fltsim.0]\r\ntitle=\"Quoted Title\"\r\ntexture=A\r\n//title=Commented Out\r\natc_airline=\"SWISS\"\r\nui_variation=Swiss\r\nui_type=A320\r\natc_parking_types=GATE\r\n\r\n" +
+                "[fltsim.1]\r\ntitle=Last Section\r\nui_variation=Last\r\n");
+            File.WriteAllText(Path.Combine(root, "Airplanes", "Both", "sim.cfg"), "[fltsim.0]\r\ntitle=From Sim Cfg\r\n");
+            File.WriteAllText(Path.Combine(root, "Airplanes", "SimOnly", "sim.cfg"), "[fltsim.0]\r\ntitle=Only Sim Cfg\r\natc_parking_types=RAMP\r\n[General]\r\ncategory=airplane\r\n");
+            StartFromDefaultCustomSet();
+            App.Ui(() => Profile.SimObjectsDir = root);
+            var db = OpenAircraftDatabase();
+            try
+            {
+                App.Ui(() =>
+                {
+                    ((Button)Find(db, "bOpenAddPanel")).PerformClick();
+                    ((Button)Find(db, "buttonScan")).PerformClick();
+                    Assert.Equal(new[] { new[] { "Both", "SWISS", "Swiss|A320", "\"Quoted Title\"", "", "", "GATE" }, new[] { "Both", "", "Last|", "Last Section", "", "", "" }, new[] { "SimOnly", "", "|", "Only Sim Cfg", "", "", "RAMP" } },
+                        Models(db).Rows.Cast<DataGridViewRow>().Select(Row).OrderBy(r => r[3]).ToArray());
+                    ((Button)Find(db, "buttonScan")).PerformClick();
+                    Assert.Equal(3, Models(db).Rows.Count);
+                });
+            }
+            finally { CloseDialogs(); }
+        }
+
+        [Fact]
+        public void MapGuessesTheTypeFromFolderAndVariationAndTheAirlineFromVariationTitleAndCallsign()
+        {
+            App.Ui(() =>
+            {
+                using (var db = new AircraftDatabase())
+                {
+                    Assert.Equal("B738", db.GetAcIcaoFromDatabase("AI Boeing 737-800", "Ryanair|737-800", "AI Boeing 737-800 Ryanair"));
+                    Assert.Equal("A320", db.GetAcIcaoFromDatabase("AI Airbus A320", "easyJet|A320", "AI Airbus A320 easyJet"));
+                    Assert.Equal("EZY", db.GetAirlineIcaoFromDatabase("AI Airbus A320", "EASY", "easyJet|A320", "AI Airbus A320 easyJet"));
+                    // A callsign alone, with no variation or title to go by
+                    Assert.Equal("BAW", db.GetAirlineIcaoFromDatabase("AI Airbus A320", "SPEEDBIRD", "", ""));
+                    // A variation of three letters or fewer is passed over for the title.
+                    Assert.Equal("DLH", db.GetAirlineIcaoFromDatabase("AI Boeing 737-800", "", "LH|737-800", "AI Boeing 737-800 Lufthansa"));
+                }
+            });
+        }
     }
 }
