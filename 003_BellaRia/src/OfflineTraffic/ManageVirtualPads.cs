@@ -6,8 +6,8 @@ namespace BellaRia.OfflineTraffic
 {
     /// <summary>
     /// Edits the virtual helipads of the offline traffic. The grid is bound directly to
-    /// offlineDB.virtualHelipads, so cell edits change the pads in place; the list is saved with
-    /// the rest of the profile when the window closes.
+    /// offlineDB.virtualHelipads, so cell edits change the pads in place (an edited pad is renewed
+    /// on close); the list is saved with the rest of the profile when the window closes.
     /// </summary>
     public class ManageVirtualPads : Form
     {
