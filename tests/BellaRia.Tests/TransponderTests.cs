@@ -53,6 +53,8 @@ namespace BellaRia.Tests
                     ((Button)Find(changer, "buttonSubmit")).PerformClick();
                 });
                 Assert.True(App.WaitFor(() => !changer.Visible));
+                // The list is filled again once the changer's modal loop has returned.
+                Assert.True(App.WaitFor(() => (string)list.Rows[0].Cells[2].Value == "AI Boeing 737-800 Ryanair", 5000));
                 App.Ui(() => Assert.Equal(new[] { "4b1805", "B738;B737", "AI Boeing 737-800 Ryanair" }, list.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => (string)c.Value)));
                 Assert.Contains("AI Boeing 737-800 Ryanair", File.ReadAllText(Profile.icao24DbFile));
 
