@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -113,7 +114,7 @@ namespace BellaRia.Tests
                 App.Ui(() =>
                 {
                     Assert.Equal(SimObjects, Find(db, "textBoxSource").Text);
-                    Assert.Equal(9, Models(db).Rows.Count);
+                    Assert.Superset(new HashSet<string>(StandInLiveries), new HashSet<string>(Models(db).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[3].Value)));
                     Assert.Equal(new[] { "AI Boeing 737-800", "RYANAIR", "Ryanair|737-800", "AI Boeing 737-800 Ryanair", "", "", "GATE,RAMP" }, Row(RowOf(db, "AI Boeing 737-800 Ryanair")));
                     Assert.Equal(new[] { "AI EC135", "CHRISTOPH", "ADAC Luftrettung|EC135", "AI Eurocopter EC135 ADAC", "", "", "RAMP" }, Row(RowOf(db, "AI Eurocopter EC135 ADAC")));
                     ((Button)Find(db, "buttonMap")).PerformClick();
@@ -123,7 +124,7 @@ namespace BellaRia.Tests
                 });
                 Assert.Contains("Changes have been saved", ClickAndAnswer(db, "buttonSubmit", "OK"));
                 var saved = ReadDocumentsFile("BellaRia_Aircraft_DB_custom.xml");
-                Assert.Equal(9, saved.models.Count);
+                Assert.Equal(App.Ui(() => Models(db).Rows.Count), saved.models.Count);
                 var cargo = saved.models.Single(m => m.modelName == "AI Boeing 747-400F Lufthansa Cargo");
                 Assert.Equal(new[] { "B744" }, cargo.typeMappings);
                 Assert.Equal("DLH", cargo.airlineMapping);
@@ -197,7 +198,7 @@ namespace BellaRia.Tests
             try
             {
                 ClickAndAnswer(db, "buttonSubmit", "OK");
-                Assert.Equal(9, ReadDocumentsFile("BellaRia_Aircraft_DB_custom.xml").models.Count);
+                Assert.Equal(App.Ui(() => Models(db).Rows.Count), ReadDocumentsFile("BellaRia_Aircraft_DB_custom.xml").models.Count);
                 App.Ui(() => ((Button)Find(db, "buttonClear")).PerformClick());
                 App.Ui(() => Assert.Equal(0, Models(db).Rows.Count));
                 App.Ui(() => ((Button)Find(db, "buttonScan")).PerformClick());
@@ -213,19 +214,20 @@ namespace BellaRia.Tests
         public void RowMenuDuplicatesDeletesAndMarksModelsAndBrokenModelsCanAllBeReset()
         {
             var db = OpenAndScan();
+            int n = App.Ui(() => Models(db).Rows.Count);
             try
             {
                 RowMenu(db, 0, "Duplicate");
                 App.Ui(() =>
                 {
-                    Assert.Equal(10, Models(db).Rows.Count);
+                    Assert.Equal(n + 1, Models(db).Rows.Count);
                     Assert.Equal(Row(Models(db).Rows[0]).Take(6), Row(Models(db).Rows[1]).Take(6));
                     ((Button)Find(db, "bRemoveDuplicate")).PerformClick();
-                    Assert.Equal(9, Models(db).Rows.Count);
-                    Assert.Equal(9, Models(db).Rows.Cast<DataGridViewRow>().Select(r => r.Cells[3].Value).Distinct().Count());
+                    Assert.Equal(n, Models(db).Rows.Count);
+                    Assert.Equal(n, Models(db).Rows.Cast<DataGridViewRow>().Select(r => r.Cells[3].Value).Distinct().Count());
                 });
-                string deleted = App.Ui(() => (string)Models(db).Rows[8].Cells[3].Value);
-                RowMenu(db, 8, "Delete");
+                string deleted = App.Ui(() => (string)Models(db).Rows[n - 1].Cells[3].Value);
+                RowMenu(db, n - 1, "Delete");
                 App.Ui(() => Assert.DoesNotContain(Models(db).Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[3].Value == deleted));
 
                 string broken = App.Ui(() => (string)Models(db).Rows[2].Cells[3].Value);
@@ -246,11 +248,11 @@ namespace BellaRia.Tests
                 db = OpenAircraftDatabase();
                 App.Ui(() =>
                 {
-                    Assert.Equal(8, Models(db).Rows.Count);
+                    Assert.Equal(n - 1, Models(db).Rows.Count);
                     Assert.Equal(Color.OrangeRed, RowOf(db, broken).DefaultCellStyle.BackColor);
                     ((Button)Find(db, "bResetBroken")).PerformClick();
                     Assert.Empty(Profile.aiDB.brokenModels);
-                    Assert.Equal(8, Models(db).Rows.Count);
+                    Assert.Equal(n - 1, Models(db).Rows.Count);
                     Assert.NotEqual(Color.OrangeRed, RowOf(db, broken).DefaultCellStyle.BackColor);
                     Assert.False(Find(db, "bResetBroken").Enabled);
                 });

@@ -84,6 +84,14 @@ namespace BellaRia.Tests
             return new MouseEventArgs(button, button == MouseButtons.Left ? 2 : 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
         }
 
+        /// <summary>The liveries (titles) of the stand-in aircraft that the tests rely on.</summary>
+        public static readonly string[] StandInLiveries =
+        {
+            "AI Airbus A320 Air France", "AI Airbus A320 British Airways", "AI Airbus A320 easyJet",
+            "AI Boeing 737-800 KLM", "AI Boeing 737-800 Lufthansa", "AI Boeing 737-800 Ryanair",
+            "AI Boeing 747-400F Lufthansa Cargo", "AI F-16 Falcon USAF", "AI Eurocopter EC135 ADAC",
+        };
+
         /// <summary>The simulator aircraft stand-in folder stubs/sim/SimObjects of this checkout.</summary>
         public static string SimObjects
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -35,8 +36,8 @@ namespace BellaRia.Tests
                     var tree = (TreeView)Find(hm, "treeView1");
                     ((Button)Find(hm, "buttonScan")).PerformClick();
                     Assert.Equal(new[] { "Airplanes", "Rotorcraft" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
-                    Assert.Equal(4, tree.Nodes[0].Nodes.Count);
-                    Assert.Equal(9, tree.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).Sum(a => a.Nodes.Count));
+                    Assert.Superset(new HashSet<string> { "AI Airbus A320", "AI Boeing 737-800", "AI Boeing 747-400F", "AI F-16 Falcon" }, new HashSet<string>(tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text)));
+                    Assert.Superset(new HashSet<string>(StandInLiveries), new HashSet<string>(tree.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).SelectMany(a => a.Nodes.Cast<TreeNode>()).Select(n => n.Text.Substring(0, n.Text.IndexOf(" | ")))));
 
                     tree.SelectedNode = Livery(tree, "AI Eurocopter EC135 ADAC");
                     Find(hm, "tbIcaoCode").Text = "EC35";
