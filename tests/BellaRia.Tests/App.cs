@@ -27,6 +27,8 @@ namespace BellaRia.Tests
                 string home = Environment.GetEnvironmentVariable("HOME");
                 if (home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
                 Directory.CreateDirectory(home);
+                // the simulator stand-in's loaded aircraft and cameras.cfg, as stubs/start.sh sets them
+                Sim.PlaceSimFiles();
                 var ready = new ManualResetEventSlim();
                 Exception failure = null;
                 var ui = new Thread(() =>

@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using LockheedMartin.Prepar3D.SimConnect;
+using Xunit;
+
+namespace BellaRia.Tests
+{
+    /// <summary>The session jobs with the simulator stand-in: connect, auto-connect, disconnect,
+    /// quit, the pause window, and what the program reads and patches on connect.</summary>
+    [Collection("program")]
+    public class SessionTests
+    {
+        [Fact]
+        public void DisconnectRemovesEveryAiObjectTheProgramCreated()
+        {
+            Sim.Connect();
+            SimConnect.StandIn.ClearCallLog();
+            var a = Sim.LiveAircraft("4b1801", "SWR18A", 0.2);
+            var b = Sim.LiveAircraft("4b1802", "SWR18B", -0.2);
+            Assert.NotEqual(a.objectId, b.objectId);
+            // the create replies were paired with the aircraft in call order
+            var created = Sim.Calls("AICreateNonATCAircraft");
+            Assert.Contains(created, c => c.Contains("\"SWR18A\"") && c.EndsWith("-> object " + a.objectId + "\")"));
+            Assert.Contains(created, c => c.Contains("\"SWR18B\"") && c.EndsWith("-> object " + b.objectId + "\")"));
+
+            Sim.Disconnect();
+            var ids = created.Select(c => Regex.Match(c, @"-> object (\d+)""\)$").Groups[1].Value).ToList();
+            var removed = Sim.Calls("AIRemoveObject");
+            Assert.All(ids, id => Assert.Contains(removed, r => r.StartsWith("AIRemoveObject(" + id + ",")));
+            Assert.Null(SimConnect.StandIn.Current);
+            Assert.Equal(0, App.Ui(() => ((DataGridView)Sim.Find("dataGridView1")).Rows.Count));
+        }
+
+        [Fact]
+        public void ConnectRetriesWhileNoSimulatorRuns()
+        {
+            if (App.Ui(Sim.Connected)) Sim.Disconnect();
+            Sim.PlaceSimFiles();
+            Environment.SetEnvironmentVariable("BELLARIA_SIM_STANDIN", "off");
+            try
+            {
+                App.Ui(() => ((RadioButton)Sim.Find("rbNoDatasource")).Checked = true);
+                App.Ui(() => ((Button)Sim.Find("buttonConnect")).PerformClick());
+                Assert.Equal(1, App.Ui(() => (int)Sim.Get("errorTimeout")));
+                Assert.False(App.Ui(Sim.Connected));
+                Environment.SetEnvironmentVariable("BELLARIA_SIM_STANDIN", null);
+                // the connect timer tries again (every 5 s) and reaches the simulator
+                Assert.True(App.WaitFor(Sim.Connected, 12000));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("BELLARIA_SIM_STANDIN", null);
+            }
+            Sim.Disconnect();
+        }
+
+        [Fact]
+        public void ConnectPatchesCamerasCfgAndReadsTheUserAircraftCfg()
+        {
+            Sim.PlaceSimFiles(patched: false);
+            App.Ui(() => ((RadioButton)Sim.Find("rbNoDatasource")).Checked = true);
+            App.Ui(() => ((Button)Sim.Find("buttonConnect")).PerformClick());
+            // the patch asks for a simulator restart with a message box
+            Form box = null;
+            Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != App.Form && f.Visible)) != null));
+            App.Ui(() => box.DialogResult = DialogResult.OK);
+            string patched = File.ReadAllText(Sim.CamerasCfg);
+            Assert.Matches(new Regex(@"Title = ""AI Planes""[^\[]*CycleHidden = No"), patched);
+            Assert.Contains("CycleHidden = Yes", File.ReadAllText(Sim.CamerasCfg + "_orig"));
+            Assert.True(File.Exists(Sim.CamerasCfg + "_LLTXBAK"));
+
+            // the loaded aircraft's aircraft.cfg is read next to the file the simulator reports
+            Assert.True(App.WaitFor(() => App.Form.selectedAircraftCfg != null));
+            Assert.Equal(Sim.UserAircraftFile, App.Form.selectedAircraftCfg.fileName);
+            Assert.Contains("001: Virtual Cockpit Left Seat", Definitions.Instance.AircraftCameras);
+            Assert.Contains("002: Wing View", Definitions.Instance.AircraftCameras);
+            Sim.Disconnect();
+        }
+
+        [Fact]
+        public void PauseWindowShowsWhileTheSimulatorIsPaused()
+        {
+            Sim.Connect();
+            SimConnect.StandIn.RaiseSystemEvent("Pause", 1);
+            Assert.True(App.WaitFor(() => Application.OpenForms.OfType<PauseWindow>().Any(f => f.Visible)));
+            Assert.True(App.Ui(() => (bool)Sim.Get("SimPaused")));
+            SimConnect.StandIn.RaiseSystemEvent("Pause", 0);
+            Assert.True(App.WaitFor(() => !Application.OpenForms.OfType<PauseWindow>().Any()));
+            Assert.False(App.Ui(() => (bool)Sim.Get("SimPaused")));
+            Sim.Disconnect();
+        }
+    }
+}
