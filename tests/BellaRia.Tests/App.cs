@@ -16,6 +16,7 @@ namespace BellaRia.Tests
     public static class App
     {
         static MainDialog form;
+        static bool started;
 
         public static MainDialog Form { get { return Start(); } }
 
@@ -23,9 +24,11 @@ namespace BellaRia.Tests
         {
             lock (typeof(App))
             {
-                if (form != null) return form;
+                if (form != null && !form.IsDisposed) return form;
+                // a start after Quit (a test of it) keeps the profile the program saved
                 string home = Environment.GetEnvironmentVariable("HOME");
-                if (home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
+                if (!started && home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
+                started = true;
                 Directory.CreateDirectory(home);
                 // the simulator stand-in's loaded aircraft and cameras.cfg, as stubs/start.sh sets them
                 Sim.PlaceSimFiles();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using LockheedMartin.Prepar3D.SimConnect;
 using Xunit;
@@ -32,6 +33,46 @@ namespace BellaRia.Tests
             Assert.All(ids, id => Assert.Contains(removed, r => r.StartsWith("AIRemoveObject(" + id + ",")));
             Assert.Null(SimConnect.StandIn.Current);
             Assert.Equal(0, App.Ui(() => ((DataGridView)Sim.Find("dataGridView1")).Rows.Count));
+        }
+
+        [Fact]
+        public void QuitSavesTheProfileAndAutoConnectConnectsAtTheNextStart()
+        {
+            Sim.Connect();
+            var files = new[] { "configFile", "icao24DbFile", "offlineModelsFile" }
+                .Select(f => (string)typeof(Definitions).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(Definitions.Instance)).ToArray();
+            App.Ui(() =>
+            {
+                var cb = (CheckBox)Sim.Find("cbAutoConnect");
+                cb.Checked = true;
+                Sim.Call("cbAutoConnect_Click", cb, EventArgs.Empty);
+            });
+            foreach (var f in files) File.Delete(f);
+            var form = App.Form;
+            form.BeginInvoke((Action)(() => ((Button)Sim.Find("buttonClose")).PerformClick()));
+            // "Do you really want to quit?"
+            Form box = null;
+            Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
+            form.Invoke((Action)(() => box.DialogResult = DialogResult.Yes));
+            Assert.True(SpinWait.SpinUntil(() => form.IsDisposed, 20000));
+            Assert.All(files, f => Assert.True(File.Exists(f), f));
+            Assert.Contains("<autoStart>true</autoStart>", File.ReadAllText(files[0]));
+
+            // the next start connects by itself
+            try
+            {
+                Assert.True(App.WaitFor(Sim.Connected));
+            }
+            finally
+            {
+                App.Ui(() =>
+                {
+                    var cb = (CheckBox)Sim.Find("cbAutoConnect");
+                    cb.Checked = false;
+                    Sim.Call("cbAutoConnect_Click", cb, EventArgs.Empty);
+                });
+            }
+            Sim.Disconnect();
         }
 
         [Fact]
