@@ -101,12 +101,13 @@ namespace BellaRia.Tests
         [Fact]
         public void ConnectPatchesCamerasCfgAndReadsTheUserAircraftCfg()
         {
+            if (App.Ui(Sim.Connected)) Sim.Disconnect();
             Sim.PlaceSimFiles(patched: false);
             App.Ui(() => ((RadioButton)Sim.Find("rbNoDatasource")).Checked = true);
             App.Ui(() => ((Button)Sim.Find("buttonConnect")).PerformClick());
             // the patch asks for a simulator restart with a message box
             Form box = null;
-            Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != App.Form && f.Visible)) != null));
+            Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
             App.Ui(() => box.DialogResult = DialogResult.OK);
             string patched = File.ReadAllText(Sim.CamerasCfg);
             Assert.Matches(new Regex(@"Title = ""AI Planes""[^\[]*CycleHidden = No"), patched);

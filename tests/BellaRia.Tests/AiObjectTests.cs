@@ -9,10 +9,10 @@ using Xunit;
 
 namespace BellaRia.Tests
 {
-    /// <summary>The row menu of the traffic grid on an AI aircraft, and the simulator-AI fill-in,
-    /// with the simulator stand-in.</summary>
+    /// <summary>The AI aircraft with the simulator stand-in: the row menu of the traffic grid, the
+    /// simulator's own removals, and the simulator-AI fill-in.</summary>
     [Collection("program")]
-    public class GridMenuTests
+    public class AiObjectTests
     {
         /// <summary>Right-clicks the aircraft's row (the handler the grid's MouseDown runs) and
         /// returns the menu's items.</summary>
@@ -93,6 +93,19 @@ namespace BellaRia.Tests
                 && !((DataGridView)Sim.Find("dataGridView1")).Rows.Cast<DataGridViewRow>().Any(r => Convert.ToUInt32(r.Cells[0].Value) == deleted.objectId)));
             // a deleted aircraft is not created again from the feed
             Assert.Contains("4b1822", App.Ui(() => (List<string>)Sim.Get("deletedAi")));
+            Sim.Disconnect();
+        }
+
+        [Fact]
+        public void AnAircraftTheSimulatorRemovesLeavesTheGridAndMayComeBack()
+        {
+            Sim.Connect();
+            var ac = Sim.LiveAircraft("4b1841", "SWR41A", 0.25);
+            SimConnect.StandIn.RaiseSystemEvent("ObjectRemoved", ac.objectId);
+            Assert.True(App.WaitFor(() => Sim.Ai.getAiAircraft(ac.objectId) == null
+                && !((DataGridView)Sim.Find("dataGridView1")).Rows.Cast<DataGridViewRow>().Any(r => Convert.ToUInt32(r.Cells[0].Value) == ac.objectId)));
+            // not held back: the feed may create it again
+            Assert.DoesNotContain("4b1841", App.Ui(() => (List<string>)Sim.Get("removedAi")));
             Sim.Disconnect();
         }
 
