@@ -90,6 +90,8 @@ namespace BellaRia.Tests
                 Environment.SetEnvironmentVariable("BELLARIA_SIM_STANDIN", null);
                 // the connect timer tries again (every 5 s) and reaches the simulator
                 Assert.True(App.WaitFor(Sim.Connected, 12000));
+                // the user aircraft where the simulator holds it
+                Assert.True(App.WaitFor(() => Math.Abs(App.Form.userPosition.Latitude - 47.4582) < 1e-6 && Math.Abs(App.Form.userPosition.Longitude - 8.5556) < 1e-6));
             }
             finally
             {
