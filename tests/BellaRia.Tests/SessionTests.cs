@@ -19,11 +19,15 @@ namespace BellaRia.Tests
         {
             Sim.Connect();
             SimConnect.StandIn.ClearCallLog();
-            var a = Sim.LiveAircraft("4b1801", "SWR18A", 0.2);
-            var b = Sim.LiveAircraft("4b1802", "SWR18B", -0.2);
+            // handed over together: both creates are sent before the first reply
+            var both = Sim.LiveAircraft(("4b1801", "SWR18A", 0.2), ("4b1802", "SWR18B", -0.2));
+            AiAircraft a = both[0], b = both[1];
             Assert.NotEqual(a.objectId, b.objectId);
             // the create replies were paired with the aircraft in call order
             var created = Sim.Calls("AICreateNonATCAircraft");
+            Assert.Equal(2, created.Length);
+            var log = SimConnect.StandIn.CallLog.ToList();
+            Assert.True(log.IndexOf(created[1]) < log.FindIndex(c => c.StartsWith("SetDataOnSimObject(ACNAME")));
             Assert.Contains(created, c => c.Contains("\"SWR18A\"") && c.EndsWith("-> object " + a.objectId + "\")"));
             Assert.Contains(created, c => c.Contains("\"SWR18B\"") && c.EndsWith("-> object " + b.objectId + "\")"));
 

@@ -90,24 +90,32 @@ namespace BellaRia.Tests
         public static AiHandler Ai { get { return (AiHandler)Get("aiHandler"); } }
 
         /// <summary>Hands the program two positions of a live aircraft, as an online client does
-        /// (MainDialog._aircraftList), with a model assigned to its transponder code, and waits until the program has created it in the
-        /// simulator and shows it in the grid. Returns it.</summary>
+        /// (MainDialog._aircraftList), with a model assigned to its transponder code, and waits
+        /// until the program has created it in the simulator and shows it in the grid. Returns it.</summary>
         public static AiAircraft LiveAircraft(string icao24, string callsign, double north)
         {
-            var first = new GeoLocation(47.4582 + north, 8.5556, 6000, 0, 0, 0, 250) { GroundSpeed = 250 };
-            var second = new GeoLocation(47.4582 + north + 0.05, 8.5556, 6000, 0, 0, 0, 250) { GroundSpeed = 250 };
-            App.Ui(() => Definitions.Instance.AddIcao24Assignment(icao24, "A320", "Stand-in A320 " + callsign));
-            App.Form._aircraftList.Enqueue(new OnlineAircraft(icao24, callsign, first));
-            Assert.True(App.WaitFor(() => Ai.getAiAircraft(icao24) != null || ((System.Collections.IDictionary)Get("createAiBuffer")).Contains(icao24)));
-            App.Form._aircraftList.Enqueue(new OnlineAircraft(icao24, callsign, second));
-            AiAircraft ac = null;
-            Assert.True(App.WaitFor(() =>
+            return LiveAircraft((icao24, callsign, north))[0];
+        }
+
+        /// <summary>The same for several aircraft handed over together, so that the program asks
+        /// the simulator to create them one after the other before any reply arrives.</summary>
+        public static AiAircraft[] LiveAircraft(params (string icao24, string callsign, double north)[] list)
+        {
+            foreach (var a in list)
             {
-                ac = Ai.getAiAircraft(icao24);
-                var grid = (DataGridView)Find("dataGridView1");
+                App.Ui(() => Definitions.Instance.AddIcao24Assignment(a.icao24, "A320", "Stand-in A320 " + a.callsign));
+                App.Form._aircraftList.Enqueue(new OnlineAircraft(a.icao24, a.callsign, new GeoLocation(47.4582 + a.north, 8.5556, 6000, 0, 0, 0, 250) { GroundSpeed = 250 }));
+            }
+            Assert.True(App.WaitFor(() => list.All(a => ((System.Collections.IDictionary)Get("createAiBuffer")).Contains(a.icao24))));
+            foreach (var a in list)
+                App.Form._aircraftList.Enqueue(new OnlineAircraft(a.icao24, a.callsign, new GeoLocation(47.4582 + a.north + 0.05, 8.5556, 6000, 0, 0, 0, 250) { GroundSpeed = 250 }));
+            var grid = App.Ui(() => (DataGridView)Find("dataGridView1"));
+            Assert.True(App.WaitFor(() => list.All(a =>
+            {
+                var ac = Ai.getAiAircraft(a.icao24);
                 return ac != null && grid.Rows.Cast<DataGridViewRow>().Any(r => Convert.ToUInt32(r.Cells[0].Value) == ac.objectId);
-            }));
-            return ac;
+            })));
+            return App.Ui(() => list.Select(a => Ai.getAiAircraft(a.icao24)).ToArray());
         }
 
         /// <summary>The stand-in's call log entries of one method since the log was cleared.</summary>
