@@ -10,25 +10,31 @@ export MONO_IOMAP=all
 "$root/stubs/sim/setup.sh"
 # the user aircraft of the simulator stand-in: lat,lon,altitude ft,heading deg,on ground
 export BELLARIA_SIM_USER="${BELLARIA_SIM_USER:-47.4582,8.5556,1416,160,1}"
-# the weather and clock stand-in (stubs/weather) on a free port of 127.0.0.1, and the program's
-# settings MetarUrl and TimeUrl pointed at it; it ends when the program ends
-wport="$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')"
-python3 "$root/stubs/weather/weather.py" "$wport" "$root/stubs/weather/stations.json" &
-python3 - "$out/BellaRia.exe.config" "http://127.0.0.1:$wport" <<'PY'
-import re, sys
-text = open(sys.argv[1], encoding="utf-8").read()
-text = re.sub(r'(key="MetarUrl" value=")[^"]*', r'\g<1>' + sys.argv[2] + "/adds/dataserver_current/", text)
-text = re.sub(r'(key="TimeUrl" value=")[^"]*', r'\g<1>' + sys.argv[2] + "/", text)
-open(sys.argv[1], "w", encoding="utf-8").write(text)
-PY
-# the stand-in opener of files and addresses (globe-viewer KML files)
-export PATH="$root/stubs/opener:$PATH"
-# the route-finder stand-in on a free port, stopped when the program ends; RouteFinderUrl points at it
-rfport="$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')"
-python3 "$root/stubs/routefinder/routefinder.py" "$rfport" & rfpid=$!
-( while kill -0 $$ 2>/dev/null; do sleep 2; done; kill $rfpid ) &
-sed -i "s#key=\"RouteFinderUrl\" value=\"[^\"]*\"#key=\"RouteFinderUrl\" value=\"http://127.0.0.1:$rfport/free/\"#" "$out/BellaRia.exe.config"
 # the airports of the stand-in scenery (stubs/sim/scenery.json), which the simulator stand-in knows
 export BELLARIA_SIM_AIRPORTS="${BELLARIA_SIM_AIRPORTS:-$(python3 -c 'import json, sys; print(";".join("%s=%s,%s,%s" % (a["icao"], a["lat"], a["lon"], a["alt_ft"]) for a in json.load(open(sys.argv[1]))["airports"]))' "$root/stubs/sim/scenery.json")}"
+# its loaded aircraft (stubs/sim/SimObjects/Airplanes/StandIn User) and the global cameras.cfg,
+# copied once to where the program reads and patches it (roaming application data, Microsoft/FSX)
+export BELLARIA_SIM_AIRCRAFT_FILE="${BELLARIA_SIM_AIRCRAFT_FILE:-$root/stubs/sim/SimObjects/Airplanes/StandIn User/aircraft.cfg}"
+cameras="${XDG_CONFIG_HOME:-$HOME/.config}/Microsoft/FSX/cameras.cfg"
+if [ ! -e "$cameras" ]; then mkdir -p "$(dirname "$cameras")"; cp "$root/stubs/sim/cameras.cfg" "$cameras"; fi
+# the desktop opener that Process.Start hands web addresses and files to: a stand-in that records them
+export PATH="$root/stubs/opener:$PATH"
+
+# the network stand-ins, each on a free port of 127.0.0.1 and stopped when the program ends; the
+# program's settings (BellaRia.exe.config) point at them
+free_port() { python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])'; }
+set_address() { sed -i "s#key=\"$1\" value=\"[^\"]*\"#key=\"$1\" value=\"$2\"#" "$out/BellaRia.exe.config"; }
+pids=()
+# weather and clock (stubs/weather): MetarUrl and TimeUrl
+wport="$(free_port)"
+python3 "$root/stubs/weather/weather.py" "$wport" "$root/stubs/weather/stations.json" & pids+=($!)
+set_address MetarUrl "http://127.0.0.1:$wport/adds/dataserver_current/"
+set_address TimeUrl "http://127.0.0.1:$wport/"
+# route finder (stubs/routefinder): RouteFinderUrl
+rfport="$(free_port)"
+python3 "$root/stubs/routefinder/routefinder.py" "$rfport" & pids+=($!)
+set_address RouteFinderUrl "http://127.0.0.1:$rfport/free/"
+( while kill -0 $$ 2>/dev/null; do sleep 2; done; kill "${pids[@]}" 2>/dev/null ) &
+
 cd "$out"
 if [ -n "${DISPLAY:-}" ]; then exec mono BellaRia.exe; else exec xvfb-run -a -s "-screen 0 1400x900x24" mono BellaRia.exe; fi
