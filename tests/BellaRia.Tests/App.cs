@@ -20,41 +20,62 @@ namespace BellaRia.Tests
 
         public static MainDialog Form { get { return Start(); } }
 
+        static readonly AutoResetEvent nextStart = new AutoResetEvent(false);
+        static readonly ManualResetEventSlim ready = new ManualResetEventSlim();
+        static Exception failure;
+
         public static MainDialog Start()
         {
             lock (typeof(App))
             {
                 if (form != null && !form.IsDisposed) return form;
-                // a start after Quit (a test of it) keeps the profile the program saved
-                string home = Environment.GetEnvironmentVariable("HOME");
-                if (!started && home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
-                started = true;
-                Directory.CreateDirectory(home);
-                // the simulator stand-in's loaded aircraft and cameras.cfg, as stubs/start.sh sets them
-                Sim.PlaceSimFiles();
-                var ready = new ManualResetEventSlim();
-                Exception failure = null;
-                var ui = new Thread(() =>
+                ready.Reset();
+                if (started)
                 {
-                    try
-                    {
-                        Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MainDialog).Assembly.Location));
-                        // An airport in the table keeps the start from asking for a scenery scan.
-                        if (Definitions.Instance.rwDB.GetNumberOfAirports() == 0)
-                            Definitions.Instance.rwDB.AddAirport(new AirportInformation { icao = "LSZH", latitude = 47.4647, longitude = 8.5492, altitude = 1416, rwlength = 12000, civillian = true });
-                        EventHandler idle = null;
-                        idle = (s, e) => { Application.Idle -= idle; form = MainDialog.Instance; ready.Set(); };
-                        Application.Idle += idle;
-                        typeof(MainDialog).Assembly.GetType("BellaRia.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-                    }
-                    catch (Exception e) { failure = e; ready.Set(); }
-                });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.IsBackground = true;
-                ui.Start();
+                    // a start after Quit (a test of it), as in a new process: the profile and
+                    // databases are opened again from the files the program saved. It runs on the
+                    // same UI thread, since Mono's WinForms keeps some state with the first one.
+                    Definitions.Instance.CloseDatabase();
+                    typeof(Definitions).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                    nextStart.Set();
+                }
+                else
+                {
+                    string home = Environment.GetEnvironmentVariable("HOME");
+                    if (home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
+                    Directory.CreateDirectory(home);
+                    started = true;
+                    var ui = new Thread(RunProgram);
+                    ui.SetApartmentState(ApartmentState.STA);
+                    ui.IsBackground = true;
+                    ui.Start();
+                }
                 if (!ready.Wait(60000)) throw new TimeoutException("the main window did not open");
                 if (failure != null) throw new Exception("start failed", failure);
                 return form;
+            }
+        }
+
+        static void RunProgram()
+        {
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(typeof(MainDialog).Assembly.Location));
+            while (true)
+            {
+                try
+                {
+                    // the simulator stand-in's loaded aircraft and cameras.cfg, as stubs/start.sh sets them
+                    Sim.PlaceSimFiles();
+                    // An airport in the table keeps the start from asking for a scenery scan.
+                    if (Definitions.Instance.rwDB.GetNumberOfAirports() == 0)
+                        Definitions.Instance.rwDB.AddAirport(new AirportInformation { icao = "LSZH", latitude = 47.4647, longitude = 8.5492, altitude = 1416, rwlength = 12000, civillian = true });
+                    EventHandler idle = null;
+                    idle = (s, e) => { Application.Idle -= idle; form = MainDialog.Instance; ready.Set(); };
+                    Application.Idle += idle;
+                    typeof(MainDialog).Assembly.GetType("BellaRia.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+                }
+                catch (Exception e) { failure = e; ready.Set(); return; }
+                // the program has quit: the next start waits for a test to ask for it
+                nextStart.WaitOne();
             }
         }
 
