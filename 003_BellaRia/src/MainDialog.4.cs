@@ -2748,7 +2748,7 @@ namespace BellaRia {
 							// MainRefreshClock inclusive.
 							if (cycleCounter == 0)
 							{
-								if (profile.Datasource != DATASOURCE.OPENSKY)
+								if (profile.Datasource != DATASOURCE.NONE)
 								{
 									PrepareForUpdate();
 									_userPosition.Enqueue(userPosition);

@@ -33,7 +33,7 @@ namespace BellaRia
 
             // The states client is created once and reused, since this endpoint never changes
             // between calls.
-            string r = "https://opensky-network.org/api/states/all";
+            string r = ServiceAddress.Get("OpenSkyUrl") + "api/states/all";
             if (statesClient == null) statesClient = new OpenSkyRestClient(r);
 
             // An HTTP or network error is not caught here and leaves this method through the
@@ -109,7 +109,7 @@ namespace BellaRia
 
                 // The window runs from 86400 seconds before now up to now, so only flights seen
                 // within the last day are returned.
-                string r = "https://opensky-network.org/api/flights/aircraft?icao24=" + acft.icao24 + "&begin=" + (unixNow - 24 * 60 * 60) + "&end=" + unixNow;
+                string r = ServiceAddress.Get("OpenSkyUrl") + "api/flights/aircraft?icao24=" + acft.icao24 + "&begin=" + (unixNow - 24 * 60 * 60) + "&end=" + unixNow;
                 // The flights client is reused, and its endpoint is swapped on each call because
                 // the query string differs per aircraft and time.
                 if (flightsClient == null)

@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using LockheedMartin.Prepar3D.SimConnect;
+using Xunit;
+
+namespace BellaRia.Tests
+{
+    /// <summary>Live traffic from the OpenSky and RealTraffic stand-ins, started from the main window.</summary>
+    [Collection("program")]
+    public class LiveTrafficTests
+    {
+        internal static Control Find(string name) { return App.Form.Controls.Find(name, true).Single(); }
+
+        internal static void Choose(string source, string mode)
+        {
+            App.Ui(() =>
+            {
+                ((RadioButton)Find(source)).Checked = true;
+                ((RadioButton)Find(mode)).Checked = true;
+                Definitions.Instance.MainRefreshClock = 2; // a fetch every 3 s instead of every 16 s
+            });
+            SimConnect.StandIn.ClearCallLog();
+        }
+
+        internal static void Connect()
+        {
+            App.Ui(() => ((Button)Find("buttonConnect")).PerformClick());
+            Assert.True(App.WaitFor(() => Find("buttonDisconnect").Enabled));
+        }
+
+        internal static void Disconnect()
+        {
+            App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
+        }
+
+        internal static string[] GridNames()
+        {
+            return App.Ui(() => ((DataGridView)Find("dataGridView1")).Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).ToArray());
+        }
+
+        /// <summary>The object id the stand-in gave to the aircraft created with this callsign.</summary>
+        internal static string ObjectOf(string callsign)
+        {
+            var create = SimConnect.StandIn.CallLog.First(c => c.StartsWith("AICreate") && c.Contains("\"" + callsign + "\""));
+            return Regex.Match(create, "-> object (\\d+)").Groups[1].Value;
+        }
+
+        [Fact]
+        public void OpenSkyLiveTrafficIsCreatedMovedAndListed()
+        {
+            using (StandInProcess.OpenSky())
+            {
+                Choose("rbOpenSky", "rbLiveLive");
+                Connect();
+                try
+                {
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && GridNames().Contains("BAW713"), 30000));
+                    // created where the source reports it (47.31,8.42 at 3200 m = 10499 ft, plus the QNH correction)
+                    Assert.Matches("AICreateNonATCAircraft\\(\"[^\"]+\", \"SWR18\", \\{Latitude=47\\.31\\d* Longitude=8\\.42\\d* Altitude=105\\d\\d ", SimConnect.StandIn.CallLog.First(c => c.Contains("\"SWR18\"")));
+                    // on the ground below the AGL limit: not created
+                    Assert.DoesNotContain("SWR4TK", GridNames());
+                    // moved along its track (45 degrees) as the source moves it
+                    string id = ObjectOf("SWR18");
+                    Assert.True(App.WaitFor(() => SimConnect.StandIn.CallLog.Count(c => c.StartsWith("SetDataOnSimObject(AIWAYPOINTS, " + id + ",")) >= 2, 15000));
+                }
+                finally { Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void RealTrafficFeederTrafficIsCreatedAfterTheWaitWindow()
+        {
+            Choose("rbRealTraffic", "rbLiveLive");
+            // the wait window is modal: click without waiting for the handler
+            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            Func<bool> waiting = () => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
+            try
+            {
+                Assert.True(App.WaitFor(waiting));
+                using (StandInProcess.Start("realtraffic/feeder.py", 10747))
+                {
+                    Assert.True(App.WaitFor(() => !waiting()));
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000));
+                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"DLH5CX\""));
+                }
+            }
+            finally { Disconnect(); }
+        }
+    }
+}
