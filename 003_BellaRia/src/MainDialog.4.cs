@@ -2426,6 +2426,7 @@ namespace BellaRia {
 															OnlineTypeWorkerObject taw = new OnlineTypeWorkerObject();
 															taw.createAc = ai;
 															taw.onlineClient = new OpenSkyClient();
+															taw.onlineClient.RequestStop(); // only its flight lookup is wanted: its polling stops at its first tick
 															BackgroundWorker bgw = new BackgroundWorker();
 															bgw.DoWork += new DoWorkEventHandler(backgroundWorker1_DoWork);
 															bgw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);

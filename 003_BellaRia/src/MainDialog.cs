@@ -589,6 +589,7 @@ namespace BellaRia
         {
             myOnlineClient = new FlightAwareClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
+            if (!SimConnectActive) myOnlineClient.RequestStop(); // disconnected before the client stood
             // The client's own message loop on this thread; a modal loop (ShowDialog) would, under
             // Mono, disable the main window of the UI thread as well.
             Application.Run(myOnlineClient);
@@ -598,6 +599,7 @@ namespace BellaRia
         {
             myOnlineClient = new RealTrafficClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
+            if (!SimConnectActive) myOnlineClient.RequestStop(); // disconnected before the client stood
             Application.Run(myOnlineClient);
         }
 
@@ -605,6 +607,7 @@ namespace BellaRia
         {
             myOnlineClient = new OpenSkyClient();
             myOnlineClient.ShutDownClient += MyOnlineClient_ShutDownClient;
+            if (!SimConnectActive) myOnlineClient.RequestStop(); // disconnected before the client stood
             Application.Run(myOnlineClient);
         }
 
@@ -629,9 +632,12 @@ namespace BellaRia
             deletedAi.Clear();
             airportMaps.Clear();
             viewableAIObjectIds.Clear();
+            createAiBuffer.Clear();
+            createAiFIFO = new ConcurrentQueue<AiAircraft>(); // creations still unanswered get no id from a closed connection
             dataGridView1.Rows.Clear();
             simConnectionTimer.Stop();
             profile.ResetVirtualHelipads();
+            if (aiHandler != null) aiHandler._StopMe = true; // its timer would take the route results of the next connection
             aiHandler = null;
             setButtons(true, false, false, false, false, false);
         }

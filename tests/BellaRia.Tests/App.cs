@@ -27,6 +27,8 @@ namespace BellaRia.Tests
                 string home = Environment.GetEnvironmentVariable("HOME");
                 if (home != null && home.Contains("bellaria-tests") && Directory.Exists(home)) Directory.Delete(home, true);
                 Directory.CreateDirectory(home);
+                // no test reaches the real OpenSky service: until a test starts its stand-in, the address is a closed port here
+                StandInProcess.SetAddress("OpenSkyUrl", "http://127.0.0.1:9/");
                 var ready = new ManualResetEventSlim();
                 Exception failure = null;
                 var ui = new Thread(() =>

@@ -56,9 +56,10 @@ namespace BellaRia.Tests
                 Connect();
                 try
                 {
-                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && GridNames().Contains("BAW713"), 30000));
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && GridNames().Contains("BAW713"), 30000), "grid: " + string.Join(",", GridNames()));
                     // created where the source reports it (47.31,8.42 at 3200 m = 10499 ft, plus the QNH correction)
-                    Assert.Matches("AICreateNonATCAircraft\\(\"[^\"]+\", \"SWR18\", \\{Latitude=47\\.31\\d* Longitude=8\\.42\\d* Altitude=105\\d\\d ", SimConnect.StandIn.CallLog.First(c => c.Contains("\"SWR18\"")));
+                    string create = SimConnect.StandIn.CallLog.First(c => c.Contains("\"SWR18\""));
+                    Assert.True(Regex.IsMatch(create, "AICreateNonATCAircraft\\(\"[^\"]+\", \"SWR18\", \\{Latitude=47\\.31\\d* Longitude=8\\.42\\d* Altitude=105\\d\\d "), create);
                     // on the ground below the AGL limit: not created
                     Assert.DoesNotContain("SWR4TK", GridNames());
                     // moved along its track (45 degrees) as the source moves it
@@ -82,9 +83,30 @@ namespace BellaRia.Tests
                 using (StandInProcess.Start("realtraffic/feeder.py", 10747))
                 {
                     Assert.True(App.WaitFor(() => !waiting()));
-                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000));
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000), "grid: " + string.Join(",", GridNames()));
                     Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"DLH5CX\""));
                 }
+            }
+            finally { Disconnect(); }
+        }
+
+        [Fact]
+        public void ChoosingTheSourceDisconnectsAndShowsItsLogo()
+        {
+            Choose("rbNoDatasource", "rbLiveLive");
+            try
+            {
+                Assert.Null(App.Ui(() => ((PictureBox)Find("pictureBox2")).Image));
+                Connect();
+                App.Ui(() => ((RadioButton)Find("rbRealTraffic")).Checked = true);
+                Assert.True(App.Ui(() => Find("buttonConnect").Enabled && !Find("buttonDisconnect").Enabled));
+                Assert.Equal(DATASOURCE.REALTRAFFIC, Definitions.Instance.Datasource);
+                Assert.NotNull(App.Ui(() => ((PictureBox)Find("pictureBox2")).Image));
+                Assert.True(App.Ui(() => Find("cbTakeOff").Enabled));
+                App.Ui(() => ((RadioButton)Find("rbOpenSky")).Checked = true);
+                Assert.Equal(DATASOURCE.OPENSKY, Definitions.Instance.Datasource);
+                Assert.NotNull(App.Ui(() => ((PictureBox)Find("pictureBox2")).Image));
+                Assert.False(App.Ui(() => Find("cbTakeOff").Enabled));
             }
             finally { Disconnect(); }
         }

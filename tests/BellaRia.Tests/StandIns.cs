@@ -48,6 +48,7 @@ namespace BellaRia.Tests
         /// <summary>Starts the OpenSky stand-in with the data file (relative to stubs/) and points OpenSkyUrl at it.</summary>
         public static StandInProcess OpenSky(string data = "opensky/aircraft.csv")
         {
+            App.Start(); // its start points the address at a closed port
             int port = FreePort();
             var s = Start("opensky/opensky.py", port, port.ToString(), "\"" + Path.Combine(Stubs, data) + "\"");
             SetAddress("OpenSkyUrl", "http://127.0.0.1:" + port + "/");
