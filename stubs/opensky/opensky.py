@@ -6,7 +6,7 @@ Answers the two requests the program makes, computed from a data file of aircraf
       {"time": now, "states": [[icao24, callsign, origin_country, time_position, last_contact,
         longitude, latitude, baro_altitude, on_ground, velocity, true_track, vertical_rate, sensors,
         geo_altitude, squawk, spi, position_source], ...]}
-      Each aircraft of the data file moves from its start position along its track at its velocity
+      (a callsign the data file leaves empty is null). Each aircraft of the data file moves from its start position along its track at its velocity
       (great circle), its altitude changing at its vertical rate (not below 0), from the moment this
       stand-in starts.
   GET /api/flights/aircraft?icao24=<hex>&begin=<unix>&end=<unix>
@@ -51,7 +51,7 @@ def state(a, now):
     alt = max(0.0, a['alt'] + a['vrate'] * t)
     on_ground = a['on_ground'] or alt == 0
     ts = int(now)
-    return [a['icao24'], a['callsign'].ljust(8), a['country'], ts, ts, round(lon, 4), round(lat, 4),
+    return [a['icao24'], a['callsign'].ljust(8) if a['callsign'] else None, a['country'], ts, ts, round(lon, 4), round(lat, 4),
             None if on_ground else round(alt, 2), on_ground, round(a['velocity'], 2), round(a['track'], 2),
             None if on_ground else round(a['vrate'], 2), None, None if on_ground else round(alt + 30, 2),
             a['squawk'], False, 0]
@@ -79,7 +79,7 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(400, {'error': 'icao24, begin and end are needed'})
             first, last = int(START) - 3600, int(now)
             flights = [{'icao24': a['icao24'], 'firstSeen': first, 'estDepartureAirport': a['dep'], 'lastSeen': last,
-                        'estArrivalAirport': a['arr'], 'callsign': a['callsign'].ljust(8),
+                        'estArrivalAirport': a['arr'], 'callsign': a['callsign'].ljust(8) if a['callsign'] else None,
                         'estDepartureAirportHorizDistance': 900, 'estDepartureAirportVertDistance': 20,
                         'estArrivalAirportHorizDistance': None, 'estArrivalAirportVertDistance': None,
                         'departureAirportCandidatesCount': 1, 'arrivalAirportCandidatesCount': 0}

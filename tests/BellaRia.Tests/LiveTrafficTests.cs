@@ -84,7 +84,8 @@ namespace BellaRia.Tests
                 {
                     Assert.True(App.WaitFor(() => !waiting()));
                     Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000), "grid: " + string.Join(",", GridNames()));
-                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"DLH5CX\""));
+                    // level at 9000 ft: the feeder's altitude, which the client lowers and the intake raises by the same QNH correction
+                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"SWR22\", {") && c.Contains(" Altitude=9000 "));
                 }
             }
             finally { Disconnect(); }
