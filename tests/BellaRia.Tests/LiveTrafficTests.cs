@@ -111,5 +111,61 @@ namespace BellaRia.Tests
             }
             finally { Disconnect(); }
         }
+
+        [Fact]
+        public void ChangeModelFromTheRowMenuKeepsTheChoiceAndRecreatesTheAircraft()
+        {
+            const string model = "Stand-in A320 Swiss";
+            App.Ui(() =>
+            {
+                if (!Definitions.Instance.aiDB.models.Any(m => m.modelName == model))
+                    Definitions.Instance.aiDB.models.Add(new AiModel("StandIn A320", model, "Swiss International Air Lines", "", "") { typeMappings = new System.Collections.Generic.List<string> { "A320" }, airlineMapping = "SWR" });
+            });
+            using (StandInProcess.OpenSky())
+            {
+                Choose("rbOpenSky", "rbLiveLive");
+                Connect();
+                try
+                {
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18"), 30000));
+                    string oldId = ObjectOf("SWR18");
+                    // right-click the row, then "Change model" (the finder is modal: click without waiting)
+                    App.Ui(() =>
+                    {
+                        var grid = (DataGridView)Find("dataGridView1");
+                        int row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[1].Value == "SWR18").Index;
+                        var cell = grid.GetCellDisplayRectangle(1, row, false);
+                        typeof(MainDialog).GetMethod("dataGridView1_MouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                            .Invoke(App.Form, new object[] { grid, new MouseEventArgs(MouseButtons.Right, 1, cell.X + 5, cell.Y + 5, 0) });
+                    });
+                    var menu = App.Ui(() => ((DataGridView)Find("dataGridView1")).ContextMenuStrip);
+                    Exception failed = null;
+                    App.Form.BeginInvoke((Action)(() =>
+                    {
+                        try
+                        {
+                            typeof(MainDialog).GetMethod("listboxContextMenu_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                                .Invoke(App.Form, new object[] { menu, new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().First(it => it.Text == "Change model")) });
+                        }
+                        catch (Exception e) { failed = e; }
+                    }));
+                    Assert.True(App.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f is AircraftFinder)), "no finder: " + failed);
+                    App.Ui(() =>
+                    {
+                        var finder = Application.OpenForms.Cast<Form>().OfType<AircraftFinder>().Single();
+                        var list = (DataGridView)finder.Controls.Find("dgvAirPlanes", true).Single();
+                        var row = list.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[3].Value == model);
+                        list.ClearSelection();
+                        row.Selected = true;
+                        typeof(AircraftFinder).GetMethod("buttonSubmit_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(finder, new object[] { null, EventArgs.Empty });
+                    });
+                    Assert.Equal(model, Definitions.Instance.GetModelForIcao24("4b1801").title);
+                    Assert.Contains(model, System.IO.File.ReadAllText(System.IO.Directory.GetFiles(Environment.GetEnvironmentVariable("HOME"), "BellaRia_TRANSPONDER_DB.XML", System.IO.SearchOption.AllDirectories).Single()));
+                    Assert.True(App.WaitFor(() => SimConnect.StandIn.CallLog.Any(c => c.StartsWith("AICreateNonATCAircraft(\"" + model + "\", \"SWR18\""))), string.Join("\n", SimConnect.StandIn.CallLog.Where(c => c.StartsWith("AICreate") || c.StartsWith("AIRemove"))));
+                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AIRemoveObject(" + oldId + ","));
+                }
+                finally { Disconnect(); }
+            }
+        }
     }
 }
