@@ -154,5 +154,36 @@ namespace BellaRia.Tests
                 App.Ui(() => ((RadioButton)Find("rbOpenSky")).Checked = true);
             }
         }
+
+        [Fact]
+        public void RemoveDefaultModelsCreatesOnlyAircraftWithAModelFromTheModelDatabase()
+        {
+            const string model = "Stand-in A320 Swiss";
+            App.Ui(() =>
+            {
+                if (!Definitions.Instance.aiDB.models.Any(m => m.modelName == model))
+                    Definitions.Instance.aiDB.models.Add(new AiModel("StandIn A320", model, "Swiss International Air Lines", "", "") { typeMappings = new System.Collections.Generic.List<string> { "A320" }, airlineMapping = "SWR" });
+            });
+            Choose("rbRealTraffic", "rbLiveLive");
+            App.Ui(() => ((CheckBox)Find("cbRemoveDefault")).Checked = true);
+            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            try
+            {
+                Assert.True(App.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic")));
+                using (StandInProcess.Start("realtraffic/feeder.py", 10747))
+                {
+                    // the feeder's A320 of SWR gets the model DB's model; its A321, B738 and A319 would get default models
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR22"), 30000), "grid: " + string.Join(",", GridNames()));
+                    Thread.Sleep(3000);
+                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(\"" + model + "\", \"SWR22\""));
+                    Assert.DoesNotContain(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreate") && (c.Contains("\"DLH5CX\"") || c.Contains("\"RYR2JK\"") || c.Contains("\"EZY22TB\"")));
+                }
+            }
+            finally
+            {
+                Disconnect();
+                App.Ui(() => { ((CheckBox)Find("cbRemoveDefault")).Checked = false; ((RadioButton)Find("rbOpenSky")).Checked = true; });
+            }
+        }
     }
 }
