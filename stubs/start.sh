@@ -34,6 +34,12 @@ set_address TimeUrl "http://127.0.0.1:$wport/"
 rfport="$(free_port)"
 python3 "$root/stubs/routefinder/routefinder.py" "$rfport" & pids+=($!)
 set_address RouteFinderUrl "http://127.0.0.1:$rfport/free/"
+# OpenSky (stubs/opensky): OpenSkyUrl
+osport="$(free_port)"
+python3 "$root/stubs/opensky/opensky.py" "$osport" & pids+=($!)
+set_address OpenSkyUrl "http://127.0.0.1:$osport/"
+# the RealTraffic feeder (stubs/realtraffic): connects to the program's port 10747, sends to 49003
+python3 "$root/stubs/realtraffic/feeder.py" 10747 49003 & pids+=($!)
 ( while kill -0 $$ 2>/dev/null; do sleep 2; done; kill "${pids[@]}" 2>/dev/null ) &
 
 cd "$out"
