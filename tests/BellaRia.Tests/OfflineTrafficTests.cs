@@ -37,17 +37,9 @@ namespace BellaRia.Tests
             return double.Parse(Regex.Match(call, field + @"=([-0-9.E]+)").Groups[1].Value, CultureInfo.InvariantCulture);
         }
 
-        static void Connect()
-        {
-            App.Ui(() => ((Button)Find("buttonConnect")).PerformClick());
-            Assert.True(App.WaitFor(() => Find("buttonDisconnect").Enabled));
-        }
+        static void Connect() { SceneryTests.Connect(); }
 
-        static void Disconnect()
-        {
-            App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
-            Assert.True(App.WaitFor(() => Find("buttonConnect").Enabled));
-        }
+        static void Disconnect() { SceneryTests.Disconnect(); }
 
         [Fact]
         public void StaticAircraftParkOnTheGateTeeOfTheirAirlineAndGoPast30Nm()

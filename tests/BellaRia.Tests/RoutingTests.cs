@@ -154,7 +154,7 @@ namespace BellaRia.Tests
             {
                 try
                 {
-                    SetService("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
+                    StandInProcess.SetAddress("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
                     Assert.True(App.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }));
                     var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight("RRTF1")));
                     // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
@@ -224,7 +224,7 @@ namespace BellaRia.Tests
             server.Start();
             try
             {
-                SetService("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
+                StandInProcess.SetAddress("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
                 var ac = new AiAircraft("RPRS1", "RPRS1", 0, "x", new GeoLocation(47.0, -21.45, 20000, 0, 0, 0, 300));
                 ac.fromICAO = "TWDP";
                 ac.toICAO = "TWAR";
@@ -276,13 +276,6 @@ namespace BellaRia.Tests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
-        }
-
-        static void SetService(string key, string url)
-        {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(typeof(MainDialog).Assembly.Location);
-            config.AppSettings.Settings[key].Value = url;
-            config.Save();
         }
     }
 }

@@ -57,13 +57,13 @@ namespace BellaRia.Tests
             }
         }
 
-        static void Connect()
+        internal static void Connect()
         {
             App.Ui(() => ((Button)Find("buttonConnect")).PerformClick());
             Assert.True(App.WaitFor(() => Find("buttonDisconnect").Enabled));
         }
 
-        static void Disconnect()
+        internal static void Disconnect()
         {
             App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
             Assert.True(App.WaitFor(() => Find("buttonConnect").Enabled));

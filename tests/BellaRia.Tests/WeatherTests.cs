@@ -43,10 +43,8 @@ namespace BellaRia.Tests
             File.WriteAllText(data, Stations);
             string metar = Start(data, null);
             string clock = Start(data, "2024-02-29T23:58:00Z");
-            var config = ConfigurationManager.OpenExeConfiguration(typeof(MainDialog).Assembly.Location);
-            config.AppSettings.Settings["MetarUrl"].Value = metar + "/adds/dataserver_current/";
-            config.AppSettings.Settings["TimeUrl"].Value = clock + "/";
-            config.Save();
+            StandInProcess.SetAddress("MetarUrl", metar + "/adds/dataserver_current/");
+            StandInProcess.SetAddress("TimeUrl", clock + "/");
         }
 
         string Start(string data, string clock)
