@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -57,9 +58,14 @@ namespace BellaRia.Tests
                 try
                 {
                     Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && GridNames().Contains("BAW713"), 30000), "grid: " + string.Join(",", GridNames()));
-                    // created where the source reports it (47.31,8.42 at 3200 m = 10499 ft, plus the QNH correction)
+                    // created where the source reports it: on its 45 degree track from 47.31,8.42 (the stand-in
+                    // moves it from its start on), at 3200 m = 10499 ft plus the QNH correction
                     string create = SimConnect.StandIn.CallLog.First(c => c.Contains("\"SWR18\""));
-                    Assert.True(Regex.IsMatch(create, "AICreateNonATCAircraft\\(\"[^\"]+\", \"SWR18\", \\{Latitude=47\\.31\\d* Longitude=8\\.42\\d* Altitude=105\\d\\d "), create);
+                    var at = Regex.Match(create, "AICreateNonATCAircraft\\(\"[^\"]+\", \"SWR18\", \\{Latitude=([0-9.]+) Longitude=([0-9.]+) Altitude=105\\d\\d ");
+                    Assert.True(at.Success, create);
+                    var start = new GeoLocation(47.31, 8.42);
+                    var created = new GeoLocation(double.Parse(at.Groups[1].Value, CultureInfo.InvariantCulture), double.Parse(at.Groups[2].Value, CultureInfo.InvariantCulture));
+                    Assert.True(GeoCalc.distanceFeet(start, created) < 0.05 * Definitions.NmInFeet || Math.Abs(GeoCalc.degreeBearing(start, created) - 45) < 1, create);
                     // on the ground below the AGL limit: not created
                     Assert.DoesNotContain("SWR4TK", GridNames());
                     // moved along its track (45 degrees) as the source moves it

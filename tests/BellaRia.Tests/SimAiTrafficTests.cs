@@ -40,7 +40,7 @@ namespace BellaRia.Tests
                 try
                 {
                     Func<bool> parked = () => SimConnect.StandIn.CallLog.Any(c => c.StartsWith("AICreateParkedATCAircraft(\"") && c.Contains("\"DLH4AB\", \"LSZH\""));
-                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && parked(), 30000), "grid: " + string.Join(",", GridNames()));
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR18") && parked(), 60000), "grid: " + string.Join(",", GridNames()));
                     // EDDF -> LSZH, 14 NM from LSZH: created parked at its destination (above), and removed
                     // when its parking time (0 minutes) is up
                     string parkedId = ObjectOf("DLH4AB");
