@@ -17,6 +17,9 @@ export BELLARIA_SIM_AIRPORTS="${BELLARIA_SIM_AIRPORTS:-$(python3 -c 'import json
 export BELLARIA_SIM_AIRCRAFT_FILE="${BELLARIA_SIM_AIRCRAFT_FILE:-$root/stubs/sim/SimObjects/Airplanes/StandIn User/aircraft.cfg}"
 cameras="${XDG_CONFIG_HOME:-$HOME/.config}/Microsoft/FSX/cameras.cfg"
 if [ ! -e "$cameras" ]; then mkdir -p "$(dirname "$cameras")"; cp "$root/stubs/sim/cameras.cfg" "$cameras"; fi
+# the simulator stand-in's call log (what the simulator received), started empty beside BellaRia.exe
+export BELLARIA_SIM_LOG="${BELLARIA_SIM_LOG:-$out/simconnect.log}"
+: > "$BELLARIA_SIM_LOG"
 # the desktop opener that Process.Start hands web addresses and files to: a stand-in that records them
 export PATH="$root/stubs/opener:$PATH"
 

@@ -548,6 +548,7 @@ namespace BellaRia
                 else if (profile.Datasource == DATASOURCE.REALTRAFFIC)
                 {
                     _signal.Set();
+                    _closeWaitDlg = false; // a fetch of the last connection must not close this wait window
                     onlineClientThread = new Thread(ThreadProcRealTraffic);
                     onlineClientThread.Start();
                     ShowWaitWindow();

@@ -25,6 +25,8 @@
 //   BELLARIA_SIM_FRAME_MS       interval of VISUAL_FRAME data in milliseconds. Default 100 (10 per second).
 //   BELLARIA_SIM_POST           "invoke": under Mono post through Control.BeginInvoke instead of Mono's
 //                               internal XplatUI.PostMessage (see MakePoster). Unset: XplatUI.PostMessage.
+//   BELLARIA_SIM_LOG            a file to which each call log entry (see CallLog) is also appended, one a line,
+//                               as it is logged. Unset: the call log stays in memory only.
 //
 // Test hooks (SimConnect.StandIn): Current (the open instance), CallLog / ClearCallLog (every library call
 // with its arguments), RaiseSystemEvent(name, data), SetUserPosition(...), AddAirport(...).
@@ -34,8 +36,11 @@
 // * Aircraft made by AICreateNonATCAircraft / AICreateSimulatedObject start at their INITPOSITION
 //   (heading, pitch, bank in degrees; Airspeed gives "AIRSPEED INDICATED" and "GROUND VELOCITY").
 //   AICreateParkedATCAircraft: at the airport's position if told (BELLARIA_SIM_AIRPORTS / AddAirport),
-//   else at the user's latitude/longitude/heading; on the ground. AICreateEnrouteATCAircraft: at the first
-//   <WorldPosition> of the flight plan file (path or path + ".pln"), "AI TRAFFIC FROMAIRPORT" /
+//   else at the user's latitude/longitude/heading; on the ground. AICreateEnrouteATCAircraft: at the flight plan
+//   position along the <WorldPosition>s of the plan file (path or path + ".pln"; whole part the index of a
+//   waypoint, fraction the part of the leg to the next one), airborne at the plan's altitude there (its
+//   <CruisingAlt> where the waypoints give 0) heading along the leg; position 0 on the ground at the first
+//   waypoint. "AI TRAFFIC FROMAIRPORT" /
 //   "TOAIRPORT" from <DepartureID>/<DestinationID>; if the file cannot be read, like a parked aircraft.
 // * CATEGORY is "Airplane" for the user and for AICreate*Aircraft objects, "StaticObject" for
 //   AICreateSimulatedObject objects. By-type AIRCRAFT requests list the user and the AICreate*Aircraft ones.
@@ -500,17 +505,20 @@ namespace LockheedMartin.Prepar3D.SimConnect
                 SetText(o, "CATEGORY", "Airplane");
                 SetText(o, "ATC FLIGHT NUMBER", iFlightNumber.ToString(CultureInfo.InvariantCulture));
                 o.FlightPlan = szFlightPlanPath;
-                if (!ReadPlan(szFlightPlanPath, out double lat, out double lon, out double alt, out string from, out string to))
+                if (!ReadPlan(szFlightPlanPath, dFlightPlanPosition, out double lat, out double lon, out double alt, out double heading,
+                              out string from, out string to))
                 {
                     PlaceAtAirport(o, "");
                     return;
                 }
+                bool onGround = dFlightPlanPosition <= 0;
                 SetText(o, "AI TRAFFIC FROMAIRPORT", from);
                 SetText(o, "AI TRAFFIC TOAIRPORT", to);
                 SetNumber(o, "PLANE LATITUDE", lat, "degrees");
                 SetNumber(o, "PLANE LONGITUDE", lon, "degrees");
-                SetNumber(o, "PLANE ALTITUDE", alt != 0 ? alt : groundElevationFt, "feet");
-                SetNumber(o, "SIM ON GROUND", 1, null);
+                SetNumber(o, "PLANE ALTITUDE", alt != 0 || !onGround ? alt : groundElevationFt, "feet");
+                if (!onGround) SetNumber(o, "PLANE HEADING DEGREES TRUE", heading, "degrees");
+                SetNumber(o, "SIM ON GROUND", onGround ? 1 : 0, null);
             });
         }
 
@@ -606,6 +614,7 @@ namespace LockheedMartin.Prepar3D.SimConnect
             private static SimConnect current;
             private static readonly List<string> callLog = new List<string>();
             private const int CallLogLimit = 20000;
+            private static readonly string callLogFile = Environment.GetEnvironmentVariable("BELLARIA_SIM_LOG");
             private static List<SIMCONNECT_DATA_FACILITY_AIRPORT> airports;   // told ones; null until first use
             private static double[] startPosition;                            // set by SetUserPosition before a connect
 
@@ -696,6 +705,15 @@ namespace LockheedMartin.Prepar3D.SimConnect
                 {
                     callLog.Add(entry);
                     if (callLog.Count > CallLogLimit) callLog.RemoveRange(0, callLog.Count - CallLogLimit);
+                    if (string.IsNullOrEmpty(callLogFile)) return;
+                    try
+                    {
+                        File.AppendAllText(callLogFile, entry + Environment.NewLine);
+                    }
+                    catch (Exception)
+                    {
+                        // an unwritable log file does not stop the simulator
+                    }
                 }
             }
 
@@ -955,33 +973,75 @@ namespace LockheedMartin.Prepar3D.SimConnect
             return null;
         }
 
-        /// <summary>Reads the first WorldPosition and the departure/destination ids of a flight plan file.</summary>
-        private static bool ReadPlan(string path, out double lat, out double lon, out double alt, out string from, out string to)
+        /// <summary>Reads where a flight plan file puts an aircraft at a plan position (whole part: the index of a
+        /// WorldPosition, 0 the first; fraction: how far along the leg to the next one, on the great circle),
+        /// the heading along that leg and the departure/destination ids. The altitude is the WorldPositions'
+        /// altitude there, or the plan's CruisingAlt where they give 0; at position 0 it is the first
+        /// WorldPosition's altitude.</summary>
+        private static bool ReadPlan(string path, double position, out double lat, out double lon, out double alt, out double heading,
+                                     out string from, out string to)
         {
-            lat = lon = alt = 0;
+            lat = lon = alt = heading = 0;
             from = to = "";
             try
             {
                 string file = PlanFile(path);
                 if (file == null) return false;
                 string text = File.ReadAllText(file);
-                Match m = Regex.Match(text, @"<WorldPosition>\s*([^<]*)</WorldPosition>", RegexOptions.IgnoreCase);
-                if (!m.Success) return false;
-                string[] parts = m.Groups[1].Value.Split(',');
-                if (parts.Length < 2) return false;
-                lat = ParseAngle(parts[0]);
-                lon = ParseAngle(parts[1]);
-                if (parts.Length > 2) double.TryParse(parts[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out alt);
+                var points = new List<double[]>();
+                foreach (Match m in Regex.Matches(text, @"<WorldPosition>\s*([^<]*)</WorldPosition>", RegexOptions.IgnoreCase))
+                {
+                    string[] parts = m.Groups[1].Value.Split(',');
+                    if (parts.Length < 2) continue;
+                    double a = 0;
+                    if (parts.Length > 2) double.TryParse(parts[2].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out a);
+                    points.Add(new[] { ParseAngle(parts[0]), ParseAngle(parts[1]), a });
+                }
+                if (points.Count == 0) return false;
+                int index = (int)Math.Min(Math.Floor(Math.Max(0, position)), points.Count - 1);
+                double fraction = index < points.Count - 1 ? Math.Max(0, position) - index : 0;
+                double[] p = points[index], next = points[Math.Min(index + 1, points.Count - 1)];
+                double[] at = Intermediate(p, next, fraction);
+                lat = at[0];
+                lon = at[1];
+                alt = p[2] + (next[2] - p[2]) * fraction;
+                if (alt == 0 && position > 0)
+                {
+                    Match c = Regex.Match(text, @"<CruisingAlt>\s*([^<]*?)\s*</CruisingAlt>", RegexOptions.IgnoreCase);
+                    if (c.Success) double.TryParse(c.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alt);
+                }
+                heading = index < points.Count - 1 ? InitialBearing(at, next) : InitialBearing(points[Math.Max(0, index - 1)], p);
                 Match d = Regex.Match(text, @"<DepartureID>\s*([^<]*?)\s*</DepartureID>", RegexOptions.IgnoreCase);
-                Match a = Regex.Match(text, @"<DestinationID>\s*([^<]*?)\s*</DestinationID>", RegexOptions.IgnoreCase);
+                Match r = Regex.Match(text, @"<DestinationID>\s*([^<]*?)\s*</DestinationID>", RegexOptions.IgnoreCase);
                 if (d.Success) from = d.Groups[1].Value;
-                if (a.Success) to = a.Groups[1].Value;
+                if (r.Success) to = r.Groups[1].Value;
                 return true;
             }
             catch (Exception)
             {
                 return false;
             }
+        }
+
+        /// <summary>The point a fraction of the way from a to b on the great circle ({lat, lon} in degrees).</summary>
+        private static double[] Intermediate(double[] a, double[] b, double fraction)
+        {
+            double delta = DistanceMeters(a[0], a[1], b[0], b[1]) / 6371000.0;
+            if (fraction <= 0 || delta < 1e-12) return a;
+            double p1 = a[0] * Math.PI / 180, l1 = a[1] * Math.PI / 180, p2 = b[0] * Math.PI / 180, l2 = b[1] * Math.PI / 180;
+            double wa = Math.Sin((1 - fraction) * delta) / Math.Sin(delta), wb = Math.Sin(fraction * delta) / Math.Sin(delta);
+            double x = wa * Math.Cos(p1) * Math.Cos(l1) + wb * Math.Cos(p2) * Math.Cos(l2);
+            double y = wa * Math.Cos(p1) * Math.Sin(l1) + wb * Math.Cos(p2) * Math.Sin(l2);
+            double z = wa * Math.Sin(p1) + wb * Math.Sin(p2);
+            return new[] { Math.Atan2(z, Math.Sqrt(x * x + y * y)) * 180 / Math.PI, Math.Atan2(y, x) * 180 / Math.PI };
+        }
+
+        /// <summary>The true course in degrees (0..360) from a to b at a ({lat, lon} in degrees).</summary>
+        private static double InitialBearing(double[] a, double[] b)
+        {
+            double p1 = a[0] * Math.PI / 180, p2 = b[0] * Math.PI / 180, dl = (b[1] - a[1]) * Math.PI / 180;
+            double course = Math.Atan2(Math.Sin(dl) * Math.Cos(p2), Math.Cos(p1) * Math.Sin(p2) - Math.Sin(p1) * Math.Cos(p2) * Math.Cos(dl));
+            return (course * 180 / Math.PI + 360) % 360;
         }
 
         /// <summary>"N47° 27' 53.00\"" (hemisphere letter, degrees, minutes, seconds) to signed degrees.</summary>

@@ -92,7 +92,19 @@ namespace BellaRia.Tests
                     Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000), "grid: " + string.Join(",", GridNames()));
                     // level at 9000 ft: the feeder's altitude, which the client lowers and the intake raises by the same QNH correction
                     Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"SWR22\", {") && c.Contains(" Altitude=9000 "));
+                    // Disconnect right after a fetch has told the wait window to close
+                    Assert.True(App.WaitFor(() =>
+                    {
+                        if (!App.Form._closeWaitDlg) return false;
+                        ((Button)Find("buttonDisconnect")).PerformClick();
+                        return true;
+                    }));
                 }
+                // the next connection waits for a feeder of its own
+                App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+                Assert.True(App.WaitFor(waiting));
+                System.Threading.Thread.Sleep(3000);
+                Assert.True(App.Ui(waiting));
             }
             finally { Disconnect(); }
         }

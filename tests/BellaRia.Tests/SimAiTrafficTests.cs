@@ -61,6 +61,62 @@ namespace BellaRia.Tests
         }
 
         [Fact]
+        public void RealTrafficFlightsBecomeSimulatorAiWhereTheFeedHasThem()
+        {
+            AddAirports();
+            // FRA -> ZRH, 30 NM north of the user at FL200: an enroute flight, its plan position on
+            // the leg through the reported position
+            string file = Path.Combine(Path.GetTempPath(), "bellaria-i11-feed.csv");
+            File.WriteAllText(file, "4B1A01,47.9600,8.5500,20000,0,180,300,SWR301,A320,HBJLB,FRA,ZRH\n");
+            Choose("rbRealTraffic", "rbSimAi");
+            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            try
+            {
+                Assert.True(App.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic")));
+                using (StandInProcess.Start("realtraffic/feeder.py", 10747, "10747", "49003", "\"" + file + "\""))
+                {
+                    Assert.True(App.WaitFor(() => GridNames().Contains("SWR301"), 30000), "grid: " + string.Join(",", GridNames()));
+                    Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateEnrouteATCAircraft(") && c.Contains("\"SWR301\""));
+                    var row = App.Ui(() => ((DataGridView)Find("dataGridView1")).Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[1].Value == "SWR301"));
+                    Assert.StartsWith("Frankfurt", row.Cells[4].Value.ToString());
+                    Assert.StartsWith("Zurich", row.Cells[5].Value.ToString());
+                    var at = App.Ui(() => App.Form.aiHandler.liveAI.First(a => a.callsign == "SWR301").currentLoc);
+                    Assert.InRange(GeoCalc.distanceFeet(at, new GeoLocation(47.96, 8.55)) / Definitions.NmInFeet, 0, 3);
+                }
+            }
+            finally { Disconnect(); App.Ui(() => ((RadioButton)Find("rbOpenSky")).Checked = true); }
+        }
+
+        [Fact]
+        public void LiveModeClosesTheRouteFinderAlthoughTheWaitWindowOpensAtOnce()
+        {
+            var routing = App.Ui(() => Definitions.Instance.RouteType);
+            Func<bool> waiting = () => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
+            Func<bool> finder = () => Application.OpenForms.OfType<BellaRia.OnlineClient.RouteFinderSC>().Any();
+            App.Ui(() => Definitions.Instance.RouteType = ROUTING_TYPE.COMPLEX);
+            Choose("rbRealTraffic", "rbSimAi");
+            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            try
+            {
+                Assert.True(App.WaitFor(waiting));
+                using (StandInProcess.Start("realtraffic/feeder.py", 10747))
+                {
+                    Assert.True(App.WaitFor(() => finder() && !waiting(), 30000));
+                    // connected, Live traffic disconnects, waits and connects again: the finder is told
+                    // to stop, and the wait window, modal, opens right after
+                    App.Form.BeginInvoke((Action)(() => ((RadioButton)Find("rbLiveLive")).Checked = true));
+                    Assert.True(App.WaitFor(() => Definitions.Instance.mode == OPERATION_MODE.LIVE && Find("buttonDisconnect").Enabled && !waiting(), 30000));
+                    Assert.True(App.WaitFor(() => !finder(), 5000), "the route finder is still open");
+                }
+            }
+            finally
+            {
+                Disconnect();
+                App.Ui(() => { Definitions.Instance.RouteType = routing; ((RadioButton)Find("rbOpenSky")).Checked = true; });
+            }
+        }
+
+        [Fact]
         public void WithoutFillInOnlyFlightsBetweenKnownAirportsAreCreated()
         {
             AddAirports();

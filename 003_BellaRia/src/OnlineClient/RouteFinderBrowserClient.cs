@@ -47,6 +47,8 @@ namespace BellaRia.OnlineClient
             if (this._StopMe)
             {
                 this.Close();
+                // Mono ignores Close while a modal window of any thread is open: the next tick tries again
+                if (!this.IsDisposed) refreshTimer.Start();
             }
             else
             {
