@@ -31,6 +31,17 @@ namespace BellaRia.Tests
             Assert.True(App.WaitFor(() => Find("buttonDisconnect").Enabled));
         }
 
+        /// <summary>Clicks Connect without waiting for the handler, which shows the modal RealTraffic wait window.</summary>
+        internal static void BeginConnect()
+        {
+            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+        }
+
+        internal static bool Waiting()
+        {
+            return Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
+        }
+
         internal static void Disconnect()
         {
             App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
@@ -80,15 +91,13 @@ namespace BellaRia.Tests
         public void RealTrafficFeederTrafficIsCreatedAfterTheWaitWindow()
         {
             Choose("rbRealTraffic", "rbLiveLive");
-            // the wait window is modal: click without waiting for the handler
-            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
-            Func<bool> waiting = () => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
+            BeginConnect();
             try
             {
-                Assert.True(App.WaitFor(waiting));
+                Assert.True(App.WaitFor(Waiting));
                 using (StandInProcess.Start("realtraffic/feeder.py", 10747))
                 {
-                    Assert.True(App.WaitFor(() => !waiting()));
+                    Assert.True(App.WaitFor(() => !Waiting()));
                     Assert.True(App.WaitFor(() => GridNames().Contains("SWR22") && GridNames().Contains("RYR2JK"), 30000), "grid: " + string.Join(",", GridNames()));
                     // level at 9000 ft: the feeder's altitude, which the client lowers and the intake raises by the same QNH correction
                     Assert.Contains(SimConnect.StandIn.CallLog, c => c.StartsWith("AICreateNonATCAircraft(") && c.Contains("\"SWR22\", {") && c.Contains(" Altitude=9000 "));
@@ -101,10 +110,10 @@ namespace BellaRia.Tests
                     }));
                 }
                 // the next connection waits for a feeder of its own
-                App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
-                Assert.True(App.WaitFor(waiting));
+                BeginConnect();
+                Assert.True(App.WaitFor(Waiting));
                 System.Threading.Thread.Sleep(3000);
-                Assert.True(App.Ui(waiting));
+                Assert.True(App.Ui<bool>(Waiting));
             }
             finally { Disconnect(); }
         }

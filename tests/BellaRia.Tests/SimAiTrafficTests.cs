@@ -69,10 +69,10 @@ namespace BellaRia.Tests
             string file = Path.Combine(Path.GetTempPath(), "bellaria-i11-feed.csv");
             File.WriteAllText(file, "4B1A01,47.9600,8.5500,20000,0,180,300,SWR301,A320,HBJLB,FRA,ZRH\n");
             Choose("rbRealTraffic", "rbSimAi");
-            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            BeginConnect();
             try
             {
-                Assert.True(App.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic")));
+                Assert.True(App.WaitFor(Waiting));
                 using (StandInProcess.Start("realtraffic/feeder.py", 10747, "10747", "49003", "\"" + file + "\""))
                 {
                     Assert.True(App.WaitFor(() => GridNames().Contains("SWR301"), 30000), "grid: " + string.Join(",", GridNames()));
@@ -91,21 +91,20 @@ namespace BellaRia.Tests
         public void LiveModeClosesTheRouteFinderAlthoughTheWaitWindowOpensAtOnce()
         {
             var routing = App.Ui(() => Definitions.Instance.RouteType);
-            Func<bool> waiting = () => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
             Func<bool> finder = () => Application.OpenForms.OfType<BellaRia.OnlineClient.RouteFinderSC>().Any();
             App.Ui(() => Definitions.Instance.RouteType = ROUTING_TYPE.COMPLEX);
             Choose("rbRealTraffic", "rbSimAi");
-            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            BeginConnect();
             try
             {
-                Assert.True(App.WaitFor(waiting));
+                Assert.True(App.WaitFor(Waiting));
                 using (StandInProcess.Start("realtraffic/feeder.py", 10747))
                 {
-                    Assert.True(App.WaitFor(() => finder() && !waiting(), 30000));
+                    Assert.True(App.WaitFor(() => finder() && !Waiting(), 30000));
                     // connected, Live traffic disconnects, waits and connects again: the finder is told
                     // to stop, and the wait window, modal, opens right after
                     App.Form.BeginInvoke((Action)(() => ((RadioButton)Find("rbLiveLive")).Checked = true));
-                    Assert.True(App.WaitFor(() => Definitions.Instance.mode == OPERATION_MODE.LIVE && Find("buttonDisconnect").Enabled && !waiting(), 30000));
+                    Assert.True(App.WaitFor(() => Definitions.Instance.mode == OPERATION_MODE.LIVE && Find("buttonDisconnect").Enabled && !Waiting(), 30000));
                     Assert.True(App.WaitFor(() => !finder(), 5000), "the route finder is still open");
                 }
             }

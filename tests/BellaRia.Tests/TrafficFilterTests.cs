@@ -166,10 +166,10 @@ namespace BellaRia.Tests
             });
             Choose("rbRealTraffic", "rbLiveLive");
             App.Ui(() => ((CheckBox)Find("cbRemoveDefault")).Checked = true);
-            App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
+            BeginConnect();
             try
             {
-                Assert.True(App.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic")));
+                Assert.True(App.WaitFor(Waiting));
                 using (StandInProcess.Start("realtraffic/feeder.py", 10747))
                 {
                     // the feeder's A320 of SWR gets the model DB's model; its A321, B738 and A319 would get default models
