@@ -61,9 +61,11 @@ namespace BellaRia
             m_RefreshTimer = new Timer();
             // Polls every 200 ms. Each tick runs on the UI thread and makes a blocking
             // GetAircraftList call.
+            // It starts in Load: Mono hands a timer started before its thread has a message loop
+            // to the next thread that activates a window.
             m_RefreshTimer.Interval = 200;
             m_RefreshTimer.Tick += new EventHandler(M_RefreshTimer_Tick);
-            m_RefreshTimer.Start();
+            Load += (sender, e) => m_RefreshTimer.Start();
 
             FormClosing += OnlineClientSC_FormClosing;
             WindowState = FormWindowState.Minimized;

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using LockheedMartin.Prepar3D.SimConnect;
@@ -42,9 +43,16 @@ namespace BellaRia.Tests
             return Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
         }
 
+        /// <summary>
+        /// Closes a RealTraffic wait window (its X), clicks Disconnect and waits until the online
+        /// client's thread has ended, as it has before a user's next Connect.
+        /// </summary>
         internal static void Disconnect()
         {
+            var client = (System.Threading.Thread)typeof(MainDialog).GetField("onlineClientThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.Form);
+            App.Ui(() => { foreach (var w in Application.OpenForms.Cast<Form>().Where(f => f.Name == "WaitForRealTraffic").ToList()) w.Close(); });
             App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
+            Assert.True(client == null || client.Join(20000), "the online client did not end");
         }
 
         internal static string[] GridNames()

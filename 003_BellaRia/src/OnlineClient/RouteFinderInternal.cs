@@ -10,8 +10,9 @@ namespace BellaRia.OnlineClient
         private Definitions profile = Definitions.Instance;
 
         /// <summary>
-        /// Polls the shared request queue every 250 ms on the UI thread. The form only hosts this
-        /// timer, so it starts right away.
+        /// Polls the shared request queue every 250 ms on the finder's own thread. The form only
+        /// hosts this timer, which starts in Load: Mono hands a timer started before its thread
+        /// has a message loop to the next thread that activates a window.
         /// </summary>
         public RouteFinderInternal()
         {
@@ -20,7 +21,6 @@ namespace BellaRia.OnlineClient
             this.refreshTimer = new Timer();
             this.refreshTimer.Interval = 250;
             this.refreshTimer.Tick += this.RefreshTimer_Tick;
-            this.refreshTimer.Start();
         }
 
         /// <summary>
@@ -59,6 +59,7 @@ namespace BellaRia.OnlineClient
         private void RouteFinderBrowserClient_Load(object sender, EventArgs e)
         {
             this.WindowState = FormWindowState.Minimized;
+            this.refreshTimer.Start();
         }
 
 
