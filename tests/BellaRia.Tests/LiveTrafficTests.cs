@@ -38,9 +38,15 @@ namespace BellaRia.Tests
             App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
         }
 
+        /// <summary>The open RealTraffic wait windows, copied so that closing one does not disturb the list.</summary>
+        static Form[] WaitWindows()
+        {
+            return Application.OpenForms.Cast<Form>().Where(f => f.Name == "WaitForRealTraffic").ToArray();
+        }
+
         internal static bool Waiting()
         {
-            return Application.OpenForms.Cast<Form>().Any(f => f.Name == "WaitForRealTraffic");
+            return WaitWindows().Any();
         }
 
         /// <summary>
@@ -50,7 +56,7 @@ namespace BellaRia.Tests
         internal static void Disconnect()
         {
             var client = (System.Threading.Thread)typeof(MainDialog).GetField("onlineClientThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.Form);
-            App.Ui(() => { foreach (var w in Application.OpenForms.Cast<Form>().Where(f => f.Name == "WaitForRealTraffic").ToList()) w.Close(); });
+            App.Ui(() => { foreach (var w in WaitWindows()) w.Close(); });
             App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
             Assert.True(client == null || client.Join(20000), "the online client did not end");
         }
