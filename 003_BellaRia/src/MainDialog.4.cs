@@ -2329,7 +2329,7 @@ namespace BellaRia {
 												}
 											}
 										}
-										if (canSwitch)
+										if (canSwitch && dataGridView1.Rows.Count > 0)
 										{
 											// A random grid row is picked. Cell 0 holds the object
 											// ID. If that aircraft does not qualify, there is no
@@ -3040,10 +3040,12 @@ namespace BellaRia {
 								parkedAi.objectId = data.dwObjectID;
 								parkedAi.CreateTimestamp = DateTime.Now;
 								Map map = GetAirportMap(parkedAi.landOnIcao);
-								if (map != null)
+								// Helicopter, military and GA statics have no landOnIcao: they stay
+								// on the node chosen when they were created.
+								if (map != null || parkedAi.arrivalGate != null)
 								{
 									//find a free gate
-									Node closest = map.GetClosestGate(map.Location, userPosition, parkedData.wingSpan * Definitions.FeetInMeters, parkedAi.atcAirline, false, false, parkedAi.isCargoPlane);
+									Node closest = map == null ? parkedAi.arrivalGate : map.GetClosestGate(map.Location, userPosition, parkedData.wingSpan * Definitions.FeetInMeters, parkedAi.atcAirline, false, false, parkedAi.isCargoPlane);
 									if (closest != null)
 									{
 										parkedAi.arrivalGate = closest;

@@ -39,6 +39,17 @@ namespace BellaRia.Tests
                 Sim.Call("listboxContextMenu_Click", menu, new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().First(i => i.Text == item)))));
         }
 
+        /// <summary>Starts AutoSpotting from the aircraft's row: its dialog, closed as it opens.</summary>
+        static void StartAutoSpotting(AiAircraft ac)
+        {
+            RightClick(ac);
+            Click("Start AutoSpotting");
+            Form dialog = null;
+            Assert.True(App.WaitFor(() => (dialog = Application.OpenForms.OfType<AutoSpotSelection>().FirstOrDefault()) != null));
+            App.Ui(() => dialog.Close());
+            Assert.True(App.WaitFor(() => (bool)Sim.Get("autoSpottingOn")));
+        }
+
         [Fact]
         public void ViewAiAndAutoSpottingTurnTheCameraToTheAircraft()
         {
@@ -59,18 +70,34 @@ namespace BellaRia.Tests
 
             // Start AutoSpotting: its dialog, then the view goes to the aircraft and spotting runs
             SimConnect.StandIn.ClearCallLog();
-            RightClick(first);
-            Click("Start AutoSpotting");
-            Form dialog = null;
-            Assert.True(App.WaitFor(() => (dialog = Application.OpenForms.OfType<AutoSpotSelection>().FirstOrDefault()) != null));
-            App.Ui(() => dialog.Close());
-            Assert.True(App.WaitFor(() => (bool)Sim.Get("autoSpottingOn")));
+            StartAutoSpotting(first);
             Assert.True(App.WaitFor(() => Sim.Calls("ChangeView").Length == 1));
             Assert.Equal(first.objectId, App.Ui(() => (uint)Sim.Get("lastSelectedId")));
             Assert.Contains("Stop AutoSpotting", RightClick(first));
             Click("Stop AutoSpotting");
             Assert.True(App.WaitFor(() => !(bool)Sim.Get("autoSpottingOn")));
             Sim.Disconnect();
+        }
+
+        [Fact]
+        public void AutoSpottingWithAnEmptyListLetsTrafficComeAfterAReconnect()
+        {
+            Sim.Connect();
+            var ac = Sim.LiveAircraft("4b1851", "SWR51A", 0.2);
+            StartAutoSpotting(ac);
+            try
+            {
+                // AutoSpotting stays on through Disconnect; its switch time is over while the list is empty
+                Sim.Disconnect();
+                App.Ui(() => Sim.Set("lastAiSwitch", DateTime.MinValue));
+                Sim.Connect();
+                Sim.LiveAircraft("4b1852", "SWR51B", -0.2);
+            }
+            finally
+            {
+                App.Ui(() => Sim.Set("autoSpottingOn", false));
+                Sim.Disconnect();
+            }
         }
 
         [Fact]

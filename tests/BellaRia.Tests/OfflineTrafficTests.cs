@@ -42,7 +42,7 @@ namespace BellaRia.Tests
         static void Disconnect() { SceneryTests.Disconnect(); }
 
         [Fact]
-        public void StaticAircraftParkOnTheGateTeeOfTheirAirlineAndGoPast30Nm()
+        public void StaticAircraftParkOnTheGateTeeOfTheirAirlineOrStayOnTheirPadAndGoPast30Nm()
         {
             SceneryTests.Scan();
             decimal percentage = 0;
@@ -71,6 +71,12 @@ namespace BellaRia.Tests
                 var gates = App.Ui(() => Definitions.Instance.rwDB.GetGatesForAirport("LSZH"));
                 Assert.Contains(gates, g => g.airlineCodes.Contains("SWR")
                     && GeoCalc.distanceFeet(at, GeoCalc.FindPointAtDistanceFrom(new GeoLocation(g.latitude, g.longitude), g.heading, g.teeOffset_3 * Definitions.MetersInFeet / Definitions.NmInFeet)) < 2);
+                // a helicopter static made for the LSZH helipad stays there, and the pad records it
+                Node pad = null;
+                Assert.True(App.WaitFor(() => App.Ui(() => (pad = ((Map)Sim.Call("GetAirportMap", "LSZH")).Helipads.FirstOrDefault(n => n.OccupiedById != 0)) != null)), "no static on the LSZH pad");
+                Assert.True(pad.Static);
+                Assert.Contains(SimConnect.StandIn.CallLog, c => c.EndsWith("CREATE_STATIC_AIRCRAFT, \"-> object " + pad.OccupiedById + "\")"));
+                Assert.DoesNotContain(SimConnect.StandIn.CallLog, c => c.StartsWith("AIRemoveObject(" + pad.OccupiedById + ","));
 
                 // the user flies 40 NM away: the static aircraft is removed
                 SimConnect.StandIn.SetUserPosition(48.125, 8.5556, 5000, 0, false);
