@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using LockheedMartin.Prepar3D.SimConnect;
@@ -55,7 +54,7 @@ namespace BellaRia.Tests
         /// </summary>
         internal static void Disconnect()
         {
-            var client = (System.Threading.Thread)typeof(MainDialog).GetField("onlineClientThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.Form);
+            var client = (System.Threading.Thread)Sim.Get("onlineClientThread");
             App.Ui(() => { foreach (var w in WaitWindows()) w.Close(); });
             App.Ui(() => { if (Find("buttonDisconnect").Enabled) ((Button)Find("buttonDisconnect")).PerformClick(); });
             Assert.True(client == null || client.Join(20000), "the online client did not end");
