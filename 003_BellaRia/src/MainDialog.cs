@@ -550,7 +550,9 @@ namespace BellaRia
                     _signal.Set();
                     _closeWaitDlg = false; // a fetch of the last connection must not close this wait window
                     onlineClientThread = new Thread(ThreadProcRealTraffic);
-                    onlineClientThread.Start();
+                    // Started from the wait window's loop: Mono's ShowDialog reads the list of open
+                    // forms unlocked, and the client thread adds its form to that list.
+                    BeginInvoke((Action)onlineClientThread.Start);
                     ShowWaitWindow();
                 }
                 else if (profile.Datasource == DATASOURCE.FLIGHTAWARE)

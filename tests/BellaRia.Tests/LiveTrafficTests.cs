@@ -37,10 +37,11 @@ namespace BellaRia.Tests
             App.Form.BeginInvoke((Action)(() => ((Button)Find("buttonConnect")).PerformClick()));
         }
 
-        /// <summary>The open RealTraffic wait windows, copied so that closing one does not disturb the list.</summary>
+        /// <summary>The open RealTraffic wait windows, copied so that closing one does not disturb the list;
+        /// under the lock with which Mono's WinForms adds the online client's form from its own thread.</summary>
         static Form[] WaitWindows()
         {
-            return Application.OpenForms.Cast<Form>().Where(f => f.Name == "WaitForRealTraffic").ToArray();
+            lock (Application.OpenForms) return Application.OpenForms.Cast<Form>().Where(f => f.Name == "WaitForRealTraffic").ToArray();
         }
 
         internal static bool Waiting()
