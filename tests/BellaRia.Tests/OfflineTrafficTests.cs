@@ -73,7 +73,7 @@ namespace BellaRia.Tests
                     && GeoCalc.distanceFeet(at, GeoCalc.FindPointAtDistanceFrom(new GeoLocation(g.latitude, g.longitude), g.heading, g.teeOffset_3 * Definitions.MetersInFeet / Definitions.NmInFeet)) < 2);
                 // a helicopter static made for the LSZH helipad stays there, and the pad records it
                 Node pad = null;
-                Assert.True(App.WaitFor(() => App.Ui(() => (pad = ((Map)Sim.Call("GetAirportMap", "LSZH")).Helipads.FirstOrDefault(n => n.OccupiedById != 0)) != null)), "no static on the LSZH pad");
+                Assert.True(App.WaitFor(() => (pad = ((Map)Sim.Call("GetAirportMap", "LSZH")).Helipads.FirstOrDefault(n => n.OccupiedById != 0)) != null), "no static on the LSZH pad");
                 Assert.True(pad.Static);
                 Assert.Contains(SimConnect.StandIn.CallLog, c => c.EndsWith("CREATE_STATIC_AIRCRAFT, \"-> object " + pad.OccupiedById + "\")"));
                 Assert.DoesNotContain(SimConnect.StandIn.CallLog, c => c.StartsWith("AIRemoveObject(" + pad.OccupiedById + ","));
