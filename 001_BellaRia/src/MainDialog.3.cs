@@ -109,7 +109,7 @@ namespace BellaRia
             // The negated offset moves the point backward against the gate heading by the pushback
             // offset. This places the model's reference point so that its stop position sits on
             // the tee.
-            GeoLocation parkingPoint = GeoCalc.FindPointAtDistanceFrom(teeLoc, gateNode.Point.Heading, -pushbackOffsetZ * Definitions.FeetInMeters / Definitions.NmInFeet);
+            GeoLocation parkingPoint = GeoCalc.FindPointAtDistanceFrom(teeLoc, gateNode.Point.Heading, -pushbackOffsetZ / Definitions.NmInFeet);
 
             return parkingPoint;
         }
@@ -175,6 +175,8 @@ namespace BellaRia
             if (e == null || e.Result == null || e.Error != null)
             {
                 myBackWorkers.Remove((BackgroundWorker)sender);
+                lbnumbw.Text = "" + myBackWorkers.Count;
+                backgroundWorkerRunning = false;
                 return;
             }
             AiAircraft ac = e.Result as AiAircraft;
