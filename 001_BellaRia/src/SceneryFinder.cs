@@ -46,7 +46,7 @@ namespace BellaRia
         {
             get
             {
-                return mySim.SimDirectory;
+                return mySim == null ? null : mySim.SimDirectory;
             }
         }
 

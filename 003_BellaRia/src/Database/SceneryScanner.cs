@@ -108,6 +108,7 @@ namespace BellaRia.Database
                             }
                             else
                             {
+                                if (sceneryFinder.PathToSimulator == null) continue;
                                 path = System.IO.Path.Combine(sceneryFinder.PathToSimulator, path);
                             }
                         }
