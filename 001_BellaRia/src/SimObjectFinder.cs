@@ -218,7 +218,10 @@ namespace BellaRia
 
             // Folders come from the simulator's config files and add-on definitions, in the order
             // Simulator returns them.
-            mySim.GetSimObjectsPaths(localPaths);
+            if (mySim != null)
+            {
+                mySim.GetSimObjectsPaths(localPaths);
+            }
 
             liveryData = new List<Livery>();
             foreach (string path in localPaths)
