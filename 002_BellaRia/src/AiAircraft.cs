@@ -368,7 +368,7 @@ namespace BellaRia
                                 // select runway with closest orientation
                                 // this prevents, approaching cross-traffic runways to be chosen first
                                 double hed = GeoCalc.degreeBearing(LastWaypoint, pos);
-                                double hedDiff = GeoCalc.GetAngleBetween360(runwayPoint.heading, hed);
+                                double hedDiff = Math.Abs(GeoCalc.GetAngleBetween360(runway.heading, hed));
                                 // The runway end with the smaller heading difference is kept. On
                                 // an equal difference, the nearer one wins. minHedDiff starts at
                                 // 180 so any real difference can replace the first pick.
