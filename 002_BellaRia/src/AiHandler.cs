@@ -480,10 +480,11 @@ namespace BellaRia
                         aiac.aifp = new AiFlightPlan(depArpt.icao, depArpt.latitude, depArpt.longitude,
                             arpt.icao, arpt.latitude, arpt.longitude, cruiseAlt);
 
-                        // The first point is 50 ft ahead of the gate along its heading (50 / ft
-                        // per nm is in nm). It is a low hover point whose height and speed depend
-                        // on the flight model.
-                        GeoLocation lastPoint2 = GeoCalc.FindPointAtDistanceFrom(aiac.departureGate.Point, aiac.departureGate.Point.Heading, 50 / Definitions.NmInFeet);
+                        // The first point is 50 ft ahead of the gate (or the start location when
+                        // there is no gate) along its heading (50 / ft per nm is in nm). It is a
+                        // low hover point whose height and speed depend on the flight model.
+                        GeoLocation departPoint = aiac.departureGate != null ? aiac.departureGate.Point : aiac.startLoc;
+                        GeoLocation lastPoint2 = GeoCalc.FindPointAtDistanceFrom(departPoint, departPoint.Heading, 50 / Definitions.NmInFeet);
                         if (profile.UseSimHeliFlightModel)
                         {
                             lastPoint2.Altitude = 200;
@@ -798,6 +799,7 @@ namespace BellaRia
                         }
                         
                         aiac.fromICAO = profile.GetAirportForIcao(arrvArpt.icao);
+                        groundAlt = aiac.arrivalGate.isVirtualHelipad ? aiac.arrivalGate.Point.Altitude : 0;
                         aiac.helipadLoc = aiac.arrivalGate.Point.clone();
 
                         // OUTBOUND FLIGHT PLAN
@@ -953,9 +955,11 @@ namespace BellaRia
                         aiac.aifp.waypoints.Add(lastPoint);
 
                         string newFp = aiac.aifp.writePlanToFile();
+                        // A non-numeric flight number falls back to 1.
+                        int flightNumberInt;
+                        if (!int.TryParse(aiac.flightnumber, out flightNumberInt)) { flightNumberInt = 1; }
                         MainDialog.Instance.createAiFIFO.Enqueue(aiac);
-                        // The flight number must be numeric here; int.Parse throws otherwise.
-                        simconnect.AICreateEnrouteATCAircraft(aiac.title, aiac.callsign, int.Parse(aiac.flightnumber), newFp, 1, false, 
+                        simconnect.AICreateEnrouteATCAircraft(aiac.title, aiac.callsign, flightNumberInt, newFp, 1, false, 
                                     (Enum)MainDialog.DATA_REQUESTS.CREATE_OFFLINE_ENROUTE_AIRCRAFT);
                         return;
                     }
@@ -982,8 +986,10 @@ namespace BellaRia
                         aiac.aifp.waypoints.Add(lastPoint);
 
                         string newFp = aiac.aifp.writePlanToFile();
+                        int flightNumberInt;
+                        if (!int.TryParse(aiac.flightnumber, out flightNumberInt)) { flightNumberInt = 1; }
                         MainDialog.Instance.createAiFIFO.Enqueue(aiac);
-                        simconnect.AICreateEnrouteATCAircraft(aiac.title, aiac.callsign, int.Parse(aiac.flightnumber), newFp, 1, false,
+                        simconnect.AICreateEnrouteATCAircraft(aiac.title, aiac.callsign, flightNumberInt, newFp, 1, false,
                                     (Enum)MainDialog.DATA_REQUESTS.CREATE_OFFLINE_ENROUTE_AIRCRAFT);
                     }
                 }

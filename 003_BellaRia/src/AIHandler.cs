@@ -814,6 +814,7 @@ namespace BellaRia
                         }
                         aiac.fromICAO = profile.GetAirportForIcao(departureAirport.icao);
                         aiac.helipadLoc = aiac.arrivalGate.Point.clone();
+                        toFlatten = aiac.arrivalGate.isVirtualHelipad ? aiac.arrivalGate.Point.Altitude : 0;
                         double distance = GeoCalc.distanceFeet(arrivalAirport.MyLocation, departureAirport.MyLocation) / Definitions.NmInFeet;
                         double bearing = GeoCalc.degreeBearing(arrivalAirport.MyLocation, departureAirport.MyLocation);
                         // The start distance is capped at radar range and then cut to 25% to 99%
