@@ -1047,11 +1047,13 @@ namespace BellaRia
                     }
 
                     // delete comments
-                    foreach (string s in data)
+                    for (int k = 0; k < data.Count; k++)
                     {
+                        string s = data[k];
                         if (!s.Trim().StartsWith("\\") && s.Contains("//"))
                         {
                             string t = s.Substring(0, s.IndexOf("//"));
+                            data[k] = t;
                         }
                     }
 
@@ -1489,18 +1491,18 @@ namespace BellaRia
             Cursor.Current = Cursors.WaitCursor;
             foreach (DataGridViewRow row in dgvAirPlanes.Rows)
             {
-                // Only empty cells are filled, so hand-assigned codes survive. Every cell read
-                // here must be non-null, because ToString is called on it directly.
-                if(row.Cells[4].Value.ToString().Length == 0)
+                // Only empty cells are filled, so hand-assigned codes survive. Null cells are
+                // read as empty strings.
+                if(Convert.ToString(row.Cells[4].Value).Length == 0)
                 {
                     // The folder name and ui_variation drive the type guess. The title argument is
                     // passed but GetAcIcaoFromDatabase does not use it.
-                    row.Cells[4].Value = GetAcIcaoFromDatabase(row.Cells[0].Value.ToString(), row.Cells[2].Value.ToString(), row.Cells[3].Value.ToString());
+                    row.Cells[4].Value = GetAcIcaoFromDatabase(Convert.ToString(row.Cells[0].Value), Convert.ToString(row.Cells[2].Value), Convert.ToString(row.Cells[3].Value));
                 }
 
-                if (row.Cells[5].Value.ToString().Length == 0)
+                if (Convert.ToString(row.Cells[5].Value).Length == 0)
                 {
-                    row.Cells[5].Value = GetAirlineIcaoFromDatabase(row.Cells[0].Value.ToString(),row.Cells[1].Value.ToString(), row.Cells[2].Value.ToString(), row.Cells[3].Value.ToString());
+                    row.Cells[5].Value = GetAirlineIcaoFromDatabase(Convert.ToString(row.Cells[0].Value), Convert.ToString(row.Cells[1].Value), Convert.ToString(row.Cells[2].Value), Convert.ToString(row.Cells[3].Value));
                 }
             }
             changes = true;
@@ -1854,7 +1856,7 @@ namespace BellaRia
                 DataGridViewRow row = dgvAirPlanes.Rows[i];
                 for (int j = 0; j < dgvAirPlanes.RowCount; j++)
                 {
-                    if (!lastIndices.Contains(j))
+                    if (!lastIndices.Contains(j) && !duplicatesIndices.Contains(j))
                     {
                         if (dgvAirPlanes.Rows[j].Cells[3].Value.Equals(row.Cells[3].Value))
                         {
@@ -1958,6 +1960,7 @@ namespace BellaRia
         {
             // Reloading after clearing redraws every row without the broken colour.
             profile.aiDB.brokenModels.Clear();
+            dgvAirPlanes.Rows.Clear();
             radioButton_CheckedChanged(null, null);
             changes = true;
             buttonSubmit.Enabled = true;

@@ -320,14 +320,14 @@ namespace BellaRia
                     }
 
                     Livery l;
-                    foreach (string str2 in list)
+                    for (int k = 0; k < list.Count; k++)
                     {
+                        string str2 = list[k];
                         if (!str2.Trim().StartsWith("\\"))
                         {
-                            string com = str2 ?? "";
                             if (str2.Contains("//"))
                             {
-                                com = str2.Substring(0, str2.IndexOf("//"));
+                                list[k] = str2.Substring(0, str2.IndexOf("//"));
                             }
                         }
                     }
@@ -709,20 +709,20 @@ namespace BellaRia
 
         /// <summary>
         /// Fills only empty ICAO Type and ICAO Airline cells, so mappings already set by hand are
-        /// kept. Every row's columns 0 to 3 must be non-null.
+        /// kept. Empty cells are read as empty strings.
         /// </summary>
         private void buttonMapClick(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
             foreach (DataGridViewRow row in dgvAirPlanes.Rows)
             {
-                if (row.Cells[4].Value.ToString().Length == 0)
+                if (Convert.ToString(row.Cells[4].Value).Length == 0)
                 {
-                    row.Cells[4].Value = GetAcIcaoFromDatabase(row.Cells[0].Value.ToString(), row.Cells[2].Value.ToString(), row.Cells[3].Value.ToString());
+                    row.Cells[4].Value = GetAcIcaoFromDatabase(Convert.ToString(row.Cells[0].Value), Convert.ToString(row.Cells[2].Value), Convert.ToString(row.Cells[3].Value));
                 }
-                if (row.Cells[5].Value.ToString().Length == 0)
+                if (Convert.ToString(row.Cells[5].Value).Length == 0)
                 {
-                    row.Cells[5].Value = GetAirlineIcaoFromDatabase(row.Cells[0].Value.ToString(), row.Cells[1].Value.ToString(), row.Cells[2].Value.ToString(), row.Cells[3].Value.ToString());
+                    row.Cells[5].Value = GetAirlineIcaoFromDatabase(Convert.ToString(row.Cells[0].Value), Convert.ToString(row.Cells[1].Value), Convert.ToString(row.Cells[2].Value), Convert.ToString(row.Cells[3].Value));
                 }
             }
             changes = true;

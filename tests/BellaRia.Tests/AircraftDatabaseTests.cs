@@ -292,7 +292,7 @@ namespace BellaRia.Tests
             Directory.CreateDirectory(Path.Combine(root, "Airplanes", "SimOnly"));
             File.WriteAllText(Path.Combine(root, "Airplanes", "Both", "aircraft.cfg"),
                 "[fltsim.0]\r\ntitle=\"Quoted Title\"\r\ntexture=A\r\n//title=Commented Out\r\natc_airline=\"SWISS\"\r\nui_variation=Swiss\r\nui_type=A320\r\natc_parking_types=GATE\r\n\r\n" +
-                "[fltsim.1]\r\ntitle=Last Section\r\nui_variation=Last\r\n");
+                "[fltsim.1]\r\ntitle=Last Section // a trailing comment\r\nui_variation=Last\r\n");
             File.WriteAllText(Path.Combine(root, "Airplanes", "Both", "sim.cfg"), "[fltsim.0]\r\ntitle=From Sim Cfg\r\n");
             File.WriteAllText(Path.Combine(root, "Airplanes", "SimOnly", "sim.cfg"), "[fltsim.0]\r\ntitle=Only Sim Cfg\r\natc_parking_types=RAMP\r\n[General]\r\ncategory=airplane\r\n");
             StartFromDefaultCustomSet();
