@@ -59,7 +59,7 @@ namespace BellaRia.Bgl
             altitude = 0;
             // The stored value is millimetres; dividing by 1000 gives metres, then the
             // FeetInMeters division is applied.
-            altitude += BitConverter.ToUInt32(data, 20) / 1000.0 / Definitions.FeetInMeters;
+            altitude += BitConverter.ToInt32(data, 20) / 1000.0 / Definitions.FeetInMeters;
             towerLongitude = BglCalc.LongitudeFromDword(BitConverter.ToInt32(data, 24));
             towerLatitude = BglCalc.LatitudeFromDword(BitConverter.ToInt32(data, 28));
             towerAltitude = BitConverter.ToInt32(data, 32) / 1000.0 / Definitions.FeetInMeters;
