@@ -348,13 +348,13 @@ namespace BellaRia.ConfigFiles {
             try {
                 string[] split = lastr .Split(' ');
                 double val = ParseNumerics(split[0]);
-                if (split[0].StartsWith("S") || split[0].StartsWith("W")) {
-                    val *= -1;
-                }
                 // Drops the last character, the unit mark, from the minutes part.
                 val += Convert.ToDouble(decimal.Parse(split[1].Substring(0, split[1].Length - 1), culture)) / 60;
                 if (split.Length == 3) {
                     val += Convert.ToDouble(decimal.Parse(split[2].Substring(0, split[2].Length - 1), culture)) / 3600;
+                }
+                if (split[0].StartsWith("S") || split[0].StartsWith("W")) {
+                    val *= -1;
                 }
                 return val;
 
@@ -538,7 +538,7 @@ namespace BellaRia.ConfigFiles {
             }
 
             // Fixed latitude, longitude and altitude are written only for a fixed origin.
-            if (origin.Equals("Fixed")) {
+            if ("Fixed".Equals(origin)) {
                 res.Add("FixedLatitude = " + fixedLatitude.ToString("F6", numberFormat));
                 res.Add("FixedLongitude = " + fixedLongitude.ToString("F6", numberFormat));
                 res.Add("FixedAltitude = " + fixedAltitude.ToString("F2", numberFormat));
