@@ -134,11 +134,12 @@ namespace BellaRia.Database
                 {
                     profile.logIt("Import failed: " + ex.Message);
                     profile.logIt("Import failed: " + ex.StackTrace);
+                    MessageBox.Show(this, "Import failed: " + ex.Message + "\nThe runway database may be incomplete.", "Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 finally
                 {
                     // Runs even after an exception, so everything read before the failing line is
-                    // kept. Failures are only logged.
+                    // kept. Failures are logged and shown to the user.
                     profile.rwDB.CommitTransaction();
                 }
                 Cursor = System.Windows.Forms.Cursors.Default;

@@ -137,10 +137,11 @@ namespace BellaRia.Database
                 {
                     profile.logIt("Import failed: " + ex.Message);
                     profile.logIt("Import failed: " + ex.StackTrace);
+                    MessageBox.Show(this, "Import failed: " + ex.Message + "\nThe runway database may be incomplete.", "Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 finally
                 {
-                    // Commits the last open batch, also after a failure, which is only logged.
+                    // Commits the last open batch, also after a failure, which is logged and shown.
                     profile.rwDB.CommitTransaction();
                 }
                 this.Cursor = Cursors.Default;
