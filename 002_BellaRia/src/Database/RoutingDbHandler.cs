@@ -98,7 +98,7 @@ namespace BellaRia.Database
         newEntry.latitude = getDoubleField(reader, "latitude");
         newEntry.longitude = getDoubleField(reader, "longitude");
         double dist = GeoCalc.distanceFeet(new GeoLocation(newEntry.latitude, newEntry.longitude), pos);
-        if (VeryBig == 0 || dist < VeryBig)
+        if (ret == null || dist < VeryBig)
         {
           VeryBig = dist;
           ret = newEntry;
@@ -138,7 +138,7 @@ namespace BellaRia.Database
         newEntry.latitude = getDoubleField(reader, "latitude");
         newEntry.longitude = getDoubleField(reader, "longitude");
         double dist = GeoCalc.distanceFeet(new GeoLocation(newEntry.latitude, newEntry.longitude), target);
-        if (VeryBig == 0 || dist < VeryBig)
+        if (ret == null || dist < VeryBig)
         {
           VeryBig = dist;
           ret = newEntry;
