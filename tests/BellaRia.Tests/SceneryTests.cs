@@ -126,6 +126,21 @@ namespace BellaRia.Tests
                 Assert.Null(Profile.rwDB.GetClosestRunwayEndpointDirectional(final16, 1));
                 Assert.InRange(GeoCalc.distanceFeet(end16.MyLocation, end34.MyLocation), 12100, 12180);
             });
+            // across north: an end of heading 355 is found from its final on a heading of 2
+            string file = Path.Combine(Path.GetTempPath(), "bellaria-north-" + Guid.NewGuid() + ".sqlite");
+            try
+            {
+                using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file + ";Version=3;"))
+                {
+                    c.Open();
+                    var db = new RunwayInformationDbHandler(c);
+                    db.AddRunway(new RunwayInformation { icao = "TNTH", latitude = 10, longitude = -40, heading = 355, length = 8000, width = 45, rwid = "36" });
+                    var final = GeoCalc.FindPointAtDistanceFrom(new GeoLocation(10, -40), 182, 0.5);
+                    final.Heading = 2;
+                    Assert.Equal("36", db.GetClosestRunwayEndpointDirectional(final, 1)?.rwid);
+                }
+            }
+            finally { File.Delete(file); }
         }
 
         [Fact]

@@ -149,21 +149,20 @@ namespace BellaRia.Database
       GeoLocation minLonLat = GeoCalc.FindPointAtDistanceFrom(pos, 270, distanceMiles);
       GeoLocation maxLonLat = GeoCalc.FindPointAtDistanceFrom(pos, 90, distanceMiles);
 
-      // The window is pos.Heading plus or minus 5. The two wrap steps shift both ends together, so
-      // the width stays 10 degrees. Example: heading 2 gives -3 and 7; +360 makes them 357 and
-      // 367; -360 brings them back to -3 and 7.
+      // The window is pos.Heading plus or minus 5. A bound that falls outside 0 to 360 is moved by
+      // 360, and the two bounds are then joined with or instead of and. Example: heading 2 gives
+      // 357 and 7, so stored headings from 352 up or from 7 down are accepted.
       double minHeading = pos.Heading - 5;
       double maxHeading = pos.Heading + 5;
-      if (minHeading < 0)
+      if (minHeading - 5 < 0)
       {
         minHeading += 360;
-        maxHeading += 360;
       }
       if (maxHeading > 360)
       {
         maxHeading -= 360;
-        minHeading -= 360;
       }
+      string headingJoin = (minHeading - 5 > maxHeading) ? " or " : " and ";
 
       RunwayInformation returnEntry = null;
 
@@ -172,8 +171,8 @@ namespace BellaRia.Database
       // Definitions.Instance.culture so the SQL decimal separator does not follow the machine
       // locale.
       SQLiteDataReader reader = (new SQLiteCommand("SELECT icao, latitude, longitude, heading, length, width, rwid " +
-         "FROM runway WHERE heading >= " + Math.Round(minHeading - 5, 0).ToString("F0", Definitions.Instance.culture) +
-         " and heading <= " + Math.Round(maxHeading, 0).ToString("F0", Definitions.Instance.culture) +
+         "FROM runway WHERE (heading >= " + Math.Round(minHeading - 5, 0).ToString("F0", Definitions.Instance.culture) +
+         headingJoin + "heading <= " + Math.Round(maxHeading, 0).ToString("F0", Definitions.Instance.culture) + ")" +
          " and latitude >= " + Math.Round(maxLatLon.Latitude, 10).ToString("F10", Definitions.Instance.culture) +
          " and latitude <= " + Math.Round(minLatLon.Latitude, 10).ToString("F10", Definitions.Instance.culture) +
          " and longitude >= " + Math.Round(minLonLat.Longitude, 10).ToString("F10", Definitions.Instance.culture) +
