@@ -70,7 +70,7 @@ namespace BellaRia.Database
         protected int getIntField(SQLiteDataReader reader, string fieldName) {
             int value = 0;
             object field = reader[fieldName];
-            if (field != null) {
+            if (field != null && field != DBNull.Value) {
                 value = int.Parse(field.ToString());
             }
             return value;
@@ -83,7 +83,7 @@ namespace BellaRia.Database
         protected double getDoubleField(SQLiteDataReader reader, string fieldName) {
             double value = 0;
             object field = reader[fieldName];
-            if (field != null) {
+            if (field != null && field != DBNull.Value) {
                 value = double.Parse(field.ToString());
             }
             return value;
@@ -95,7 +95,7 @@ namespace BellaRia.Database
         protected DateTime getDateTimeField(SQLiteDataReader reader, string fieldName) {
             DateTime value = DateTime.MinValue;
             object field = reader[fieldName];
-            if (field != null) {
+            if (field != null && field != DBNull.Value) {
                 value = DateTime.Parse(field.ToString());
             }
             return value;
