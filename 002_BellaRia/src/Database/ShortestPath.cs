@@ -237,7 +237,7 @@ namespace BellaRia.Database
           if (gateType != null)
           {
             //fetch all type generic gates
-            if (!sNode.StrId.Contains(gateType))
+            if (sNode.StrId == null || !sNode.StrId.Contains(gateType))
               continue;
           }
           retval.Add(new SortedNode(sNode, GeoCalc.distanceFeet(loc, sNode.Point)));
