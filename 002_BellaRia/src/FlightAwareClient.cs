@@ -31,10 +31,10 @@ namespace BellaRia
                 SetResultSize();
             }
 
-            // Corners at bearings 225 and 45, each at full range, make a box around the range
+            // Corners at bearings 225 and 45, each at range times sqrt(2), make a box around the range
             // circle. The distance check below trims it back to a circle.
-            GeoLocation nw = GeoCalc.FindPointAtDistanceFrom(refPos, 225.0, rangeInMiles);
-            GeoLocation se = GeoCalc.FindPointAtDistanceFrom(refPos, 45.0, rangeInMiles);
+            GeoLocation nw = GeoCalc.FindPointAtDistanceFrom(refPos, 225.0, rangeInMiles * Math.Sqrt(2.0));
+            GeoLocation se = GeoCalc.FindPointAtDistanceFrom(refPos, 45.0, rangeInMiles * Math.Sqrt(2.0));
 
             //build endpoint
             string endPoint = "query=-latlong {"+Math.Round(nw.Latitude, 6) + " " + Math.Round(nw.Longitude, 6) + " " + Math.Round(se.Latitude, 6) + " " + Math.Round(se.Longitude, 6) + "} -inAir 1"+"&howMany=100&offset=0";

@@ -22,10 +22,10 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Builds a box from the points at rangeInMiles to the southwest (225 degrees) and
-        /// northeast (45 degrees) of refPos. The corners lie at that distance along the diagonals,
-        /// so the box reaches past the circle. Flights outside the circle are then dropped by
-        /// distance.
+        /// Builds a box from the points at rangeInMiles times sqrt(2) to the southwest (225 degrees)
+        /// and northeast (45 degrees) of refPos. The corners lie at that distance along the
+        /// diagonals, so the box holds the whole circle. Flights outside the circle are then
+        /// dropped by distance.
         /// </summary>
         public override List<OnlineAircraft> GetAircraftList(GeoLocation refPos, double rangeInMiles)
         {
@@ -38,8 +38,8 @@ namespace BellaRia
                 // the 100-result search below is allowed.
                 SetResultSize();
             }
-            GeoLocation sw = GeoCalc.FindPointAtDistanceFrom(refPos, 225, rangeInMiles);
-            GeoLocation ne = GeoCalc.FindPointAtDistanceFrom(refPos, 45, rangeInMiles);
+            GeoLocation sw = GeoCalc.FindPointAtDistanceFrom(refPos, 225, rangeInMiles * Math.Sqrt(2.0));
+            GeoLocation ne = GeoCalc.FindPointAtDistanceFrom(refPos, 45, rangeInMiles * Math.Sqrt(2.0));
             string queryArgs = "query=-latlong {" + Math.Round(sw.Latitude, 6) + " " + Math.Round(sw.Longitude, 6) + " "
                 + Math.Round(ne.Latitude, 6) + " " + Math.Round(ne.Longitude, 6) + "} -inAir 1"
                 + "&howMany=100&offset=0";
