@@ -84,8 +84,8 @@ namespace BellaRia
       HttpWebRequest request = (HttpWebRequest)WebRequest.Create(EndPoint);
       request.Method = Method.ToString();
 
-      string user = "sample_user";
-      string apiKey = "YOUR_FLIGHTAWARE_API_KEY";
+      string user = profile.FlightAwareUser;
+      string apiKey = profile.FlightAwareApiKey;
       string combined = System.Convert.ToBase64String(System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(user + ":" + apiKey));
       request.Headers.Add("Authorization", "Basic " + combined);
       request.ContentLength = 0;
