@@ -69,7 +69,7 @@ namespace BellaRia
 			{
 				if (this.thumbnailName != null && this.thumbnailName.Length > 0)
 					this.thumbFile = System.IO.Path.GetFullPath(this.aircraftdir.FullName + Path.DirectorySeparatorChar + thumbnailName);
-				else
+				else if (this.textureName != null)
 					this.thumbFile = this.getTextureDirectory() + Path.DirectorySeparatorChar + "thumbnail.jpg";
 			}
 
