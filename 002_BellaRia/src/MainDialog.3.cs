@@ -149,10 +149,9 @@ namespace BellaRia {
                                 }
 
                                 // The first gate found within 50 ft is claimed as this aircraft's
-                                // gate. fromICAO must have at least four characters, or Substring
-                                // throws.
+                                // gate. Up to the first four characters of fromICAO are used.
                                 if (ac.arrivalGate == null) {
-                                    Database.Map map = GetAirportMap(ac.fromICAO.Substring(0, 4));
+                                    Database.Map map = GetAirportMap(ac.fromICAO.Substring(0, Math.Min(4, ac.fromICAO.Length)));
                                     if (map != null) {
                                         foreach (Database.Node node in map.Gates) {
                                             if (GeoCalc.distanceFeet(node.Point, ac.currentLoc) < 50) {
@@ -196,7 +195,7 @@ namespace BellaRia {
                                 aiHandler.MakeAiStatic(ac);
                                 ac.removeFromView(dataGridView1);
 
-                                Database.Map map = GetAirportMap(ac.fromICAO.Substring(0, 4));
+                                Database.Map map = GetAirportMap(ac.fromICAO.Substring(0, Math.Min(4, ac.fromICAO.Length)));
                                 if (map != null) {
                                     foreach (Database.Node node in map.Gates) {
                                         if (GeoCalc.distanceFeet(node.Point, ac.currentLoc) < 50) {
@@ -2481,9 +2480,8 @@ namespace BellaRia {
 
                             ) {
                                 foreach (Database.Map map in airportMaps.Values) {
-                                    // distanceFeet is compared to 5, so in practice only airports
-                                    // whose reference point is within 5 ft pass.
-                                    if (GeoCalc.distanceFeet(userPosition, map.Location) < 5) // close to field
+                                    // Only airports whose reference point is within 5 NM pass.
+                                    if (GeoCalc.distanceFeet(userPosition, map.Location) / Definitions.NmInFeet < 5) // close to field
                                     {
                                         foreach (Database.Node node in map.Helipads) {
                                             if (GeoCalc.distanceFeet(userPosition, node.Point) < 100) {
@@ -2751,7 +2749,7 @@ namespace BellaRia {
                                                 requested = true;
                                                 // Only one online type lookup runs at a time. Until
                                                 // the worker finishes, further aircraft are left for
-                                                // a later second with liveryRequested already set.
+                                                // a later second with liveryRequested cleared.
                                                 if (!backgroundWorkerRunning) {
                                                     OnlineTypeWorkerObject workerObject =
                                                         new OnlineTypeWorkerObject();
@@ -2778,6 +2776,9 @@ namespace BellaRia {
                                                         labelCost.Text = "Current cost: $" +
                                                                          Math.Round(flightAwareCost, 2);
                                                     }
+                                                }
+                                                else {
+                                                    ac.liveryRequested = false;
                                                 }
                                             }
                                         }
@@ -2875,7 +2876,7 @@ namespace BellaRia {
                             TimeSpan tdsp = new TimeSpan(tdStart.Ticks - ac.parkTimestamp.Ticks);
                             if (tdsp.TotalMinutes > profile.ParkingTime || distance > (30 * Definitions.NmInFeet) ||
                                 (distance < 300 && userPosition.AltAGL < 50) ||
-                                (profile.LowerAltitudeLimit && userPosition.Altitude > profile.LowerAltitudeRange)) {
+                                (profile.LowerAltitudeLimit && userPosition.AltAGL > profile.LowerAltitudeRange)) {
                                 simconnect.AIRemoveObject(ac.objectId, DATA_REQUESTS.NO_REQUEST);
 
                                 if (ac.arrivalGate != null) {
@@ -2931,7 +2932,7 @@ namespace BellaRia {
 
                                         // reduce traffic on weekends
                                         if ((conditions.dayOfWeek == 1) || (conditions.dayOfWeek == 7)) {
-                                            createProbalityNM /= 2;
+                                            createProbalityNM *= 2;
                                         }
                                     }
                                 }

@@ -139,7 +139,7 @@ namespace BellaRia {
 								if (ac.arrivalGate == null)
 								{
 									// occupy gate nearby
-									Map map = GetAirportMap(ac.fromICAO.Substring(0, 4));
+									Map map = GetAirportMap(ac.fromICAO.Substring(0, Math.Min(4, ac.fromICAO.Length)));
 									if (map != null)
 									{
 										foreach (Node buildingNode in map.Gates)
@@ -193,7 +193,7 @@ namespace BellaRia {
 								aiHandler.MakeAiStatic(ac);
 								ac.removeFromView(dataGridView1);
 								//occupy gate
-								Map map = GetAirportMap(ac.fromICAO.Substring(0, 4));
+								Map map = GetAirportMap(ac.fromICAO.Substring(0, Math.Min(4, ac.fromICAO.Length)));
 								if (map != null)
 								{
 									// Unlike the pre-departure search above, this loop has no
@@ -2545,12 +2545,12 @@ namespace BellaRia {
 								TimeSpan parkTime = new TimeSpan(DateTime.Now.Ticks - ai.parkTimestamp.Ticks);
 								// Statics are removed after the parking timeout, beyond 30 NM,
 								// when the user is within 300 ft on the ground, or (with the lower
-								// limit on) when the user is above LowerAltitudeRange. Only one
-								// removal per second, because of the break.
+								// limit on) when the user is more than LowerAltitudeRange above the
+								// ground. Only one removal per second, because of the break.
 								if (parkTime.TotalMinutes > profile.ParkingTime
 									|| distanceToUser > 30 * Definitions.NmInFeet
 									|| (distanceToUser < 300 && userPosition.AltAGL < 50)
-									|| (profile.LowerAltitudeLimit && userPosition.Altitude > profile.LowerAltitudeRange))
+									|| (profile.LowerAltitudeLimit && userPosition.AltAGL > profile.LowerAltitudeRange))
 								{
 									//static time timeout or distance
 									simconnect.AIRemoveObject(ai.objectId, DATA_REQUESTS.NO_REQUEST);
@@ -2570,8 +2570,8 @@ namespace BellaRia {
 								double dTraf = 50000; //maximum distance
 								// Weather limits only apply to traffic waiting to depart or
 								// arrive. Strong wind or rain skips dispatch, while poor
-								// visibility or weekend military flying doubles dTraf. dayOfWeek 1
-								// and 7 are the weekend days. A larger dTraf makes dispatch rarer.
+								// visibility or the weekend doubles dTraf. dayOfWeek 1 and 7 are
+								// the weekend days. A larger dTraf makes dispatch rarer.
 								if (ai.trafficState == TRAFFICSTATE.OUTBOUND || ai.trafficState == TRAFFICSTATE.INBOUND)
 								{
 									if (ai.isHelicopter)
@@ -2606,7 +2606,7 @@ namespace BellaRia {
 											//too much ww
 											continue;
 										}
-										else if (acps.dayOfWeek == 1 || acps.dayOfWeek == 7) dTraf /= 2;
+										else if (acps.dayOfWeek == 1 || acps.dayOfWeek == 7) dTraf *= 2;
 									}
 								}
 								if (profile.AddOfflineTraffic && profile.OfflineTrafficPercent > 0 && ai.trafficState == TRAFFICSTATE.OUTBOUND)
