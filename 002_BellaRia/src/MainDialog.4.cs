@@ -111,7 +111,7 @@ namespace BellaRia
 
             // The point is then moved back along the gate heading by the model's pushback offset;
             // a negative offset moves it forward.
-            parkingPoint = GeoCalc.FindPointAtDistanceFrom(parkingPoint, gateNode.Point.Heading, -pushbackOffsetZ * Definitions.FeetInMeters / Definitions.NmInFeet);
+            parkingPoint = GeoCalc.FindPointAtDistanceFrom(parkingPoint, gateNode.Point.Heading, -pushbackOffsetZ / Definitions.NmInFeet);
             return parkingPoint;
         }
 
@@ -486,6 +486,7 @@ namespace BellaRia
             if (e.ClickedItem.Text.Equals("View AI"))
             {
                 AiAircraft toView = aiHandler.getAiAircraft(menuSelectedId);
+                if (toView == null) return;
 
                 // Helicopters are viewed through their chaser object rather than the aircraft
                 // itself.
@@ -519,6 +520,7 @@ namespace BellaRia
             this.panViewDirection   = rnd.Next(4);
 
             AiAircraft toView = aiHandler.getAiAircraft(menuSelectedId);
+            if (toView == null) return;
 
             if (toView.isHelicopter == true)
             {

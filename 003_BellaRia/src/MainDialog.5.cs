@@ -119,7 +119,7 @@ namespace BellaRia
             var teeLoc = GeoCalc.FindPointAtDistanceFrom(gateNode.Point, gateNode.Point.Heading, teeOffset * Definitions.MetersInFeet / Definitions.NmInFeet);
             // The model's pushback offset is applied against the gate heading, moving the
             // reference point back so the model sits on the tee rather than overshooting it.
-            teeLoc = GeoCalc.FindPointAtDistanceFrom(teeLoc, gateNode.Point.Heading, -pushbackOffsetZ * Definitions.FeetInMeters / Definitions.NmInFeet);
+            teeLoc = GeoCalc.FindPointAtDistanceFrom(teeLoc, gateNode.Point.Heading, -pushbackOffsetZ / Definitions.NmInFeet);
 
             return teeLoc;
         }

@@ -71,6 +71,9 @@ namespace BellaRia.Tests
                 var gates = App.Ui(() => Definitions.Instance.rwDB.GetGatesForAirport("LSZH"));
                 Assert.Contains(gates, g => g.airlineCodes.Contains("SWR")
                     && GeoCalc.distanceFeet(at, GeoCalc.FindPointAtDistanceFrom(new GeoLocation(g.latitude, g.longitude), g.heading, g.teeOffset_3 * Definitions.MetersInFeet / Definitions.NmInFeet)) < 2);
+                // a model whose pushback contact (in feet) lies 100 ft back is placed 100 ft back
+                var tee = new Node { Point = new GeoLocation(47.45, 8.55) { Heading = 90 }, Radius = 20 };
+                Assert.InRange(GeoCalc.distanceFeet(tee.Point, (GeoLocation)Sim.Call("GetParkingPoint", tee, 0.0, 100.0)), 99, 101);
                 // a helicopter static made for the LSZH helipad stays there, and the pad records it
                 Node pad = null;
                 Assert.True(App.WaitFor(() => (pad = ((Map)Sim.Call("GetAirportMap", "LSZH")).Helipads.FirstOrDefault(n => n.OccupiedById != 0)) != null), "no static on the LSZH pad");
