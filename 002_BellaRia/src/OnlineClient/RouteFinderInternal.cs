@@ -322,9 +322,9 @@ namespace BellaRia.OnlineClient
                                 }
 
 
-                                if (oldpoint != null)
+                                if (currentWpt != null)
                                 {
-                                    currAirway.SetDirection(oldpoint, arrInfo.MyLocation);
+                                    currAirway.SetDirection(currentWpt, arrInfo.MyLocation);
                                 }
                             }
                         }
@@ -342,7 +342,8 @@ namespace BellaRia.OnlineClient
             List<GeoLocation> compressedWpts = new List<GeoLocation>();
             // Removes middle points when the bearing from a point to its next and to the one after
             // are exactly equal, i.e. the three points lie on one line.
-            for (int i = 0; i < newAc.aifp.waypoints.Count - 2; i++)
+            int i;
+            for (i = 0; i < newAc.aifp.waypoints.Count - 2; i++)
             {
                 compressedWpts.Add(newAc.aifp.waypoints[i]);
                 Double headingToThirdWpt = GeoCalc.degreeBearing(newAc.aifp.waypoints[i], newAc.aifp.waypoints[i + 1]);
@@ -364,6 +365,11 @@ namespace BellaRia.OnlineClient
                 }
             }
 
+
+            for (; i < newAc.aifp.waypoints.Count; i++)
+            {
+                compressedWpts.Add(newAc.aifp.waypoints[i]);
+            }
 
             // Fewer than two points after compression counts as no route and falls through to the
             // synthetic path.

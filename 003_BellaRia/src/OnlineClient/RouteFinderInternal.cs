@@ -267,7 +267,7 @@ namespace BellaRia.OnlineClient
                                 activeAirway = newAirway;
                             }
                         }
-                        if (currBoundWaypoint != null) activeAirway.SetDirection(currBoundWaypoint, airportTo.MyLocation);
+                        if (currWaypoint != null) activeAirway.SetDirection(currWaypoint, airportTo.MyLocation);
                     }
                 }
             }
