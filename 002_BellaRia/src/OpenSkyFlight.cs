@@ -64,7 +64,7 @@ namespace BellaRia
     public void CompileStates()
     {
       states = new List<OpenSkyState>();
-      foreach(object raw in statesRaw) {
+      if (statesRaw != null) foreach(object raw in statesRaw) {
         states.Add(new OpenSkyState(raw));
       }
     }

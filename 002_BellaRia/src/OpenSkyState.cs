@@ -52,7 +52,7 @@ namespace BellaRia
         if (rawState[11] != null)
           vertical_rate = Convert.ToDecimal(rawState[11]);
         if (rawState[12] != null)
-          sensors = (int[])rawState[12];
+          sensors = Array.ConvertAll((object[])rawState[12], s => Convert.ToInt32(s));
         if (rawState[13] != null)
           geo_altitude = Convert.ToDecimal(rawState[13]);
         if (rawState[14] != null)
