@@ -84,9 +84,9 @@ namespace BellaRia
     {
       if (clientWriter == null) return;
       try {
-        string message = "Qs121=" + Convert.ToInt32(Math.Round(refPos.Pitch, 0) * 100000) + ";"
-           + Convert.ToInt32(Math.Round(refPos.Bank, 0) * 100000) + ";"
-           + Math.Round(refPos.Heading, 15).ToString("F15", Definitions.Instance.culture) + ";"
+        string message = "Qs121=" + Convert.ToInt32(Math.Round(refPos.Pitch * 100000, 0)) + ";"
+           + Convert.ToInt32(Math.Round(refPos.Bank * 100000, 0)) + ";"
+           + Math.Round(GeoCalc.DegreesToRadians(refPos.Heading), 15).ToString("F15", Definitions.Instance.culture) + ";"
            + Convert.ToInt32(Math.Round(refPos.Altitude, 0) * 1000) + ";"
            + Convert.ToInt32(Math.Round(refPos.AirSpeed, 0) * 1000) + ";"
            + Math.Round(GeoCalc.DegreesToRadians(refPos.Latitude), 15).ToString("F15", Definitions.Instance.culture) + ";"
