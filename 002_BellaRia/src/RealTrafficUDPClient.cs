@@ -158,20 +158,23 @@ namespace BellaRia
           if (strMessage.IndexOf("AITFC") >= 0) {
             RtTrafficSet update = new RtTrafficSet(strMessage);
             bool isListed = false;
-            foreach (RtTrafficSet acft in messageQueue) {
-              if (acft.hexid == update.hexid) {
-                isListed = true;
-                acft.Update(update);
-                break;
+            lock (messageQueue) {
+              foreach (RtTrafficSet acft in messageQueue) {
+                if (acft.hexid == update.hexid) {
+                  isListed = true;
+                  acft.Update(update);
+                  break;
+                }
               }
-            }
-            if (!isListed) {
-              messageQueue.Add(update);
+              if (!isListed) {
+                messageQueue.Add(update);
+              }
             }
           }
         } catch (SocketException) {
         } catch (FormatException) {
         } catch (OverflowException) {
+        } catch (Exception) {
         }
 
         dataStream = new byte[bufferSize];
@@ -186,13 +189,15 @@ namespace BellaRia
     public void CleanUp()
     {
       List<RtTrafficSet> successors = new List<RtTrafficSet>();
-      foreach (RtTrafficSet acft in messageQueue) {
-        if (acft.Obsolete) {
-          successors.Add(acft);
+      lock (messageQueue) {
+        foreach (RtTrafficSet acft in messageQueue) {
+          if (acft.Obsolete) {
+            successors.Add(acft);
+          }
         }
-      }
-      foreach (RtTrafficSet acft in successors) {
-        messageQueue.Remove(acft);
+        foreach (RtTrafficSet acft in successors) {
+          messageQueue.Remove(acft);
+        }
       }
     }
   }
