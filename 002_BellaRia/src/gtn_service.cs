@@ -418,7 +418,11 @@ namespace BellaRia {
             // position.
             ms.Position = 0;
             GZipStream zipStream = new GZipStream(ms, CompressionMode.Decompress);
-            zipStream.Read(buffer, 0, buffer.Length);
+            int offset = 0;
+            int read;
+            while (offset < buffer.Length && (read = zipStream.Read(buffer, offset, buffer.Length - offset)) > 0) {
+                offset += read;
+            }
 
             return buffer;
         }
