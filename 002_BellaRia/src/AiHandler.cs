@@ -58,12 +58,12 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Returns null only when exactly max_AI live aircraft exist. The aircraft is not added to
+        /// Returns null once max_AI or more live aircraft exist. The aircraft is not added to
         /// any list here.
         /// </summary>
         public AiAircraft GetNewAiAircraft(int mode, GeoLocation startLocation, string callsign, string icao24, string type, AirlineCode airline, string flightnumber)
         {
-            if (liveAI.Count == max_AI)
+            if (liveAI.Count >= max_AI)
             {
                 return null;
             }

@@ -85,8 +85,8 @@ namespace BellaRia
         public AiAircraft GetNewAiAircraft(int mode, GeoLocation startLocation,
                 string callsign, string icao24, string type, AirlineCode airline, string flightnumber)
         {
-            // Returns null once exactly max_AI live aircraft exist.
-            if (liveAI.Count == max_AI) return null;
+            // Returns null once max_AI or more live aircraft exist.
+            if (liveAI.Count >= max_AI) return null;
             else
             {
                 AiAircraft ac = new AiAircraft(callsign, icao24, AI_REC_WP, null, startLocation);
@@ -1574,10 +1574,10 @@ namespace BellaRia
                             oldDegreeTouchDown = newDegreeTouchDown;
                             newAngle = Math.Abs(GeoCalc.GetAngleBetween(oldDegreeTouchDown, aiac.runwayPoint.heading));
 
-                            newDegreeTouchDown = GeoCalc.degreeBearing(p, aiac.runwayPoint.MyLocation);
-                            oldAngle = Math.Abs(GeoCalc.GetAngleBetween(newDegreeTouchDown, aiac.runwayPoint.heading));
                             distToPoint += 50;
                             p = GeoCalc.FindPointAtDistanceFrom(aiac.currentLoc, initialBearing, distToPoint / Definitions.NmInFeet);
+                            newDegreeTouchDown = GeoCalc.degreeBearing(p, aiac.runwayPoint.MyLocation);
+                            oldAngle = Math.Abs(GeoCalc.GetAngleBetween(newDegreeTouchDown, aiac.runwayPoint.heading));
                         }
 
                         double distOnGround = GeoCalc.distanceFeet(aiac.currentLoc, p);
