@@ -246,9 +246,9 @@ namespace BellaRia
 
         public bool AddLine(string line)
         {
-            // Unlike the other readers, a "[" anywhere in the line ends the section unless the
-            // trimmed line starts with "//".
-            if (line == null || (!line.Trim().StartsWith("//") && line.Contains("[")))
+            // A line that starts with "[" after trimming ends the section, matching the header
+            // test in ConfigFile.ReadData.
+            if (line == null || (!line.Trim().StartsWith("//") && line.Trim().StartsWith("[")))
                 return false;
             else
             {
