@@ -260,7 +260,7 @@ namespace BellaRia {
                                     runwayPoint = rwp;
                                 } else {
                                     double rwpHDiff = GeoCalc.degreeBearing(LastWaypoint, newAiPosition);
-                                    double tdHed = GeoCalc.GetAngleBetween360(runwayPoint.heading, rwpHDiff);
+                                    double tdHed = Math.Abs(GeoCalc.GetAngleBetween360(rwp.heading, rwpHDiff));
                                     // On an equal heading difference, the nearer runway end wins.
                                     // A smaller heading difference always wins, whatever the
                                     // distance.
