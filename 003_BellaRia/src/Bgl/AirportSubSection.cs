@@ -57,7 +57,7 @@ namespace BellaRia.Bgl
             longitude = BglCalc.LongitudeFromDword(BitConverter.ToInt32(buff, 12));
             latitude = BglCalc.LatitudeFromDword(BitConverter.ToInt32(buff, 16));
             // Stored as millimetres, divided by 1000 and then by Definitions.FeetInMeters.
-            altitude = (double)BitConverter.ToUInt32(buff, 20) / 1000 / Definitions.FeetInMeters;
+            altitude = (double)BitConverter.ToInt32(buff, 20) / 1000 / Definitions.FeetInMeters;
             towerLongitude = BglCalc.LongitudeFromDword(BitConverter.ToInt32(buff, 24));
             towerLatitude = BglCalc.LatitudeFromDword(BitConverter.ToInt32(buff, 28));
             towerAltitude = BitConverter.ToInt32(buff, 32) / 1000d / Definitions.FeetInMeters;
