@@ -155,9 +155,9 @@ namespace BellaRia
           // Only aircraft or cockpit views with a center or virtual cockpit origin are offered in
           // the profile's aircraft camera list.
           if (((acd.category.ToLower().Equals("aircraft")
-              || acd.category.ToLower().Equals("cockpit")) && acd.origin.ToLower().Equals("center"))
+              || acd.category.ToLower().Equals("cockpit")) && "center".Equals(acd.origin?.ToLower()))
                  || ((acd.category.ToLower().Equals("aircraft")
-                   || acd.category.ToLower().Equals("cockpit")) && acd.origin.ToLower().Equals("virtual cockpit")))
+                   || acd.category.ToLower().Equals("cockpit")) && "virtual cockpit".Equals(acd.origin?.ToLower())))
             profile.AircraftCameras.Add(acd.id + ": " + acd.title);
         }
 

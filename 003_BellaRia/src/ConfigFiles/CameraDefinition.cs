@@ -600,7 +600,7 @@ namespace BellaRia.ConfigFiles
             if (isNotEmpty(this.cycleHidden))
                 result.Add("CycleHidden = " + this.cycleHidden);
             // Fixed coordinates are written only for origin "Fixed"; other origins drop them.
-            if (origin.Equals("Fixed"))
+            if ("Fixed".Equals(origin))
             {
                 result.Add("FixedLatitude = " + this.fixedLatitude.ToString("F6", numberFormat));
                 result.Add("FixedLongitude = " + this.fixedLongitude.ToString("F6", numberFormat));
