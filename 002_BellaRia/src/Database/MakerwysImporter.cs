@@ -78,9 +78,9 @@ namespace BellaRia.Database
                                 rwInfo.latitude = System.Convert.ToDouble(decimal.Parse(array[2], profile.numberFormat));
                                 rwInfo.longitude = System.Convert.ToDouble(decimal.Parse(array[3], profile.numberFormat));
                                 rwInfo.heading = System.Convert.ToDouble(decimal.Parse(array[5], profile.numberFormat));
-                                // Integer division of the heading field, e.g. "54" gives 5 and
-                                // "104" gives 10.
-                                rwInfo.rwnum = (int.Parse(array[5])) / 10;
+                                // Any decimals of the heading are dropped, e.g. 54 gives 5 and
+                                // 104.6 gives 10.
+                                rwInfo.rwnum = (int)(rwInfo.heading / 10);
                                 rwcount++;
                                 profile.rwDB.AddRunway(rwInfo);
                                 // Every 500 runways the count is shown and the message queue is

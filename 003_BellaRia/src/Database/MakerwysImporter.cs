@@ -83,9 +83,8 @@ namespace BellaRia.Database
                             ri.longitude = Convert.ToDouble(decimal.Parse(sl[3], profile.numberFormat));
                             ri.heading = Convert.ToDouble(decimal.Parse(sl[5], profile.numberFormat));
                             // Runway number is the whole heading divided by ten, so 273 gives 27.
-                            // A heading with decimals throws here and stops the import at this
-                            // line.
-                            ri.rwnum = int.Parse(sl[5]) / 10;
+                            // Any decimals of the heading are dropped.
+                            ri.rwnum = (int)(ri.heading / 10);
                             m++;
                             profile.rwDB.AddRunway(ri);
                             // Every 500 runways the count is shown and DoEvents lets the window
