@@ -249,6 +249,22 @@ namespace BellaRia.Tests
         }
 
         [Fact]
+        public void AWaypointOrPadStandingAtTheSearchPointIsTheClosest()
+        {
+            App.Ui(() =>
+            {
+                // read first by name, the point at the search position is not replaced by the next
+                AddAirway("TWX", 40.00, -30.00, 40.02, -30.00);
+                Assert.Equal("P4000_3000", Definitions.Instance.routeDB.GetClosestWaypoint(new GeoLocation(40.00, -30.00), 50).pointname);
+                Assert.Equal("P4000_3000", Definitions.Instance.routeDB.GetClosestWaypointToTarget(new GeoLocation(40.01, -30.00), new GeoLocation(40.00, -30.00), 50, 180).pointname);
+            });
+            var map = new Map();
+            map.Helipads.Add(new Node { StrId = "1", Point = new GeoLocation(47.45, 8.55) });
+            map.Helipads.Add(new Node { StrId = "2", Point = new GeoLocation(47.46, 8.55) });
+            Assert.Equal("1", map.GetClosestHelipad(new GeoLocation(47.45, 8.55)).StrId);
+        }
+
+        [Fact]
         public void LatLonTextOfThePlanAndOfTheSite()
         {
             // plan: hemisphere letters, degrees minutes seconds truncated

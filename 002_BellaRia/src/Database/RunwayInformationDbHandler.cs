@@ -259,8 +259,8 @@ namespace BellaRia.Database
 
       List<RunwayInformation> entryList = new List<RunwayInformation>();
 
-      // A value of 0 means no candidate has been chosen yet. The first row read is always taken,
-      // and later rows replace it only when strictly closer.
+      // A null returnEntry means no candidate has been chosen yet. The first row read is always
+      // taken, and later rows replace it only when strictly closer.
       double minDistance = 0;
 
       while (reader.Read())
@@ -275,7 +275,7 @@ namespace BellaRia.Database
 
         double distance = GeoCalc.distanceFeet(pos, entry.MyLocation);
 
-        if ((minDistance == 0) || (distance < minDistance))
+        if ((returnEntry == null) || (distance < minDistance))
         {
           minDistance = distance;
           returnEntry = entry;
@@ -475,7 +475,7 @@ namespace BellaRia.Database
          " and longitude <= " + Math.Round(maxlon, 10).ToString("F10", Definitions.Instance.culture) +
          " and rwlength >= 1.5 * " + runwayLength + " and numpark > 0", m_dbConnection)).ExecuteReader();
 
-      // 0 means nothing chosen yet, as in GetClosestRunwayEndpoint.
+      // A null returnEntry means nothing chosen yet, as in GetClosestRunwayEndpoint.
       double minDistance = 0;
 
       while (reader.Read())
@@ -483,7 +483,7 @@ namespace BellaRia.Database
         GeoLocation gl = new GeoLocation(getDoubleField(reader, "latitude"), getDoubleField(reader, "longitude"));
         double distance = GeoCalc.distanceFeet(refpos, gl);
 
-        if ((minDistance == 0) || (distance < minDistance))
+        if ((returnEntry == null) || (distance < minDistance))
         {
           minDistance = distance;
 
@@ -579,7 +579,7 @@ namespace BellaRia.Database
         GeoLocation gl = new GeoLocation(getDoubleField(reader, "latitude"), getDoubleField(reader, "longitude"));
         double distance = GeoCalc.distanceFeet(pos, gl);
 
-        if ((minDistance == 0) || (distance < minDistance))
+        if ((returnEntry == null) || (distance < minDistance))
         {
           minDistance = distance;
 

@@ -48,9 +48,8 @@ namespace BellaRia.Database {
             foreach (Node node in Nodes) {
                 double dist = GeoCalc.distanceFeet(loc, node.Point);
                 if (dist <= radiusFeet) {
-                    // A mindist of 0 means nothing has been found yet, so a node exactly at loc
-                    // can later be replaced by a farther one.
-                    if (mindist == 0 || dist < mindist) {
+                    // A null ret means nothing has been found yet.
+                    if (ret == null || dist < mindist) {
                         mindist = dist;
                         ret = node;
                     }
@@ -74,7 +73,7 @@ namespace BellaRia.Database {
                 }
                 double dist = GeoCalc.distanceFeet(loc, node.Point);
                 if (dist <= radiusFeet) {
-                    if (mindist == 0 || dist < mindist) {
+                    if (ret == null || dist < mindist) {
                         mindist = dist;
                         ret = node;
                     }
@@ -188,7 +187,7 @@ namespace BellaRia.Database {
             Node ret = null;
             foreach (Node node in Helipads) {
                 double dist = GeoCalc.distanceFeet(loc, node.Point);
-                if (mindist == 0 || dist < mindist) {
+                if (ret == null || dist < mindist) {
                     mindist = dist;
                     ret = node;
                 }

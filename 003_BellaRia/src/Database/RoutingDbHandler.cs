@@ -79,8 +79,8 @@ namespace BellaRia.Database {
 				wp.latitude = getDoubleField(reader, "latitude");
 				wp.longitude = getDoubleField(reader, "longitude");
 				double dis = GeoCalc.distanceFeet(new GeoLocation(wp.latitude, wp.longitude), pos);
-				// A mindis of 0 means nothing has been found yet, as in Map.GetClosestNode.
-				if (mindis == 0 || dis < mindis) {
+				// A null ret means nothing has been found yet.
+				if (ret == null || dis < mindis) {
 					mindis = dis;
 					ret = wp;
 				}
@@ -111,7 +111,7 @@ namespace BellaRia.Database {
 				wp.latitude = getDoubleField(reader, "latitude");
 				wp.longitude = getDoubleField(reader, "longitude");
 				double dis = GeoCalc.distanceFeet(new GeoLocation(wp.latitude, wp.longitude), target);
-				if (mindis == 0 || dis < mindis) {
+				if (ret == null || dis < mindis) {
 					mindis = dis;
 					ret = wp;
 				}
