@@ -247,8 +247,11 @@ namespace BellaRia.Database
             // Heading bounds are rounded to whole degrees and the lower bound sits a further 5
             // below minheading. For heading 90 the query keeps runway headings 80 to 95, before
             // the bearing test further down narrows the set.
-            string sql = "SELECT icao, latitude, longitude, heading, length, width, rwid FROM runway WHERE heading >= " + Math.Round (minheading - 5, 0).ToString("F0", Definitions.Instance.culture) +
-                " and heading <= " + Math.Round (maxheading, 0).ToString("F0", Definitions.Instance.culture) + " and latitude >= " + Math.Round(minlat, 10).ToString("F10", Definitions.Instance.culture) +
+            // The same range shifted up by 360 is also accepted, so a window crossing north matches
+            // runway headings on both sides.
+            string sql = "SELECT icao, latitude, longitude, heading, length, width, rwid FROM runway WHERE ((heading >= " + Math.Round (minheading - 5, 0).ToString("F0", Definitions.Instance.culture) +
+                " and heading <= " + Math.Round (maxheading, 0).ToString("F0", Definitions.Instance.culture) + ") or (heading >= " + Math.Round (minheading + 355, 0).ToString("F0", Definitions.Instance.culture) +
+                " and heading <= " + Math.Round (maxheading + 360, 0).ToString("F0", Definitions.Instance.culture) + ")) and latitude >= " + Math.Round(minlat, 10).ToString("F10", Definitions.Instance.culture) +
                 " and latitude <= " + Math.Round (maxlat, 10).ToString("F10", Definitions.Instance.culture) + " and longitude >= " + Math.Round(minlon, 10).ToString("F10", Definitions.Instance.culture) +
                 " and longitude <= " + Math.Round (maxlon, 10).ToString("F10", Definitions.Instance.culture);
             SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
