@@ -62,27 +62,26 @@ namespace BellaRia.Database
             else return "";
         }
         /// <summary>
-        /// A stored NULL comes back as DBNull, not null, so int.Parse then sees an empty string and
-        /// throws.
+        /// A stored NULL comes back as DBNull, not null, and is read as 0 like a missing value.
         /// </summary>
         protected int getIntField(SQLiteDataReader reader, string fieldName)
         {
             object obj = reader[fieldName];
-            if (obj != null)
+            if (obj != null && obj != DBNull.Value)
                 return int.Parse (obj.ToString());
             else return 0;
         }
         protected double getDoubleField(SQLiteDataReader reader, string fieldName)
         {
             object obj = reader[fieldName];
-            if (obj != null)
+            if (obj != null && obj != DBNull.Value)
                 return double.Parse(obj.ToString());
             else return 0.0;
         }
         protected DateTime getDateTimeField(SQLiteDataReader reader, string fieldName)
         {
             object obj = reader[fieldName];
-            if (obj != null)
+            if (obj != null && obj != DBNull.Value)
                 return DateTime.Parse(obj.ToString());
             else return DateTime.MinValue;
         }
