@@ -246,6 +246,8 @@ namespace BellaRia.Tests
                     var display = OpenForm<SceneryDisplay>();
                     var icaos = (ComboBox)display.Controls.Find("cbIcaos", true)[0];
                     Assert.Contains("LSZH", icaos.Items.Cast<string>());
+                    // Display before an airport is chosen places nothing
+                    ((Button)display.Controls.Find("button2", true)[0]).PerformClick();
                     icaos.SelectedItem = "LSZH";
                     ((Button)display.Controls.Find("button2", true)[0]).PerformClick();
                     display.Close();

@@ -36,6 +36,8 @@ namespace BellaRia.Database
         private void button2_Click(object sender, EventArgs e)
         {
             List<GeoLocation> pointList = null;
+            if (cbIcaos.SelectedItem == null)
+                return;
             string selectedAirport = cbIcaos.SelectedItem.ToString();
             // Runways starts checked and the radio buttons are exclusive, so exactly one list is
             // built. Taxi points are reduced to plain locations for the map.
