@@ -49,6 +49,7 @@ namespace BellaRia.Database
                 // after this. Completion closes the form either way.
                 bgWSceneryScanner.CancelAsync();
                 button1.Text = "Scan scenery library";
+                button1.Enabled = false;
             }
         }
 
