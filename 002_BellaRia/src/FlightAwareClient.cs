@@ -54,7 +54,7 @@ namespace BellaRia
                 //callsign is the faFlightID part before '-'
                 string callsign = acft.faFlightID.Substring(0, acft.faFlightID.IndexOf('-')).Trim();
                 OnlineAircraft u = new OnlineAircraft(callsign, callsign, onlinePos);
-                u.position.GroundSpeed = Convert.ToDouble(acft.groundspeed) * 60.0 * 60.0 / Definitions.NmInMeters;
+                u.position.GroundSpeed = Convert.ToDouble(acft.groundspeed);
                 u.position.AirSpeed = GeoCalc.GetIasFromGsFactor(u.position.GroundSpeed, u.position.Altitude);
                 u.position.Heading = Convert.ToDouble(acft.heading);
                 u.airlineCode = profile.GetAirlineForFlight(callsign);

@@ -59,9 +59,8 @@ namespace BellaRia
                     // without '-' makes IndexOf return -1, and Substring then throws.
                     string callsign = acft.faFlightID.Substring(0, acft.faFlightID.IndexOf('-')).Trim();
                     OnlineAircraft oAcft = new OnlineAircraft(callsign, callsign, pos);
-                    // Converts the reported ground speed using the meter-based constant. The
-                    // result scales with the reported value times 3600.
-                    oAcft.position.GroundSpeed = Convert.ToDouble(acft.groundspeed) * 60 * 60 / Definitions.NmInMeters;
+                    // Uses the reported ground speed as given, in knots.
+                    oAcft.position.GroundSpeed = Convert.ToDouble(acft.groundspeed);
                     oAcft.position.AirSpeed = GeoCalc.GetIasFromGsFactor(oAcft.position.GroundSpeed, oAcft.position.Altitude);
                     oAcft.position.Heading = Convert.ToDouble(acft.heading);
                     oAcft.airlineCode = profile.GetAirlineForFlight(callsign);
