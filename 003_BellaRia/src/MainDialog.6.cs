@@ -299,6 +299,7 @@ namespace BellaRia
           // added at the end of the flagged section.
           if (foundLLT && line.ToLower().Contains("cameradefinition"))
           {
+            newCamCfg.RemoveAt(newCamCfg.Count - 1);
             newCamCfg.Add("CycleHidden = No");
             newCamCfg.Add(" ");
             newCamCfg.Add(line);
@@ -601,7 +602,17 @@ namespace BellaRia
     private void bSetTime_Click(object sender, EventArgs e)
     {
       if (simconnect != null)
-        SetCurrentTime();
+      {
+        try
+        {
+          SetCurrentTime();
+        }
+        catch (Exception ex)
+        {
+          MessageBox.Show("Error setting time: \n<" + ex.Message + ">", "BellaRia", MessageBoxButtons.OK,
+            MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+        }
+      }
     }
 
     private void cbAutoTime_Click(object sender, EventArgs e)

@@ -109,6 +109,8 @@ namespace BellaRia.Tests
         {
             if (App.Ui(Sim.Connected)) Sim.Disconnect();
             Sim.PlaceSimFiles(patched: false);
+            // a first air-traffic camera with no CycleHidden gets one before the next header
+            File.WriteAllText(Sim.CamerasCfg, "[CameraDefinition.000]\r\nTitle = \"AI Planes Overview\"\r\n\r\n" + File.ReadAllText(Sim.CamerasCfg));
             App.Ui(() => ((RadioButton)Sim.Find("rbNoDatasource")).Checked = true);
             App.Ui(() => ((Button)Sim.Find("buttonConnect")).PerformClick());
             // the patch asks for a simulator restart with a message box
@@ -117,6 +119,7 @@ namespace BellaRia.Tests
             App.Ui(() => box.DialogResult = DialogResult.OK);
             string patched = File.ReadAllText(Sim.CamerasCfg);
             Assert.Matches(new Regex(@"Title = ""AI Planes""[^\[]*CycleHidden = No"), patched);
+            Assert.Matches(new Regex(@"Overview""[^\[]*CycleHidden = No\s*\[CameraDefinition\.001\]\s*Title = ""Cockpit"""), patched);
             Assert.Contains("CycleHidden = Yes", File.ReadAllText(Sim.CamerasCfg + "_orig"));
             Assert.True(File.Exists(Sim.CamerasCfg + "_LLTXBAK"));
 
