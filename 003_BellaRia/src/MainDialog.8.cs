@@ -390,7 +390,13 @@ namespace BellaRia
 
          ms.Position = 0;
          GZipStream zipStream = new GZipStream(ms, CompressionMode.Decompress);
-         zipStream.Read(buffer, 0, buffer.Length);
+         int offset = 0;
+         while (offset < buffer.Length)
+         {
+            int read = zipStream.Read(buffer, offset, buffer.Length - offset);
+            if (read == 0) break;
+            offset += read;
+         }
          return buffer;
       }
    }
