@@ -34,9 +34,9 @@ namespace BellaRia {
                 foreach (var gate in helicopterGates) {
                     if (gate.Occupied) helicopters++;
                 }
-                // The helicopter cap uses the gate count even though the spots also include
-                // helipads. Integer division truncates, so 15 gates at 10% allow 1 helicopter.
-                var maxHelicopters = map.Gates.Count * profile.staticAircraftPercentage / 100;
+                // The helicopter cap uses the count of these spots. Integer division truncates, so
+                // 15 spots at 10% allow 1 helicopter.
+                var maxHelicopters = helicopterGates.Count * profile.staticAircraftPercentage / 100;
                 foreach (var gate in helicopterGates) {
                     if (helicopters >= maxHelicopters)
                         break;

@@ -32,7 +32,7 @@ namespace BellaRia
                 foreach (BellaRia.Database.Node node in list)
                     if (node.Occupied) occupiedPads += 1;
 
-                int maxOccupied = map.Gates.Count * profile.staticAircraftPercentage / 100;
+                int maxOccupied = list.Count * profile.staticAircraftPercentage / 100;
                 foreach (BellaRia.Database.Node node in list)
                 {
                     if (occupiedPads >= maxOccupied)
