@@ -616,6 +616,11 @@ namespace BellaRia
 
         private void MyOnlineClient_ShutDownClient(object sender, EventArgs e)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => buttonDisconnect_Click(null, null)));
+                return;
+            }
             buttonDisconnect_Click(null, null);
 
         }
