@@ -23,15 +23,14 @@ namespace BellaRia
 
         /// <summary>
         /// Blocks with a polling loop until DocumentCompleted sets _shouldStop. DocumentCompleted
-        /// needs the message loop, so this wait ends only if the event is raised while this thread
-        /// sleeps.
+        /// needs the message loop, so the wait pumps pending messages between sleeps.
         /// </summary>
         public void GetFlightData(AiAircraft acft)
         {
             string url = "https://opensky-network.org/aircraft-profile?icao24=" + acft.icao24;
             webBrowser.Navigate(new Uri(url));
             _shouldStop = false;
-            while (!_shouldStop) Thread.Sleep(250);
+            while (!_shouldStop) { Application.DoEvents(); Thread.Sleep(250); }
         }
 
         public void webBrowser_documentCompleted(object sender,
