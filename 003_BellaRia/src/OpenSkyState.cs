@@ -100,7 +100,7 @@ namespace BellaRia
                 if (states[9] != null) velocity = Convert.ToDecimal(states[9]);
                 if (states[10] != null) true_track = Convert.ToDecimal(states[10]);
                 if (states[11] != null) vertical_rate = Convert.ToDecimal(states[11]);
-                if (states[12] != null) sensors = (Int32[])states[12];
+                if (states[12] != null) sensors = Array.ConvertAll((object[])states[12], s => Convert.ToInt32(s));
                 if (states[13] != null) geo_altitude = Convert.ToDecimal(states[13]);
                 if (states[14] != null) squawk = (String)states[14];
                 if (states[15] != null) spi = (Boolean)states[15];
@@ -124,13 +124,14 @@ namespace BellaRia
 
         /// <summary>
         /// Must run after deserialization and before states is read, which stays null until then; a
-        /// null statesRaw throws here.
+        /// null statesRaw gives an empty list.
         /// </summary>
         public void CompileStates()
         {
             states = new System.Collections.Generic.List<OpenSkyState>();
-            foreach (object o in statesRaw)
-                states.Add(new OpenSkyState(o));
+            if (statesRaw != null)
+                foreach (object o in statesRaw)
+                    states.Add(new OpenSkyState(o));
         }
     }
 }

@@ -6,7 +6,7 @@ Answers the two requests the program makes, computed from a data file of aircraf
       {"time": now, "states": [[icao24, callsign, origin_country, time_position, last_contact,
         longitude, latitude, baro_altitude, on_ground, velocity, true_track, vertical_rate, sensors,
         geo_altitude, squawk, spi, position_source], ...]}
-      (a callsign the data file leaves empty is null). Each aircraft of the data file moves from its start position along its track at its velocity
+      (a callsign the data file leaves empty is null; "states" is null when it holds no aircraft). Each aircraft of the data file moves from its start position along its track at its velocity
       (great circle), its altitude changing at its vertical rate (not below 0), from the moment this
       stand-in starts.
   GET /api/flights/aircraft?icao24=<hex>&begin=<unix>&end=<unix>
@@ -70,7 +70,7 @@ class Handler(BaseHTTPRequestHandler):
         url = urlparse(self.path)
         now = time.time()
         if url.path == '/api/states/all':
-            return self.send(200, {'time': int(now), 'states': [state(a, now) for a in self.server.aircraft]})
+            return self.send(200, {'time': int(now), 'states': [state(a, now) for a in self.server.aircraft] or None})
         if url.path == '/api/flights/aircraft':
             q = parse_qs(url.query)
             try:

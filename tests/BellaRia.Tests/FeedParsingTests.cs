@@ -37,6 +37,11 @@ namespace BellaRia.Tests
                 Assert.Equal(0, a4.position.Altitude);
                 Assert.Equal(1, a4.position.OnGround);
             }
+            // no aircraft at all: the service answers null states
+            File.WriteAllText(file, "");
+            using (StandInProcess.OpenSky(file))
+            using (var client = new OpenSkyClient())
+                Assert.Empty(client.GetAircraftList(new GeoLocation(47.4582, 8.5556), 80));
         }
 
         [Fact]
