@@ -136,13 +136,13 @@ namespace BellaRia
             if (clientWriter == null) return;
             try
             {
-                // Angles are sent in radians to 15 decimals, and the rest are rounded whole
-                // numbers scaled by 100000 or 1000, using the profile's culture for the decimal
-                // point.
+                // Pitch and bank (radians) are scaled by 100000 and then rounded, altitude and
+                // speed are rounded whole numbers scaled by 1000, and the other angles are sent in
+                // radians to 15 decimals, using the profile's culture for the decimal point.
                 string s = "Qs121=" +
-                    Convert.ToInt32(Math.Round(refPos.Pitch, 0) * 100000) + ";" +
-                    Convert.ToInt32(Math.Round(refPos.Bank, 0) * 100000) + ";" +
-                    Math.Round(refPos.Heading, 15).ToString("F15", Definitions.Instance.culture) + ";" +
+                    Convert.ToInt32(Math.Round(refPos.Pitch * 100000, 0)) + ";" +
+                    Convert.ToInt32(Math.Round(refPos.Bank * 100000, 0)) + ";" +
+                    Math.Round(GeoCalc.DegreesToRadians(refPos.Heading), 15).ToString("F15", Definitions.Instance.culture) + ";" +
                     Convert.ToInt32(Math.Round(refPos.Altitude, 0) * 1000) + ";" +
                     Convert.ToInt32(Math.Round(refPos.AirSpeed, 0) * 1000) + ";" +
                     Math.Round(GeoCalc.DegreesToRadians(refPos.Latitude), 15).ToString("F15", Definitions.Instance.culture) + ";" +
