@@ -79,17 +79,18 @@ namespace BellaRia
                 MainDialog.Instance._closeWaitDlg = true;
                 List<RtTrafficSet> newQueue = new List<RtTrafficSet>();
                 // make copy
-                for (int i = 0; i < udpClient.messageQueue.Count; i++)
+                lock (udpClient.messageQueue)
                 {
-                    // The queue can change on the receive thread during this loop; this check
-                    // keeps the index in range as the loop goes.
-                    if (i >= udpClient.messageQueue.Count)
-                        break;
-                    // Clone returns null for entries not updated since the last read, so only new
-                    // data makes a position.
-                    RtTrafficSet ts = udpClient.messageQueue[i].Clone();
-                    if (ts != null)
-                        newQueue.Add(ts);
+                    for (int i = 0; i < udpClient.messageQueue.Count; i++)
+                    {
+                        if (i >= udpClient.messageQueue.Count)
+                            break;
+                        // Clone returns null for entries not updated since the last read, so only
+                        // new data makes a position.
+                        RtTrafficSet ts = udpClient.messageQueue[i].Clone();
+                        if (ts != null)
+                            newQueue.Add(ts);
+                    }
                 }
                 foreach (RtTrafficSet ts in newQueue)
                 {

@@ -22,8 +22,8 @@ namespace BellaRia
         private EndPoint epServer;
         private byte[] dataStream = new byte[bufferSize];
         /// <summary>
-        /// Filled on the socket's callback thread and read by GetAircraftList on another thread,
-        /// with no lock between them.
+        /// Filled on the socket's callback thread and read by GetAircraftList on another thread;
+        /// changes here and in CleanUp lock on the list itself.
         /// </summary>
         public List<RtTrafficSet> messageQueue = new List<RtTrafficSet>();
         private bool StopListening = false;
@@ -70,28 +70,32 @@ namespace BellaRia
                     receiveData = Encoding.UTF8.GetString(dataStream);
                     if (receiveData.IndexOf("AITFC") >= 0)
                     {
-                        // A malformed message throws outside the SocketException catch; the outer
-                        // catch then ends the method and no new receive is started.
+                        // A malformed message throws and is dropped by the inner catch; a new
+                        // receive is still started below.
                         RtTrafficSet ts = new RtTrafficSet(receiveData);
                         // find it in queue
                         bool found = false;
-                        foreach (RtTrafficSet t in messageQueue)
+                        lock (messageQueue)
                         {
-                            // A known aircraft is updated where it stands, so the queue never
-                            // holds two entries for one hex id.
-                            if (t.hexid == ts.hexid)
+                            foreach (RtTrafficSet t in messageQueue)
                             {
-                                found = true;
-                                t.Update(ts);
-                                break;
+                                // A known aircraft is updated where it stands, so the queue never
+                                // holds two entries for one hex id.
+                                if (t.hexid == ts.hexid)
+                                {
+                                    found = true;
+                                    t.Update(ts);
+                                    break;
+                                }
                             }
-                        }
-                        if (!found)
-                        {
-                            messageQueue.Add(ts);
+                            if (!found)
+                            {
+                                messageQueue.Add(ts);
+                            }
                         }
                     }
                 } catch (SocketException ) {
+                } catch (Exception ) {
                 }
                 // A fresh buffer for each receive keeps bytes from a longer earlier message out of
                 // the next one.
@@ -116,18 +120,21 @@ namespace BellaRia
         public void CleanUp()
         {
             List<RtTrafficSet> removeList = new List<RtTrafficSet>();
-            foreach (RtTrafficSet t in messageQueue)
+            lock (messageQueue)
             {
-                // Stale means no update for more than 20 seconds.
-                if (t.Obsolete)
+                foreach (RtTrafficSet t in messageQueue)
                 {
-                    removeList.Add(t);
-                    break;
+                    // Stale means no update for more than 20 seconds.
+                    if (t.Obsolete)
+                    {
+                        removeList.Add(t);
+                        break;
+                    }
                 }
-            }
-            foreach (RtTrafficSet t in removeList)
-            {
-                messageQueue.Remove(t);
+                foreach (RtTrafficSet t in removeList)
+                {
+                    messageQueue.Remove(t);
+                }
             }
         }
     }

@@ -64,7 +64,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void AMalformedDatagramEndsTheReceiving()
+        public void AMalformedDatagramIsSkippedAndReceivingGoesOn()
         {
             App.Start();
             var receiver = new RealTrafficUDPClient();
@@ -77,8 +77,7 @@ namespace BellaRia.Tests
                     send("AITFC,AA0002,north,8.1,5000,0,1,90,200,TST2,A320,X,ZRH,LHR,1");
                     send("AITFC,AA0003,47.3,8.3,5000,0,1,90,200,TST3,A320,X,ZRH,LHR,1");
                 }
-                // as the built copy does it: after the bad one nothing more is received
-                Assert.Equal(new[] { "AA0001" }, receiver.messageQueue.Select(m => m.hexid));
+                Assert.Equal(new[] { "AA0001", "AA0003" }, receiver.messageQueue.Select(m => m.hexid));
             }
             finally { receiver.Close(); }
         }
