@@ -80,7 +80,7 @@ namespace BellaRia
             fileName = filename;
             using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                using (StreamReader reader = new StreamReader(filename, Encoding.UTF8, true))
+                using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true))
                 {
                     fltdoc = new XmlDocument();
                     fltdoc.XmlResolver = null;
@@ -103,7 +103,10 @@ namespace BellaRia
                     // the section.
                     List<XmlNode> newNodes = new List<XmlNode>();
                     XmlNodeList properties = section.SelectNodes("Property");
-                    foreach (XmlElement property in properties)
+                    List<XmlElement> propertyList = new List<XmlElement>();
+                    foreach (XmlElement p in properties)
+                        propertyList.Add(p);
+                    foreach (XmlElement property in propertyList)
                     {
                         if (property.GetAttribute("Name").Equals("Latitude"))
                         {
