@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stand-in scenery for the simulator install stand-in (stubs/sim): writes BGL scenery files in the
-# record layout that the program's BGL readers (003_BellaRia/src/Bgl/*.cs) parse: the 56-byte file
+# record layout that the program's BGL readers (Bgl/*.cs) parse: the 56-byte file
 # header, 20-byte section entries, 16-byte subsection entries, airport records (0x3C) with their
 # name (0x19), runway (0x04), helipad (0x26), taxiway point (0x1A), parking (0x3D) and taxiway path
 # (0x1C) records, and waypoint records (section 0x22) with their airway routes.
