@@ -29,7 +29,7 @@ namespace BellaRia {
         public bool isMilitary = false;
         public bool replaceObject;
         public TRAFFICSTATE trafficState = TRAFFICSTATE.NONE;
-        public bool lightSon = false;
+        public bool lightsOn = false;
         public bool requestCreate;
         public string displayedType = null; // e.g. (A/C type) ICAO type, or given by callsign
         public int flightMode; // onlive mode - part of AI_AIRCRAFT constructor
@@ -259,8 +259,8 @@ namespace BellaRia {
                                     minHedDiff = 180;
                                     runwayPoint = rwp;
                                 } else {
-                                    double rwpHDiff = GeoCalc.degreeBearing(LastWaypoint, newAiPosition);
-                                    double tdHed = Math.Abs(GeoCalc.GetAngleBetween360(rwp.heading, rwpHDiff));
+                                    double bearingFromLastWaypoint = GeoCalc.degreeBearing(LastWaypoint, newAiPosition);
+                                    double tdHed = Math.Abs(GeoCalc.GetAngleBetween360(rwp.heading, bearingFromLastWaypoint));
                                     // On an equal heading difference, the nearer runway end wins.
                                     // A smaller heading difference always wins, whatever the
                                     // distance.
@@ -282,7 +282,7 @@ namespace BellaRia {
                             if (newAiPosition.Altitude > 500 && newAiPosition.GroundSpeed > 40) {
                                 if (Definitions.logCreates) Definitions.Instance.logIt(callsign + " take off " + newAiPosition.Altitude + " " + newAiPosition.GroundSpeed);
                                 trafficState = TRAFFICSTATE.TAKEOFF;
-                                lightSon = true;
+                                lightsOn = true;
                                 if (Definitions.Instance.LiveTakeOff && runwayPoint != null) {
                                     double tdHed = GeoCalc.degreeBearing(NextWaypoint, newAiPosition);
                                     double hedDiff = Math.Abs(GeoCalc.GetAngleBetween(runwayPoint.heading, tdHed));

@@ -1023,9 +1023,9 @@ namespace BellaRia
 
         private void bSimAiNetworked_Click(object sender, EventArgs e)
         {
-            SimAiNetworked sainet = new SimAiNetworked();
-            sainet.StartPosition = FormStartPosition.CenterParent;
-            sainet.ShowDialog(this);
+            SimAiNetworked networkedDialog = new SimAiNetworked();
+            networkedDialog.StartPosition = FormStartPosition.CenterParent;
+            networkedDialog.ShowDialog(this);
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace BellaRia
         int idPilot = 0;
         int idTraffic = 0;
         int idWorldObject = 0;
-        var vCStrings = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         var cameraNames = new List<string>();
         if (File.Exists(camerasCfgFileName))
         {
@@ -201,24 +201,24 @@ namespace BellaRia
     private void AdjustCamerasCfg()
     {
       var writeConfig = false;
-      var vCStrings = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+      var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
       var cameraNames = new List<string>();
       if (actualSim == SIMULATOR.FSX)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Microsoft");
+        camerasCfgFileName = Path.Combine(appDataPath, "Microsoft");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "FSX");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
       }
 
       if (actualSim == SIMULATOR.FSX_SE)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Microsoft");
+        camerasCfgFileName = Path.Combine(appDataPath, "Microsoft");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "FSX_SE");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
         // fall back to the FSX folder
         if (!File.Exists(camerasCfgFileName))
         {
-          camerasCfgFileName = Path.Combine(vCStrings, "Microsoft");
+          camerasCfgFileName = Path.Combine(appDataPath, "Microsoft");
           camerasCfgFileName = Path.Combine(camerasCfgFileName, "FSX");
           camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
         }
@@ -226,28 +226,28 @@ namespace BellaRia
 
       if (actualSim == SIMULATOR.P3D_V1)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Lockheed Martin");
+        camerasCfgFileName = Path.Combine(appDataPath, "Lockheed Martin");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "Prepar3D");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
       }
 
       if (actualSim == SIMULATOR.P3D_V2)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Lockheed Martin");
+        camerasCfgFileName = Path.Combine(appDataPath, "Lockheed Martin");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "Prepar3D v2");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
       }
 
       if (actualSim == SIMULATOR.P3D_V3)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Lockheed Martin");
+        camerasCfgFileName = Path.Combine(appDataPath, "Lockheed Martin");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "Prepar3D v3");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
       }
 
       if (actualSim == SIMULATOR.P3D_V4)
       {
-        camerasCfgFileName = Path.Combine(vCStrings, "Lockheed Martin");
+        camerasCfgFileName = Path.Combine(appDataPath, "Lockheed Martin");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "Prepar3D v4");
         camerasCfgFileName = Path.Combine(camerasCfgFileName, "cameras.cfg");
       }
@@ -770,14 +770,14 @@ namespace BellaRia
     {
       if (e.Button == MouseButtons.Right)
       {
-        var selroudlg = new SelectRouting();
-        selroudlg.FormClosed += Selroudlg_FormClosed;
-        selroudlg.StartPosition = FormStartPosition.CenterParent;
-        selroudlg.ShowDialog(this);
+        var selectRoutingDialog = new SelectRouting();
+        selectRoutingDialog.FormClosed += SelectRoutingDialog_FormClosed;
+        selectRoutingDialog.StartPosition = FormStartPosition.CenterParent;
+        selectRoutingDialog.ShowDialog(this);
       }
     }
 
-    private void Selroudlg_FormClosed(object sender, FormClosedEventArgs e)
+    private void SelectRoutingDialog_FormClosed(object sender, FormClosedEventArgs e)
     {
       InitRouteFinder();
     }

@@ -21,7 +21,7 @@ namespace BellaRia
             if (profile.offlineDB.helicopters.Count > 0)
             {
                 List<BellaRia.Database.Node> list = new List<BellaRia.Database.Node>();
-                if (!map.isCivillian && map.isMiliatry && map.RunwayLength < 3000)
+                if (!map.isCivillian && map.isMilitary && map.RunwayLength < 3000)
                 {
                     list.AddRange(map.Gates);
                 }
@@ -53,9 +53,9 @@ namespace BellaRia
                         {
                             n1 -= 1;
                             model = lstModel[rnd.Next(lstModel.Count)];
-                            if (!map.isCivillian && map.isMiliatry && !model.isMilitary)
+                            if (!map.isCivillian && map.isMilitary && !model.isMilitary)
                                 model = null;
-                            if (!map.isMiliatry && model.isMilitary)
+                            if (!map.isMilitary && model.isMilitary)
                                 model = null;
                         }
 
@@ -246,7 +246,7 @@ namespace BellaRia
 
             } //END CIVIL LOOP
 
-            if (map.isMiliatry && !map.isCivillian && map.RunwayLength > 6600)
+            if (map.isMilitary && !map.isCivillian && map.RunwayLength > 6600)
             {
                 int n = allowedMaxAc - totalOccupied;
                 foreach (BellaRia.Database.Node node in map.Gates)
@@ -272,7 +272,7 @@ namespace BellaRia
                             {
                                 n1 -= 1;
                                 model = lstModel[rnd.Next(lstModel.Count)];
-                                if (map.isMiliatry && !model.isMilitary)
+                                if (map.isMilitary && !model.isMilitary)
                                     model = null;
                             }
 
@@ -313,7 +313,7 @@ namespace BellaRia
                 }
             } //END COND MIL PLANE
 
-            if (!map.isMiliatry && map.Gates.Count < 20)
+            if (!map.isMilitary && map.Gates.Count < 20)
             {
                 int n = allowedMaxAc - totalOccupied;
                 foreach (BellaRia.Database.Node node in map.Gates)
@@ -384,7 +384,7 @@ namespace BellaRia
             if (profile.offlineDB.helicopters.Count > 0)
             {
                 List<BellaRia.Database.Node> list = new List<BellaRia.Database.Node>();
-                if (!map.isCivillian && map.isMiliatry && map.RunwayLength < 3000)
+                if (!map.isCivillian && map.isMilitary && map.RunwayLength < 3000)
                 {
                     list.AddRange(map.Gates);
                 }
@@ -425,9 +425,9 @@ namespace BellaRia
                         {
                             n -= 1;
                             model = lstModel[rnd.Next(lstModel.Count)];
-                            if (!map.isCivillian && map.isMiliatry && !model.isMilitary)
+                            if (!map.isCivillian && map.isMilitary && !model.isMilitary)
                                 model = null;
-                            if (!map.isMiliatry && model.isMilitary)
+                            if (!map.isMilitary && model.isMilitary)
                                 model = null;
                         }
 
@@ -483,7 +483,7 @@ namespace BellaRia
                 }
             } //END HELO LOOP
 
-            if (map.isMiliatry && !map.isCivillian && map.RunwayLength > 6600)
+            if (map.isMilitary && !map.isCivillian && map.RunwayLength > 6600)
             {
                 int maxOccupied = Convert.ToInt32(map.Gates.Count * (profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100.0) / 100.0);
                 int totalOccupied = 0;
@@ -518,7 +518,7 @@ namespace BellaRia
                             {
                                 n -= 1;
                                 model = lstModel[rnd.Next(lstModel.Count)];
-                                if (map.isMiliatry && !model.isMilitary)
+                                if (map.isMilitary && !model.isMilitary)
                                     model = null;
                             }
 
@@ -565,7 +565,7 @@ namespace BellaRia
                 }
             }
 
-            if (!map.isMiliatry && map.Gates.Count < 20)
+            if (!map.isMilitary && map.Gates.Count < 20)
             {
                 int maxOccupied = Convert.ToInt32(map.Gates.Count * (profile.OfflineTrafficPercentGA * profile.OfflineTrafficPercent / 100.0) / 100.0);
                 int totalOccupied = 0;

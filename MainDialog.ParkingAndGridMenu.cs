@@ -24,7 +24,7 @@ namespace BellaRia
         /// Returns the point at the largest non-zero tee along the gate heading, falling back to
         /// Tee1 when Tee2 to Tee4 are all zero; wingSpan and pushbackOffsetZ are not used here.
         /// </summary>
-        private GeoLocation GetParkingPointte(Node gateNode, double wingSpan, double pushbackOffsetZ)
+        private GeoLocation GetParkingPointAtOutermostTee(Node gateNode, double wingSpan, double pushbackOffsetZ)
         {
             double distanceFromCenter = gateNode.Tee1;
 
@@ -501,10 +501,10 @@ namespace BellaRia
             }
             if (e.ClickedItem.Text.Equals("Start AutoSpotting"))
             {
-                AutoSpotSelection atspsel = new AutoSpotSelection();
-                atspsel.FormClosed += new FormClosedEventHandler(AtspselDlg_FormClosed);
-                atspsel.StartPosition = FormStartPosition.CenterParent;
-                atspsel.ShowDialog(this);
+                AutoSpotSelection autoSpotDialog = new AutoSpotSelection();
+                autoSpotDialog.FormClosed += new FormClosedEventHandler(AutoSpotDialog_FormClosed);
+                autoSpotDialog.StartPosition = FormStartPosition.CenterParent;
+                autoSpotDialog.ShowDialog(this);
             }
             if (e.ClickedItem.Text.Equals("Stop AutoSpotting"))
             {
@@ -513,7 +513,7 @@ namespace BellaRia
             }
         }
 
-        private void AtspselDlg_FormClosed(object sender, FormClosedEventArgs e)
+        private void AutoSpotDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
             this.autoSpottingOn     = true;
             // Picks one of four pan directions, 0 to 3, at random.

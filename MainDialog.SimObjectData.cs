@@ -768,7 +768,7 @@ namespace BellaRia {
 
 											map.StartNode = prevNode;
 											map.EndNode = endNode;
-											List<GeoLocation> route = taxiRoutSearcher.GetShortestPathMelbetra(map);
+											List<GeoLocation> route = taxiRouteSearcher.GetShortestPathMelbetra(map);
 											// If the path is shorter than 2 points, the search is
 											// run once more on a freshly reset map, because
 											// leftover Visited flags can block it.
@@ -777,7 +777,7 @@ namespace BellaRia {
 												map.Reset();
 												map.StartNode = prevNode;
 												map.EndNode = endNode;
-												route = taxiRoutSearcher.GetShortestPathMelbetra(map);
+												route = taxiRouteSearcher.GetShortestPathMelbetra(map);
 											}
 
 											if (route.Count > 1)
@@ -981,11 +981,11 @@ namespace BellaRia {
 
 							if (ac.trafficState == TRAFFICSTATE.TAKEOFF)
 							{
-								// The lights are toggles, so lightSon tracks their state, and the
+								// The lights are toggles, so lightsOn tracks their state, and the
 								// toggles are sent only once.
-								if (ac.lightSon) //switch off landing lights
+								if (ac.lightsOn) //switch off landing lights
 								{
-									ac.lightSon = false;
+									ac.lightsOn = false;
 									simconnect.TransmitClientEvent(ac.objectId, EVENTS.BEACON_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 									simconnect.TransmitClientEvent(ac.objectId, EVENTS.STROBE_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 									simconnect.TransmitClientEvent(ac.objectId, EVENTS.LANDING_TOGGLE, 1, NOTIFICATION_GROUPS.GROUP_SYSTEMS, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);

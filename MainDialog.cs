@@ -114,7 +114,7 @@ namespace BellaRia
         private List<VirtualHelipad> activePadObjects = new List<VirtualHelipad>();
         private MapFactory mapFactory;
         private DateTime lastCreate;
-        private TaxiRouteSearcher taxiRoutSearcher;
+        private TaxiRouteSearcher taxiRouteSearcher;
         public List<string> removedAi = new List<string>();
         public List<string> deletedAi = new List<string>();
         private List<string> ignoreStaticIcaos = new List<string>();
@@ -323,7 +323,7 @@ namespace BellaRia
             }
             disableAiView = false;
             mapFactory = new MapFactory();
-            taxiRoutSearcher = new TaxiRouteSearcher();
+            taxiRouteSearcher = new TaxiRouteSearcher();
             cbAutoConnect.Checked = profile.Autostart;
             // An empty airport table forces a scenery scan before use; the scanner runs modally,
             // so loading continues only when it closes.

@@ -79,13 +79,13 @@ namespace BellaRia
                             // exception reaches the caller.
                             xmldoc.LoadXml(responseText);
 
-                            XmlNode xmnlNode = xmldoc.SelectSingleNode("response");
-                            if (xmnlNode != null)
+                            XmlNode responseNode = xmldoc.SelectSingleNode("response");
+                            if (responseNode != null)
                             {
                                 // Each field below is parsed in its own try block. A missing or
                                 // unparsable field leaves its default value and never drops the
                                 // rest of the report.
-                                foreach (XmlNode dataNode in xmnlNode.SelectNodes("data/METAR"))
+                                foreach (XmlNode dataNode in responseNode.SelectNodes("data/METAR"))
                                 {
                                     Metar presentMetar = new Metar();
 
@@ -360,12 +360,12 @@ namespace BellaRia
                             XmlDocument xmldoc = new XmlDocument();
                             xmldoc.LoadXml(responseText);
 
-                            XmlNode xmnlNode = xmldoc.SelectSingleNode("response");
-                            if (xmnlNode != null)
+                            XmlNode responseNode = xmldoc.SelectSingleNode("response");
+                            if (responseNode != null)
                             {
                                 // Apart from the wx_string filter, the missing gust and the raw
                                 // visibility, this parsing matches RequestStationReports.
-                                foreach (XmlNode dataNode in xmnlNode.SelectNodes("data/METAR"))
+                                foreach (XmlNode dataNode in responseNode.SelectNodes("data/METAR"))
                                 {
                                     Metar presentMetar = new Metar();
 
@@ -602,10 +602,10 @@ namespace BellaRia
                                 XmlDocument xmldoc = new XmlDocument();
                                 xmldoc.LoadXml(responseText);
 
-                                XmlNode xmnlNode = xmldoc.SelectSingleNode("response");
-                                if (xmnlNode != null)
+                                XmlNode responseNode = xmldoc.SelectSingleNode("response");
+                                if (responseNode != null)
                                 {
-                                    foreach (XmlNode dataNode in xmnlNode.SelectNodes("data/METAR"))
+                                    foreach (XmlNode dataNode in responseNode.SelectNodes("data/METAR"))
                                     {
                                         Metar presentMetar = new Metar();
 

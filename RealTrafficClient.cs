@@ -24,12 +24,12 @@ namespace BellaRia
         /// <summary>
         /// Lets the blocking accept run on its own thread and hand the client back by reference.
         /// </summary>
-        private delegate void AccptTcpClnt(ref TcpClient client, TcpListener listener);
+        private delegate void AcceptClientHandler(ref TcpClient client, TcpListener listener);
         /// <summary>
         /// Only accepts when no client exists yet; an error, such as the listener being stopped,
         /// leaves client null.
         /// </summary>
-        public static void AccptClnt(ref TcpClient client, TcpListener listener)
+        public static void AcceptClient(ref TcpClient client, TcpListener listener)
         {
             if (client == null)
             {
@@ -203,14 +203,14 @@ namespace BellaRia
         override public void Connect()
         {
             isRunning = true;
-            mThread iDelegate = new mThread(StartListening);
+            StartListeningHandler iDelegate = new StartListeningHandler(StartListening);
             // Passes the static flag by reference so the loop sees it change when it is cleared.
             Thread t = new Thread(() => iDelegate(ref isRunning));
             t.IsBackground = true;
             t.Start();
         }
 
-        private delegate void mThread(ref Boolean isRunning);
+        private delegate void StartListeningHandler(ref Boolean isRunning);
         /// <summary>
         /// Waits for one TCP client on port 10747, polling every 500 ms so a cleared flag can end
         /// the wait.
@@ -226,7 +226,7 @@ namespace BellaRia
                 if (isRunning)       // otherwise main program termnates
                 {
                     // AcceptTcpClient"sucks", no other way found to break out of this accept other than setting client value 
-                    AccptTcpClnt iDelegate = new AccptTcpClnt(AccptClnt);
+                    AcceptClientHandler iDelegate = new AcceptClientHandler(AcceptClient);
                     // The accept blocks, so it runs on a background thread while this one polls.
                     Thread tAccept = new Thread(() => iDelegate(ref handler, listener));
                     tAccept.IsBackground = true;

@@ -8,7 +8,7 @@ namespace BellaRia.Bgl
     {
         public GeoLocation startPoint;
         public GeoLocation endPoint;
-        public double direction, reverese;
+        public double direction, reverse;
         public double length;
         public double width;
         public bool closed;
@@ -37,8 +37,8 @@ namespace BellaRia.Bgl
             this.direction = BitConverter.ToSingle(buff, 34);
             // Example: a heading of 270 gives 450, which wraps to 90. A heading of exactly 180
             // gives 360, which is not wrapped.
-            reverese = direction + 180;
-            if (reverese > 360) reverese -= 360;
+            reverse = direction + 180;
+            if (reverse > 360) reverse -= 360;
 
             Int16 shoulderMask = (Int16)(3 << 9); //1536dec == 0000011000000000
             Int16 shoulderSurfaceType = (Int16)(BitConverter.ToInt16(buff, 42) & shoulderMask);
@@ -52,7 +52,7 @@ namespace BellaRia.Bgl
             // Each end lies half the length from the centre, converted with Definitions.NmInFeet,
             // along the heading and its reverse.
             this.endPoint = GeoCalc.FindPointAtDistanceFrom(center, this.direction, ((this.length / 2) / Definitions.NmInFeet));
-            this.startPoint = GeoCalc.FindPointAtDistanceFrom(center, this.reverese, ((this.length / 2) / Definitions.NmInFeet));
+            this.startPoint = GeoCalc.FindPointAtDistanceFrom(center, this.reverse, ((this.length / 2) / Definitions.NmInFeet));
 
             // Example: number 9 with designator 1 gives 109, and rwid "9L".
             this.rwnum = Convert.ToInt32(buff[2]) + 100 * Convert.ToInt32(buff[3]);

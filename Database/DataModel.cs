@@ -19,7 +19,7 @@ namespace BellaRia.Database {
         public List<Node> ShortestPath { get; set; } = new List<Node>();
         public GeoLocation Location { get; set; }
         public bool isCivillian { get; set; }
-        public bool isMiliatry { get; set; }
+        public bool isMilitary { get; set; }
         public double RunwayLength { get; set; }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace BellaRia.Database {
         /// <summary>
         /// True if any node in the list lies within 10 ft of this one.
         /// </summary>
-        internal bool ToCloseToAny(List<Node> nodes) {
+        internal bool TooCloseToAny(List<Node> nodes) {
             foreach (Node node in nodes) {
                 double dis = GeoCalc.distanceFeet(Point, node.Point);
                 if (dis < 10.0)

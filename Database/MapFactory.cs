@@ -16,7 +16,7 @@ namespace BellaRia.Database {
             AirportInformation apInfo = profile.rwDB.GetAirport(icao);
             ret.Location = apInfo.MyLocation.clone();
             ret.isCivillian = apInfo.civillian;
-            ret.isMiliatry = apInfo.military;
+            ret.isMilitary = apInfo.military;
             ret.RunwayLength = apInfo.rwlength;
             List<GeoLocation> runways = profile.rwDB.GetRunwayPointsForAirport(icao);
             List<TaxiPointInformation> taxiPoints = profile.rwDB.GetTaxiwayPointsForAirport(icao);

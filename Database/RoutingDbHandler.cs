@@ -15,16 +15,16 @@ namespace BellaRia.Database {
 
 		public void ClearDatabase() {
 			string sql = "delete from waypoints";
-			ExectueNonQuery(sql);
+			ExecuteNonQuery(sql);
 		}
 
 		void CreateTables() {
 			string sql = "CREATE TABLE IF NOT EXISTS waypoints (airway VARCHAR(10), sequence INTEGER, pointname VARCHAR(10), latitude REAL, longitude REAL)";
-			ExectueNonQuery(sql);
+			ExecuteNonQuery(sql);
 			sql = "CREATE TABLE IF NOT EXISTS nodes (strid VARCHAR(10), sequence INTEGER, latitude REAL, longitude REAL)";
-			ExectueNonQuery(sql);
+			ExecuteNonQuery(sql);
 			sql = "CREATE TABLE IF NOT EXISTS edges (sindex INTEGER, tindex INTEGER, length REAL)";
-			ExectueNonQuery(sql);
+			ExecuteNonQuery(sql);
 		}
 
 		public void InsertWaypoint(Waypoint wp) {

@@ -64,17 +64,17 @@ namespace BellaRia.Database
     {
       BeginTransaction();
       string command = "delete from gate";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "delete from runway";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "delete from helipad";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "delete from taxiwaypoint";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "delete from taxiwayLink";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "delete from airport";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       CommitTransaction();
     }
 
@@ -86,19 +86,19 @@ namespace BellaRia.Database
     {
       BeginTransaction();
       string command = "drop table if exists gate";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists runway";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists helipad";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists taxiwaypoint";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists taxiwayLink";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists airport";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "drop table if exists dbversion";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       CommitTransaction();
     }
 
@@ -110,26 +110,26 @@ namespace BellaRia.Database
     {
       string command = "create table if not exists gate (icao varchar(10), tindex INT, latitude real, longitude real, " +
         "heading real, radius real, tee1 real, tee2 real, tee3 real, tee4 real, descriptor text, codes text, parkingtype text)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists runway (icao varchar(10), latitude real, longitude real, " +
         "heading real, length real, width real, rwnum INT, rwid varchar(10))" ;
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists helipad (icao varchar(10), latitude real, longitude real, heading real)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create index if not exists hpidx on helipad(icao)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists taxiwaypoint (icao varchar(10), tindex INT, latitude real, longitude real, flag INT)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists taxiwayLink (icao varchar(10), sindex INT, tindex INT, type INT, rwnum INT)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists airport (icao varchar(10), latitude real, longitude real, altitude real, rwlength INT, numpark INT, civillian INT, military INT)";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       command = "create table if not exists dbversion (versionNumber int)" ;
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
       // This row is what the constructor compares against. Without it every start would rebuild
       // the database.
       command = "insert into dbversion (versionNumber) values (" + Definitions.dbversion + ")";
-      ExectueNonQuery(command);
+      ExecuteNonQuery(command);
     }
 
     #endregion

@@ -17,7 +17,7 @@ namespace BellaRia.Database
             this.m_dbConnection = dbConnection;
         }
 
-        protected void ExectueNonQuery(string sql)
+        protected void ExecuteNonQuery(string sql)
         {
             SQLiteCommand cmd = new SQLiteCommand(sql, m_dbConnection);
             cmd.ExecuteNonQuery();
@@ -26,13 +26,13 @@ namespace BellaRia.Database
         public void BeginTransaction()
         {
             string sql = "BEGIN TRANSACTION";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
         }
 
         public void CommitTransaction()
         {
             string sql = "COMMIT";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
         }
 
 

@@ -26,7 +26,7 @@ namespace BellaRia
         /// This picks the deepest tee defined on the gate (Tee4, then Tee3, Tee2, Tee1) and ignores
         /// wingSpan and pushbackOffsetZ.
         /// </summary>
-        private GeoLocation GetParkingPointte(Node gateNode, double wingSpan, double pushbackOffsetZ)
+        private GeoLocation GetParkingPointAtOutermostTee(Node gateNode, double wingSpan, double pushbackOffsetZ)
         {
             double tee = gateNode.Tee1;
             if (gateNode.Tee4 != 0)
@@ -543,7 +543,7 @@ namespace BellaRia
             {
                 // Open Auto Spot Selection dlg
                 AutoSpotSelection asp = new AutoSpotSelection();
-                asp.FormClosed += new FormClosedEventHandler(AtspselDlg_FormClosed);
+                asp.FormClosed += new FormClosedEventHandler(AutoSpotDialog_FormClosed);
                 asp.StartPosition = FormStartPosition.CenterParent;
                 asp.ShowDialog(this);
             }
@@ -558,7 +558,7 @@ namespace BellaRia
         /// This runs when the spot selection dialog closes. It turns autospotting on, picks a
         /// random pan direction from 0–3, and switches to the selected aircraft.
         /// </summary>
-        private void AtspselDlg_FormClosed(object sender, FormClosedEventArgs e)
+        private void AutoSpotDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
             //Start Autospotting
             autoSpottingOn = true;

@@ -27,7 +27,7 @@ namespace BellaRia
         public bool isMilitary;
         public bool replaceObject;
         public TRAFFICSTATE trafficState;
-        public Boolean lightSon;    // ensure light is on.
+        public Boolean lightsOn;    // ensure light is on.
         public bool requestCreate;
         public string displayedType;
         public int flightMode;
@@ -390,7 +390,7 @@ namespace BellaRia
                             }
 
                             trafficState = TRAFFICSTATE.TAKEOFF;
-                            lightSon = true; // ensure light is on.
+                            lightsOn = true; // ensure light is on.
 
                             if (Definitions.Instance.LiveTakeOff && this.runwayPoint != null)
                             {

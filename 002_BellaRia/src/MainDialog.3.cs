@@ -746,12 +746,12 @@ namespace BellaRia {
                                             // If the search yields fewer than two points, the map
                                             // is reset and the search is retried once with the
                                             // same endpoints.
-                                            List<GeoLocation> routePart = taxiRoutSearcher.GetShortestPathMelbetra(map);
+                                            List<GeoLocation> routePart = taxiRouteSearcher.GetShortestPathMelbetra(map);
                                             if (routePart.Count < 2) {
                                                 map.Reset();
                                                 map.StartNode = lastTaxiwayNode;
                                                 map.EndNode = endNode;
-                                                routePart = taxiRoutSearcher.GetShortestPathMelbetra(map);
+                                                routePart = taxiRouteSearcher.GetShortestPathMelbetra(map);
                                             }
 
                                             if (routePart.Count > 1) {
@@ -971,11 +971,11 @@ namespace BellaRia {
                                 }
                             }
 
-                            // On takeoff the three light toggles are sent once (lightSon guards
+                            // On takeoff the three light toggles are sent once (lightsOn guards
                             // them). Gear goes up and the state changes to ENROUTE at 400 ft AGL.
                             if (ac.trafficState == TRAFFICSTATE.TAKEOFF) {
-                                if (ac.lightSon) {
-                                    ac.lightSon = false;
+                                if (ac.lightsOn) {
+                                    ac.lightsOn = false;
                                     simconnect.TransmitClientEvent(ac.objectId,
                                         EVENTS.BEACON_TOGGLE,
                                         1,

@@ -25,7 +25,7 @@ namespace BellaRia {
                 var helicopterGates = new List<Database.Node>();
                 // Small military-only fields, with runways under 3000 ft, count all their gates as
                 // helicopter spots. Everywhere else only the helipads take helicopters.
-                if (!map.isCivillian && map.isMiliatry && map.RunwayLength < 3000) {
+                if (!map.isCivillian && map.isMilitary && map.RunwayLength < 3000) {
                     helicopterGates.AddRange(map.Gates);
                 }
                 helicopterGates.AddRange(map.Helipads);
@@ -56,10 +56,10 @@ namespace BellaRia {
                         // Military-only fields reject civil helicopters, and non-military fields
                         // reject military ones. Mixed fields, which are both civil and military,
                         // accept any model.
-                        if (!map.isCivillian && map.isMiliatry && !modelHelo.isMilitary) {
+                        if (!map.isCivillian && map.isMilitary && !modelHelo.isMilitary) {
                             modelHelo = null;
                         }
-                        if (!map.isMiliatry && modelHelo.isMilitary) {
+                        if (!map.isMilitary && modelHelo.isMilitary) {
                             modelHelo = null;
                         }
                     }
@@ -219,7 +219,7 @@ namespace BellaRia {
                     }
                 }
                 //fill gates with random military stuff
-                if (map.isMiliatry && !map.isCivillian && map.RunwayLength > 6600) {
+                if (map.isMilitary && !map.isCivillian && map.RunwayLength > 6600) {
                     int nonPopulatedGates = gatesToPopulate - occupied;
                     foreach (var gate in map.Gates) {
                         if (nonPopulatedGates <= 0) break;
@@ -235,9 +235,9 @@ namespace BellaRia {
                         while (modelMil == null && retryCount > 0) {
                             retryCount--;
                             modelMil = mils[rnd.Next(mils.Count)];
-                            // Because the outer condition already requires isMiliatry, any
+                            // Because the outer condition already requires isMilitary, any
                             // non-military model drawn here is always rejected.
-                            if (map.isMiliatry && !modelMil.isMilitary) {
+                            if (map.isMilitary && !modelMil.isMilitary) {
                                 modelMil = null;
                             }
                         }
@@ -268,7 +268,7 @@ namespace BellaRia {
                         }
                     }
                 }
-                if (!map.isMiliatry) {
+                if (!map.isMilitary) {
                     // GA statics only go to non-military airports with fewer than 20 gates.
                     if (map.Gates.Count < 20) {
                         int nonPopulatedGates = gatesToPopulate - occupied;
@@ -320,7 +320,7 @@ namespace BellaRia {
             //dispatch helicopters to gates and helipads
             if (profile.offlineDB.helicopters.Count > 0) {
                 var helicopterGates = new List<Database.Node>();
-                if (!map.isCivillian && map.isMiliatry && map.RunwayLength < 3000) {
+                if (!map.isCivillian && map.isMilitary && map.RunwayLength < 3000) {
                     helicopterGates.AddRange(map.Gates);
                 }
                 helicopterGates.AddRange(map.Helipads);
@@ -356,10 +356,10 @@ namespace BellaRia {
                         while (modelHelo == null && retryCount > 0) {
                             retryCount--;
                             modelHelo = heloList[rnd.Next(heloList.Count)];
-                            if (!map.isCivillian && map.isMiliatry && !modelHelo.isMilitary) {
+                            if (!map.isCivillian && map.isMilitary && !modelHelo.isMilitary) {
                                 modelHelo = null;
                             }
-                            if (!map.isMiliatry && modelHelo.isMilitary) {
+                            if (!map.isMilitary && modelHelo.isMilitary) {
                                 modelHelo = null;
                             }
                         }
@@ -411,7 +411,7 @@ namespace BellaRia {
                 }
             }
             //mil planes on large mil airports
-            if (map.isMiliatry && !map.isCivillian && map.RunwayLength > 6600) {
+            if (map.isMilitary && !map.isCivillian && map.RunwayLength > 6600) {
                 // The cap is the gate count times the military share times the overall offline
                 // share. Convert.ToInt32 rounds the result instead of truncating it.
                 var maxTraffic = Convert.ToInt32(map.Gates.Count * (profile.OfflineTrafficPercentMil * profile.OfflineTrafficPercent / 100d) / 100d);
@@ -438,7 +438,7 @@ namespace BellaRia {
                     while (modelMil == null && retryCount > 0) {
                         retryCount--;
                         modelMil = mils[rnd.Next(mils.Count)];
-                        if (map.isMiliatry && !modelMil.isMilitary) {
+                        if (map.isMilitary && !modelMil.isMilitary) {
                             modelMil = null;
                         }
                     }
@@ -483,7 +483,7 @@ namespace BellaRia {
                 }
             }
             //ga planes on small non mil airports
-            if (!map.isMiliatry) {
+            if (!map.isMilitary) {
                 if (map.Gates.Count < 20) {
                     var maxTraffic = Convert.ToInt32(map.Gates.Count * (profile.OfflineTrafficPercentGA * profile.OfflineTrafficPercent / 100d) / 100d);
                     int occupied = 0;

@@ -129,7 +129,7 @@ namespace BellaRia
         private DateTime lastCreate;
         private long offlineAircraftFlightNumbers = 100;
         private MapFactory mapFactory;
-        private TaxiRouteSearcher taxiRoutSearcher;
+        private TaxiRouteSearcher taxiRouteSearcher;
         private Node myDepartureGate;
         private Node myArrivalGate;
         private Dictionary<string, DateTime> cachedIcaos = new Dictionary<string, DateTime>();
@@ -349,7 +349,7 @@ namespace BellaRia
             disableAiView = false;
 
             mapFactory = new MapFactory();
-            taxiRoutSearcher = new TaxiRouteSearcher();
+            taxiRouteSearcher = new TaxiRouteSearcher();
 
             cbAutoConnect.Checked = profile.Autostart;
 

@@ -11,8 +11,8 @@ namespace BellaRia
 {
   public class RealTrafficClient : OnlineClientSC
   {
-    private delegate void mThread(ref bool isRunning);
-    private delegate void AccptTcpClnt(ref TcpClient client, TcpListener listener);
+    private delegate void StartListeningHandler(ref bool isRunning);
+    private delegate void AcceptClientHandler(ref TcpClient client, TcpListener listener);
     TcpListener rtPsxServerSocket;
     TcpClient rtPsxClientSocket;
     StreamWriter clientWriter;
@@ -134,7 +134,7 @@ namespace BellaRia
     public override void Connect()
     {
       isRunning = true;
-      RealTrafficClient.mThread s = new RealTrafficClient.mThread(StartListening);
+      RealTrafficClient.StartListeningHandler s = new RealTrafficClient.StartListeningHandler(StartListening);
       Thread listener = new Thread(() => { s(ref isRunning); })
       {
         IsBackground = true
@@ -142,7 +142,7 @@ namespace BellaRia
       listener.Start();
     }
 
-    public static void AccptClnt(ref TcpClient client, TcpListener listener)
+    public static void AcceptClient(ref TcpClient client, TcpListener listener)
     {
       if (client == null) {
         try {
@@ -159,7 +159,7 @@ namespace BellaRia
         listener.Start();
         TcpClient handler = null;
         if (isRunning) {
-          RealTrafficClient.AccptTcpClnt d = new RealTrafficClient.AccptTcpClnt(RealTrafficClient.AccptClnt);
+          RealTrafficClient.AcceptClientHandler d = new RealTrafficClient.AcceptClientHandler(RealTrafficClient.AcceptClient);
           Thread waitThread = new Thread(() =>
           {
             d(ref handler, listener);

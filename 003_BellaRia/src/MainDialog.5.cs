@@ -34,7 +34,7 @@ namespace BellaRia
 
         #region Helpers
 
-        private GeoLocation GetParkingPointte(Node gateNode, double wingSpan, double pushbackOffsetZ)
+        private GeoLocation GetParkingPointAtOutermostTee(Node gateNode, double wingSpan, double pushbackOffsetZ)
         {
             // The largest tee that is set wins here, and wingSpan and pushbackOffsetZ are not used
             // in this variant.
@@ -542,7 +542,7 @@ namespace BellaRia
             if (e.ClickedItem.Text.Equals("Start AutoSpotting"))
             {
                 var atspselDlg = new Helpers.AutoSpotSelection();
-                atspselDlg.FormClosed += this.AtspselDlg_FormClosed;
+                atspselDlg.FormClosed += this.AutoSpotDialog_FormClosed;
                 atspselDlg.StartPosition = FormStartPosition.CenterParent;
                 atspselDlg.ShowDialog(this);
                 return;
@@ -557,7 +557,7 @@ namespace BellaRia
         }
 
 
-        private void AtspselDlg_FormClosed(object sender, FormClosedEventArgs e)
+        private void AutoSpotDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
             this.autoSpottingOn = true;
             // rnd.Next(4) picks a starting pan direction from 0 to 3.

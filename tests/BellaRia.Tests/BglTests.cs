@@ -55,7 +55,7 @@ namespace BellaRia.Tests
             Assert.Equal(109, rw.rwnum);
             Assert.False(rw.closed);
             Assert.Equal(1000 * Definitions.MetersInFeet, rw.length, 3);
-            Assert.Equal(270, rw.reverese);
+            Assert.Equal(270, rw.reverse);
             // the end lies ahead along the heading, the start behind, half the length each
             Assert.InRange(GeoCalc.degreeBearing(rw.startPoint, rw.endPoint), 89.5, 90.5);
             Assert.True(rw.endPoint.Longitude > 8.0 && rw.startPoint.Longitude < 8.0);

@@ -15,7 +15,7 @@ namespace BellaRia.Bgl
         public GeoLocation startPoint;
         public GeoLocation endPoint;
         public double direction;
-        public double reverese;
+        public double reverse;
         public double length;
         public double width;
         public bool closed;
@@ -43,8 +43,8 @@ namespace BellaRia.Bgl
             width += BitConverter.ToSingle(data, 30) * Definitions.MetersInFeet;
             direction = BitConverter.ToSingle(data, 34);
             // Heading 270 gives a reciprocal of 90, and 180 gives 360, not 0.
-            reverese = direction + 180;
-            if (reverese > 360) reverese -= 360;
+            reverse = direction + 180;
+            if (reverse > 360) reverse -= 360;
             short swv = 3 << 9;
             // Closed if either of bits 9 or 10 of the flags word is set.
             if ((BitConverter.ToInt16(data, 42) & swv) > 0) closed = true;
@@ -52,7 +52,7 @@ namespace BellaRia.Bgl
             // Each end lies half the length from the midpoint; the length is converted from feet
             // to nautical miles.
             endPoint = GeoCalc.FindPointAtDistanceFrom(midpoint, direction, (length / 2 / Definitions.NmInFeet));
-            startPoint = GeoCalc.FindPointAtDistanceFrom(midpoint, reverese, (length / 2 / Definitions.NmInFeet));
+            startPoint = GeoCalc.FindPointAtDistanceFrom(midpoint, reverse, (length / 2 / Definitions.NmInFeet));
             // Combined key, for example number 9 with designator 1 gives 109.
             rwnum = Convert.ToInt32(data[2]) + 100 * Convert.ToInt32(data[3]);
             rwid = GetRunwayNumber(data[2]) + GetRunwayDesignator(data[3]);

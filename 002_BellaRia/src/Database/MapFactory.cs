@@ -24,7 +24,7 @@ namespace BellaRia.Database
       AirportInformation aptInfo = profile.rwDB.GetAirport(icao);
       map.Location = aptInfo.MyLocation.clone();
       map.isCivillian = aptInfo.civillian;
-      map.isMiliatry = aptInfo.military;
+      map.isMilitary = aptInfo.military;
       map.RunwayLength = aptInfo.rwlength;
       List < GeoLocation > runways = profile.rwDB.GetRunwayPointsForAirport(icao);
 

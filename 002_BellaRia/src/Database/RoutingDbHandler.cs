@@ -23,19 +23,19 @@ namespace BellaRia.Database
     public void ClearDatabase()
     {
       string query = "delete from waypoints";
-      ExectueNonQuery(query);
+      ExecuteNonQuery(query);
     }
 
     private void CreateTables()
     {
       string query = "CREATE TABLE IF NOT EXISTS waypoints (airway VARCHAR(10), sequence INTEGER, pointname VARCHAR(10), latitude REAL, longitude REAL)";
-      ExectueNonQuery(query);
+      ExecuteNonQuery(query);
 
       query = "CREATE TABLE IF NOT EXISTS nodes (strid VARCHAR(10), sequence INTEGER, latitude REAL, longitude REAL)";
-      ExectueNonQuery(query);
+      ExecuteNonQuery(query);
 
       query = "CREATE TABLE IF NOT EXISTS edges (sindex INTEGER, tindex INTEGER, length REAL)";
-      ExectueNonQuery(query);
+      ExecuteNonQuery(query);
     }
 
     public void InsertWaypoint(Waypoint wp)

@@ -21,14 +21,14 @@ namespace BellaRia.Database
         /// Runs the statement on m_dbConnection as is, so callers must already have escaped any
         /// values with escStr.
         /// </summary>
-        protected void ExectueNonQuery(string sql) {
+        protected void ExecuteNonQuery(string sql) {
             SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
             command.ExecuteNonQuery();
         }
 
         public void BeginTransaction() {
             string sql = "BEGIN TRANSACTION";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
         }
         /// <summary>
         /// Only useful after BeginTransaction on the same connection; COMMIT with no open
@@ -36,7 +36,7 @@ namespace BellaRia.Database
         /// </summary>
         public void CommitTransaction() {
             string sql = "COMMIT";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace BellaRia.Database
       set;
     }
 
-    public bool isMiliatry
+    public bool isMilitary
     {
       get;
       set;
@@ -533,7 +533,7 @@ namespace BellaRia.Database
     /// <summary>
     /// True if any of the given nodes lies within 10 ft of this one.
     /// </summary>
-    internal bool ToCloseToAny(List<Node> nodes)
+    internal bool TooCloseToAny(List<Node> nodes)
     {
       foreach (Node n in nodes)
       {

@@ -72,22 +72,22 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string sql = "delete from gate";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "delete from runway";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "delete from helipad";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "delete from taxiwaypoint";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "delete from taxiwayLink";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "delete from airport";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             CommitTransaction();
         }
@@ -102,25 +102,25 @@ namespace BellaRia.Database
             BeginTransaction();
 
             string sql = "drop table if exists gate";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists runway";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists helipad";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists taxiwaypoint";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists taxiwayLink";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists airport";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "drop table if exists dbversion";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             CommitTransaction();
         }
@@ -142,7 +142,7 @@ namespace BellaRia.Database
                 "parkingtype text" +
             ")";
 
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "create table if not exists runway (" +
                 "icao varchar(10), " +
@@ -154,7 +154,7 @@ namespace BellaRia.Database
                 "rwnum INT, " +
                 "rwid varchar(10)" +
             ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "create table if not exists helipad (" +
                 "icao varchar(10), " +
@@ -162,12 +162,12 @@ namespace BellaRia.Database
                 "longitude real, " +
                 "heading real" +
             ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             // This index serves both the helipad-to-airport join and the per-airport helipad
             // lookup by icao.
             sql = "create index if not exists hpidx on helipad(icao)";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "create table if not exists taxiwaypoint (" +
                 "icao varchar(10), " +
@@ -176,7 +176,7 @@ namespace BellaRia.Database
                 "longitude real, " +
                 "flag INT" +
             ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             // sindex and tindex are taxiwaypoint indexes, which makes each row a directed link
             // from source to target.
@@ -187,7 +187,7 @@ namespace BellaRia.Database
                 "type INT, " +
                 "rwnum INT" +
             ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "create table if not exists airport (" +
                 "icao varchar(10), " +
@@ -199,17 +199,17 @@ namespace BellaRia.Database
                 "civillian INT, " +
                 "military INT" +
             ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             sql = "create table if not exists dbversion (" +
                 "versionNumber int" +
                 ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
 
             // This version row is what lets the next construction skip the rebuild. Leaving it out
             // would make every start wipe the database.
             sql = "insert into dbversion (versionNumber) values (" + Definitions.dbversion + ")";
-            ExectueNonQuery(sql);
+            ExecuteNonQuery(sql);
         }
 
         public RunwayInformation GetClosestRunwayEndpointDirectional(GeoLocation pos, double distanceMiles)
