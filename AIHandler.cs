@@ -194,7 +194,7 @@ namespace BellaRia
                     if (newAc.verticalSpeed > 1000)
                     {
                         // Climb drastically, we may presume long range, set departure airport to 100% of 30000
-                        double searchRange = ((double)newAc.altitude / 30000.0) * 100.0;
+                        double searchRange = (newAc.altitude / 30000.0) * 100.0;
                         GeoLocation pointInSearchRange = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, heading, searchRange);
                         fromAp = profile.rwDB.GetClosestHub(pointInSearchRange, 2000, newAc.runwayLength);
                     } 
@@ -244,7 +244,7 @@ namespace BellaRia
                             toAp = profile.rwDB.GetClosestHub(pointInSearchRange, 2000, newAc.runwayLength);
                         } else if (newAc.verticalSpeed < - 1000) {
                             // Descending outbound, choose a smaller point ahead
-                            double searchRange = ((double)newAc.altitude / 30000.0) * 100.0;
+                            double searchRange = (newAc.altitude / 30000.0) * 100.0;
                             GeoLocation pointInSearchRange = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, searchRange);
                             toAp = profile.rwDB.GetClosestHub(pointInSearchRange, 200, newAc.runwayLength);
                         } else {
@@ -1646,7 +1646,7 @@ namespace BellaRia
             double altChange = newPos.Altitude - oldPos.Altitude;
 
             double altrate = altChange / passedSeconds;
-            int altrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(altrate * 0.3048 * 3084000))));
+            int altrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(altrate * Definitions.FeetInMeters * 3084000))));
             if (altrate > 0) altrateInt *= -1;
 
             if (altrateInt <= 0 || altAboveGround > 0)
@@ -1717,7 +1717,7 @@ namespace BellaRia
             else
             {
                 double forwardrate = distance / passedSeconds;
-                forwardrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(forwardrate * 0.3048 * 45678))));
+                forwardrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(forwardrate * Definitions.FeetInMeters * 45678))));
                 if (forwardrate < 0)
                 {
                     if (backwardAllowed)
@@ -1832,7 +1832,7 @@ namespace BellaRia
                 double altChange = newPos.Altitude - oldPos.Altitude;
 
                 double altrate = altChange / passedSeconds;
-                int altrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(altrate * 0.3048 * 3084000))));
+                int altrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(altrate * Definitions.FeetInMeters * 3084000))));
                 // Climb and descent rates are averaged only when the altitude changed by more than
                 // 5 ft. Smaller changes reset the average, so level flight does not drift on stale
                 // values.
@@ -1884,7 +1884,7 @@ namespace BellaRia
 
                 // Forward
                 double forwardrate = forward / passedSeconds;
-                int forwardrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(forwardrate * 0.3048 * 45678))));
+                int forwardrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(forwardrate * Definitions.FeetInMeters * 45678))));
 
                 // Add damping
                 forwardrateInt = retSet.AverageValue(retSet.dampenForward, forwardrateInt, profile.ForwardAccuracy);
@@ -1915,7 +1915,7 @@ namespace BellaRia
 
                 // Sideways
                 double sidewaysrate = sideways / passedSeconds;
-                int sidewaysrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(sidewaysrate * 0.3048 * 45678))));
+                int sidewaysrateInt = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(sidewaysrate * Definitions.FeetInMeters * 45678))));
 
                 // Add damping
                 sidewaysrateInt = retSet.AverageValue(retSet.dampenSideways, sidewaysrateInt, profile.SidewaysAccuracy);
@@ -2443,7 +2443,7 @@ namespace BellaRia
                     if (newAc.verticalSpeed > 1000)
                     {
                         // Climb drastically, we may presume long range, set departure airport to 100% of 30000
-                        double searchRange = ((double)newAc.altitude / 30000.0) * 100.0;
+                        double searchRange = (newAc.altitude / 30000.0) * 100.0;
                         GeoLocation pointInSearchRange = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, heading, searchRange);
                         fromAp = profile.rwDB.GetClosestHub(pointInSearchRange, 2000, newAc.runwayLength);
                     }
@@ -2488,7 +2488,7 @@ namespace BellaRia
                         else if (newAc.verticalSpeed < -1000)
                         {
                             // Descending outbound, choose a smaller point ahead
-                            double searchRange = ((double)newAc.altitude / 30000.0) * 100.0;
+                            double searchRange = (newAc.altitude / 30000.0) * 100.0;
                             GeoLocation pointInSearchRange = GeoCalc.FindPointAtDistanceFrom(newAc.startLoc, newAc.heading, searchRange);
                             toAp = profile.rwDB.GetClosestHub(pointInSearchRange, 200, newAc.runwayLength);
                         }

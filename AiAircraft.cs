@@ -560,8 +560,7 @@ namespace BellaRia {
 
         public GeoLocation NextWaypoint {
             get {
-                GeoLocation newLoc = new GeoLocation(nextWaypoint.Latitude, nextWaypoint.Longitude, nextWaypoint.Altitude, 0, 0, 0, nextWaypoint.ktsSpeed);
-                return newLoc;
+                return new GeoLocation(nextWaypoint.Latitude, nextWaypoint.Longitude, nextWaypoint.Altitude, 0, 0, 0, nextWaypoint.ktsSpeed);
             }
         }
 

@@ -44,8 +44,7 @@ namespace BellaRia
             {
                 // Substring match, so any parking type containing CARGO or CRG counts; a null
                 // parking-types value means not cargo.
-                bool same = atcParkingTypes != null && (atcParkingTypes.Contains("CARGO") || atcParkingTypes.Contains("CRG"));
-                return same;
+                return atcParkingTypes != null && (atcParkingTypes.Contains("CARGO") || atcParkingTypes.Contains("CRG"));
             }
         }
     }

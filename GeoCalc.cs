@@ -54,8 +54,7 @@ namespace BellaRia
             double dLon = DegreesToRadians(lon2 - lon1);
             double y = Math.Sin(dLon) * Math.Cos(phi2);
             double x = Math.Cos(phi1) * Math.Sin(phi2) - Math.Sin(phi1) * Math.Cos(phi2) * Math.Cos(dLon);
-            double brg = (RadiansToDegrees(Math.Atan2(y, x)) + 360.0) % 360.0;
-            return brg;
+            return (RadiansToDegrees(Math.Atan2(y, x)) + 360.0) % 360.0;
         }
 
         /// <summary>

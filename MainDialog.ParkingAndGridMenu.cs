@@ -42,8 +42,7 @@ namespace BellaRia
             }
             // The tee distance is converted to nautical miles for FindPointAtDistanceFrom using
             // MetersInFeet / NmInFeet.
-            GeoLocation parkingPoint = GeoCalc.FindPointAtDistanceFrom(gateNode.Point, gateNode.Point.Heading, distanceFromCenter * Definitions.MetersInFeet / Definitions.NmInFeet);
-            return parkingPoint;
+            return GeoCalc.FindPointAtDistanceFrom(gateNode.Point, gateNode.Point.Heading, distanceFromCenter * Definitions.MetersInFeet / Definitions.NmInFeet);
         }
 
         /// <summary>
@@ -392,7 +391,7 @@ namespace BellaRia
                     dataGridView1.ClearSelection();
                     dataGridView1.Rows[rowIndex].Selected = true;
                     // The first grid column holds the object id used by all menu actions.
-                    this.menuSelectedId = (uint)Convert.ToUInt32(this.dataGridView1.Rows[rowIndex].Cells[0].Value);
+                    this.menuSelectedId = Convert.ToUInt32(this.dataGridView1.Rows[rowIndex].Cells[0].Value);
 
                     // AI view needs the cameras config file and is offered only when AI traffic
                     // view is off and not disabled.

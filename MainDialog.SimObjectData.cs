@@ -1891,7 +1891,7 @@ namespace BellaRia {
 
 										ac.verticalVelocity += vDiff;
 										//make a square function result before encode
-										vs_set = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(ac.verticalVelocity * 0.3048 * 3.084e+06))));
+										vs_set = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(ac.verticalVelocity * Definitions.FeetInMeters * 3.084e+06))));
 										if (diffAltitude > 0)
 											vs_set *= -1;
 
@@ -1956,7 +1956,7 @@ namespace BellaRia {
 									if (sDiff < -0.7) sDiff = -0.7;
 
 									ac.horizontalVelocity += sDiff;
-									vs_set = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(ac.horizontalVelocity * 0.3048 * 45678))));
+									vs_set = LinearizeRate(Convert.ToInt32(Math.Sqrt(Math.Abs(ac.horizontalVelocity * Definitions.FeetInMeters * 45678))));
 									simconnect.TransmitClientEvent(ac.chaserObjectId, EVENTS.AXIS_SLEW_AHEAD_SET, EncodeInt(vs_set), NOTIFICATION_GROUPS.GROUP_SLEW, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 
 									vs_set = 0;

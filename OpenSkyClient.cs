@@ -65,7 +65,7 @@ namespace BellaRia
 
                 // Callsigns are padded with trailing spaces, as in "BAW9     ", so they are
                 // trimmed before use and lookup.
-                OnlineAircraft onlineAircraft = new OnlineAircraft((string)state.icao24, state.callsign.Trim(), location);
+                OnlineAircraft onlineAircraft = new OnlineAircraft(state.icao24, state.callsign.Trim(), location);
                 onlineAircraft.flightNumber = extractFlightNumber(onlineAircraft.callsign);
                 onlineAircraft.position.OnGround = state.on_ground ? 1 : 0;
                 onlineAircraft.position.GroundSpeed = speedKt;

@@ -9,8 +9,7 @@ namespace BellaRia.Bgl
             // Maps the full 32-bit range onto 360 degrees. Example: 0x20000000 gives 0.5 * 480 -
             // 180 = 60 degrees.
             double conversionFactor = 480.0 / (1 << 30);
-            double lon = Convert.ToDouble(dword) * conversionFactor - 180;
-            return lon;
+            return Convert.ToDouble(dword) * conversionFactor - 180;
         }
 
         public static double LatitudeFromDword(int dword)
@@ -18,8 +17,7 @@ namespace BellaRia.Bgl
             double conversionFactor = 360.0 / (1 << 30);
             // Latitude decreases as the value grows. Example: 0x10000000 gives 90 - 90 = 0
             // degrees.
-            double lat = 90 - Convert.ToDouble(dword) * conversionFactor;
-            return lat;
+            return 90 - Convert.ToDouble(dword) * conversionFactor;
         }
 
         /// <summary>

@@ -510,8 +510,7 @@ namespace BellaRia.ConfigFiles
         /// <returns> Die Struktur die positionen</returns>
         public CameraPos GetXyzPbh()
         {
-            CameraPos result = new CameraPos(this.initialXyz, this.initialPbh);
-            return result;
+            return new CameraPos(this.initialXyz, this.initialPbh);
         }
         /// <summary>
         /// Erzeugt die Zeilen für die Datei
