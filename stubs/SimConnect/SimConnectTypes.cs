@@ -1,7 +1,7 @@
 // Stand-in for the simulator's client library LockheedMartin.Prepar3D.SimConnect (the simulator is a
 // host this machine lacks). Plain: no physics, no rendering. This file holds the enums, data structs and
 // received-message classes the program uses; only the members it calls are here, shaped by its call
-// sites (see shared/notes/simconnect-surface.md). The SimConnect class itself is in SimConnect.cs.
+// sites. The SimConnect class itself is in SimConnect.cs.
 
 namespace LockheedMartin.Prepar3D.SimConnect
 {
