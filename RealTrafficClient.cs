@@ -83,8 +83,6 @@ namespace BellaRia
                 {
                     for (int i = 0; i < udpClient.messageQueue.Count; i++)
                     {
-                        if (i >= udpClient.messageQueue.Count)
-                            break;
                         // Clone returns null for entries not updated since the last read, so only
                         // new data makes a position.
                         RtTrafficSet ts = udpClient.messageQueue[i].Clone();

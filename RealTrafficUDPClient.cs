@@ -94,7 +94,6 @@ namespace BellaRia
                             }
                         }
                     }
-                } catch (SocketException ) {
                 } catch (Exception ) {
                 }
                 // A fresh buffer for each receive keeps bytes from a longer earlier message out of
