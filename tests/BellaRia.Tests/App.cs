@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -84,6 +85,12 @@ namespace BellaRia.Tests
         public static T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
 
         public static void Ui(Action a) { Form.Invoke(a); }
+
+        /// <summary>The windows shown, with their texts: what keeps the main window from taking a click.</summary>
+        public static string OpenWindows()
+        {
+            return Ui(() => string.Join(", ", Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => f.GetType().Name + " " + f.Text + " " + f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) + " " + string.Join("/", f.Controls.Cast<Control>().Select(c => c.Text)))));
+        }
 
         /// <summary>Waits, letting the UI thread run, until the condition (checked on the UI thread) holds.</summary>
         public static bool WaitFor(Func<bool> condition, int ms = 20000)

@@ -39,7 +39,7 @@ namespace BellaRia.Tests
         public static string Answer(string answer)
         {
             Form box = null;
-            if (!App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null)) throw new TimeoutException("no message box; open: " + App.Ui(() => string.Join(", ", Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => f.GetType().Name + " " + f.Text + " " + string.Join("/", f.Controls.Cast<Control>().Select(c => c.Text))))));
+            if (!App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null)) throw new TimeoutException("no message box; open: " + App.OpenWindows());
             return App.Ui(() =>
             {
                 string text = box.Text + ": " + GetAllText(box);

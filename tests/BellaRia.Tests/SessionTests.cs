@@ -112,11 +112,12 @@ namespace BellaRia.Tests
             // a first air-traffic camera with no CycleHidden gets one before the next header
             File.WriteAllText(Sim.CamerasCfg, "[CameraDefinition.000]\r\nTitle = \"AI Planes Overview\"\r\n\r\n" + File.ReadAllText(Sim.CamerasCfg));
             App.Ui(() => ((RadioButton)Sim.Find("rbNoDatasource")).Checked = true);
+            SimConnect.StandIn.ClearCallLog();
             App.Ui(() => ((Button)Sim.Find("buttonConnect")).PerformClick());
-            // the patch asks for a simulator restart with a message box
-            Form box = null;
-            Assert.True(App.WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null));
-            App.Ui(() => box.DialogResult = DialogResult.OK);
+            // the patch asks for a simulator restart with a message box; once it is closed the
+            // connect goes on and asks which aircraft is loaded (no Disconnect can come before)
+            Assert.Contains("Cameras.cfg has been configured", ModelDialogs.Answer("OK"));
+            Assert.True(App.WaitFor(() => Sim.Calls("RequestSystemState").Length > 0));
             string patched = File.ReadAllText(Sim.CamerasCfg);
             Assert.Matches(new Regex(@"Title = ""AI Planes""[^\[]*CycleHidden = No"), patched);
             Assert.Matches(new Regex(@"Overview""[^\[]*CycleHidden = No\s*\[CameraDefinition\.001\]\s*Title = ""Cockpit"""), patched);
