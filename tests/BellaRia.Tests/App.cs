@@ -89,7 +89,7 @@ namespace BellaRia.Tests
         /// <summary>The windows shown, with their texts: what keeps the main window from taking a click.</summary>
         public static string OpenWindows()
         {
-            return Ui(() => string.Join(", ", Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => f.GetType().Name + " " + f.Text + " " + f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) + " " + string.Join("/", f.Controls.Cast<Control>().Select(c => c.Text)))));
+            return Ui(() => string.Join(", ", Application.OpenForms.Cast<Form>().Where(f => f.Visible).Select(f => f.GetType().Name + " " + f.Text + " " + ModelDialogs.GetAllText(f) + " " + string.Join("/", f.Controls.Cast<Control>().Select(c => c.Text)))));
         }
 
         /// <summary>Waits, letting the UI thread run, until the condition (checked on the UI thread) holds.</summary>

@@ -48,7 +48,7 @@ namespace BellaRia.Tests
             });
         }
 
-        static string GetAllText(Form box)
+        public static string GetAllText(Form box)
         {
             var field = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
             return field != null ? (string)field.GetValue(box) : "";

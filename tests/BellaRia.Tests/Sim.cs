@@ -63,7 +63,7 @@ namespace BellaRia.Tests
                 if (Connected()) ((Button)Find("buttonDisconnect")).PerformClick();
                 ((Button)Find("buttonConnect")).PerformClick();
             });
-            Assert.True(App.WaitFor(Connected), "not connected; open: " + App.OpenWindows());
+            if (!App.WaitFor(Connected)) throw new TimeoutException("not connected; open: " + App.OpenWindows());
         }
 
         public static void Disconnect()
