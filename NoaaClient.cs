@@ -314,8 +314,8 @@ namespace BellaRia
         }
 
         /// <summary>
-        /// Asks for pilot reports within 500 miles using the most recent entries only, but parses
-        /// "data/METAR" nodes. It returns null whenever the response has no METAR elements.
+        /// Asks for pilot reports within 500 miles using the most recent entries only, parses the
+        /// "data/AircraftReport" nodes, each keyed by its aircraft_ref, and returns the nearest.
         /// </summary>
         public Metar RequestAircraftReports(GeoLocation loc, Dictionary<string, Metar> AllMetars)
         {
@@ -365,7 +365,7 @@ namespace BellaRia
                             {
                                 // Apart from the wx_string filter, the missing gust and the raw
                                 // visibility, this parsing matches RequestStationReports.
-                                foreach (XmlNode dataNode in responseNode.SelectNodes("data/METAR"))
+                                foreach (XmlNode dataNode in responseNode.SelectNodes("data/AircraftReport"))
                                 {
                                     Metar presentMetar = new Metar();
 
@@ -380,7 +380,7 @@ namespace BellaRia
                                         catch { }
                                     }
 
-                                    node = dataNode.SelectSingleNode("station_id");
+                                    node = dataNode.SelectSingleNode("aircraft_ref");
                                     if (node != null)
                                     {
                                         try
@@ -507,8 +507,8 @@ namespace BellaRia
                                             catch { }
                                         }
                                     }
-                                    // The same null-station rule as RequestStationReports applies:
-                                    // a report without station_id throws out of the method.
+                                    // A pilot report has no station_id; its aircraft_ref stands in
+                                    // as the station, and a report without it throws out of the method.
                                     if (!AllMetars.ContainsKey(presentMetar.station))
                                     {
                                         AllMetars.Add(presentMetar.station, presentMetar);

@@ -57,8 +57,8 @@ namespace BellaRia
             // reuse it.
             string filename = "";
 
-            // Everything is read inside one try block. An exception ends the read early, and
-            // sections and configfiles keep whatever was added up to that point.
+            // Everything is read inside one try block. An exception ends the read early and goes
+            // on to the caller; sections and configfiles keep whatever was added up to that point.
             try
             {
 
@@ -454,6 +454,7 @@ namespace BellaRia
 
             catch 
             {
+                throw;
             }
         }
 

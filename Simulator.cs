@@ -46,9 +46,6 @@ namespace BellaRia
         public void GetSimObjectsPaths(List<string> retList)
         {
 
-            //cache
-            localPaths.Clear();
-
             //do some magic, when install is P3Dv2, in order to get the simobjects.cfg path
             if (type == SIMULATOR.P3D_V2)
             {

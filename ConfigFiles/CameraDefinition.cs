@@ -365,11 +365,11 @@ namespace BellaRia.ConfigFiles
             }
             if (lcLine.StartsWith("FixedLatitude".ToLower()))
             {
-                // A plain decimal is tried first; a hemisphere form like "N51 57.31" fails and
-                // goes to parseLlStr.
+                // A plain decimal, with a decimal comma or point, is tried first; a hemisphere form
+                // like "N51 57.31" fails and goes to parseLlStr.
                 try
                 {
-                    fixedLatitude = Double.Parse(line.Split('=')[1].Trim(), this.culture);
+                    fixedLatitude = Double.Parse(line.Split('=')[1].Trim().Replace(',', '.'), this.culture);
                 }
                 catch (Exception ex) // try to parse the o11 format like N51 57.31
                 {
@@ -380,7 +380,7 @@ namespace BellaRia.ConfigFiles
             {
                 try
                 {
-                    fixedLongitude = Double.Parse(line.Split('=')[1].Trim(), this.culture);
+                    fixedLongitude = Double.Parse(line.Split('=')[1].Trim().Replace(',', '.'), this.culture);
                 }
                 catch (Exception ex)
                 {

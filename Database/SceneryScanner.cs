@@ -523,7 +523,10 @@ namespace BellaRia.Database
 
         private void bgWSceneryScanner_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The form closes after completion, cancellation or a logged failure alike.
+            // The form closes after completion, cancellation or a logged failure alike; a failure
+            // to read the scenery configuration is shown first.
+            if (e.Error != null)
+                MessageBox.Show(this, "Scan failed: " + e.Error.Message, "Scenery Scanner", MessageBoxButtons.OK, MessageBoxIcon.Error);
             Close();
         }
 

@@ -181,6 +181,8 @@ namespace BellaRia.OnlineClient
                 WebResponse res = req.GetResponse();
                 StreamReader sr = new StreamReader(res.GetResponseStream());
                 string resource = sr.ReadToEnd();
+                sr.Close();
+                res.Close();
                 if (resource != null)
                 {
                     // +12 skips the "Name/Remarks" header itself. The route table runs from there

@@ -289,7 +289,8 @@ namespace BellaRia
 
         /// <summary>
         /// Same steps as RequestStationReports, but for aircraft reports within 500, most recent
-        /// only. It still reads data/METAR nodes and returns the nearest entry as a Metar.
+        /// only. It reads data/AircraftReport nodes, keyed by aircraft_ref, and returns the nearest
+        /// entry as a Metar.
         /// </summary>
         public Metar RequestAircraftReports(GeoLocation loc, Dictionary<string, Metar> AllMetars)
         { 
@@ -332,7 +333,7 @@ namespace BellaRia
 
                             if (root != null)
                             {
-                                foreach (XmlNode node in root.SelectNodes("data/METAR"))
+                                foreach (XmlNode node in root.SelectNodes("data/AircraftReport"))
                                 {
                                     Metar metar = new Metar();
 
@@ -347,7 +348,7 @@ namespace BellaRia
                                         catch { }
                                     }
 
-                                    packetNode = node.SelectSingleNode("station_id");
+                                    packetNode = node.SelectSingleNode("aircraft_ref");
                                     if (packetNode != null)
                                     {
                                         try

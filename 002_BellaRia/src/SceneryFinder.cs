@@ -325,6 +325,7 @@ namespace BellaRia
 				sections.Sort();
 				sections.Reverse();
 			} catch {
+				throw;
 			}
 		}
 		

@@ -30,8 +30,7 @@ namespace BellaRia {
 		
 		
 		/// <summary>
-		/// Filled only by AddLocalSimObjectsPath, yet cleared at the start of GetSimObjectsPaths
-		/// before being copied out. Paths added before that call are lost.
+		/// Filled only by AddLocalSimObjectsPath and copied out first by GetSimObjectsPaths.
 		/// </summary>
 		private List<string> localPaths = new List<string>();      // paths added via AddLocalSimObjectsPath
 		
@@ -53,7 +52,6 @@ namespace BellaRia {
 		// retrieve all path config locations from installation
 		public void GetSimObjectsPaths(List<string> retList) {
 			// The methods below only append, so the caller supplies retList and owns clearing it.
-			localPaths.Clear();
 			if (type == SIMULATOR.P3D_V2) {
 				string addon = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Lockheed Martin"), @"Prepar3D v2"), @"add-ons.cfg");
 				

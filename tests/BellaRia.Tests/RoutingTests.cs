@@ -156,12 +156,17 @@ namespace BellaRia.Tests
                 {
                     StandInProcess.SetAddress("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
                     Assert.True(App.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }));
-                    var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight("RRTF1")));
-                    // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
-                    Assert.Equal(3, wps.Count);
-                    Near(47.80, 8.56, wps[0]);
-                    Near(48.20, 8.58, wps[1]);
-                    Near(48.60, 8.60, wps[2]);
+                    // one flight after the other: each answer must let its connection go, or the
+                    // third request waits for one
+                    foreach (string callsign in new[] { "RRTF1", "RRTF2", "RRTF3" })
+                    {
+                        var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight(callsign)));
+                        // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
+                        Assert.Equal(3, wps.Count);
+                        Near(47.80, 8.56, wps[0]);
+                        Near(48.20, 8.58, wps[1]);
+                        Near(48.60, 8.60, wps[2]);
+                    }
                 }
                 finally { site.Kill(); }
             }

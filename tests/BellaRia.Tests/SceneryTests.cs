@@ -102,6 +102,23 @@ namespace BellaRia.Tests
                 Assert.Equal(new[] { 1, 2, 3, 4 }, wps.Where(w => w.airway == "T52").Select(w => w.sequence));
                 Assert.Equal(new[] { "HOMBI", "BIRGA" }, wps.Where(w => w.airway == "N8").Select(w => w.pointname));
             });
+
+            // a scan that can't read scenery.cfg ends with a message; with it back a scan fills
+            // the database again
+            string cfg = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Microsoft", "FSX", "scenery.cfg");
+            File.Move(cfg, cfg + ".away");
+            try
+            {
+                App.Form.BeginInvoke((Action)(() => CallHandler("pictureBox1_Click")));
+                Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() != null));
+                App.Ui(() => ((Button)OpenForm<SceneryScanner>().Controls.Find("button1", true)[0]).PerformClick());
+                Assert.Contains("scenery.cfg", ModelDialogs.Answer("OK"));
+            }
+            finally { File.Move(cfg + ".away", cfg); }
+            Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() == null));
+            scanned = false;
+            Scan();
+            Assert.Equal(4, App.Ui(() => Profile.rwDB.GetNumberOfAirports()));
         }
 
         [Fact]

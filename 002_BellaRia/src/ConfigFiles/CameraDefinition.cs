@@ -319,7 +319,7 @@ namespace BellaRia.ConfigFiles {
             if (lowLine.StartsWith("FixedLatitude".ToLower())) {
                 //fixedLatitude
                 try {
-                    fixedLatitude = double.Parse(line.Split('=')[1].Trim(), culture);
+                    fixedLatitude = double.Parse(line.Split('=')[1].Trim().Replace(',', '.'), culture);
                 } catch  {
                     fixedLatitude = parseLlStr(line.Split('=')[1].Trim());
                 }
@@ -328,7 +328,7 @@ namespace BellaRia.ConfigFiles {
             if (lowLine.StartsWith("FixedLongitude".ToLower())) {
                 //fixedLongitude
                 try {
-                    fixedLongitude = double.Parse(line.Split('=')[1].Trim(), culture);
+                    fixedLongitude = double.Parse(line.Split('=')[1].Trim().Replace(',', '.'), culture);
                 } catch {
                     fixedLongitude = parseLlStr(line.Split('=')[1].Trim());
                 }

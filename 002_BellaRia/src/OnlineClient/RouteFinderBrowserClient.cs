@@ -214,6 +214,8 @@ namespace BellaRia.OnlineClient
                 // Open the stream using a StreamReader for easy access.
                 StreamReader reader = new StreamReader(dataStream);
                 string responseFromServer = reader.ReadToEnd();
+                reader.Close();
+                response.Close();
 
                 if (responseFromServer != null)
                 {
