@@ -62,9 +62,10 @@ namespace BellaRia.Tests
         /// <summary>
         /// Chooses the routing kind as the user does: right-click on rbSimAi opens SelectRouting, a
         /// radio button there, then Close. Then sim-AI mode without a live source, connected, and the
-        /// flight dispatched; returns the .pln the program wrote for it, read before it is deleted.
+        /// flights dispatched one after the other; returns the .pln the program wrote for each, read
+        /// before it is deleted.
         /// </summary>
-        static string PlanFor(string routing, AiAircraft ac)
+        static string[] PlanFor(string routing, params AiAircraft[] flights)
         {
             App.Ui(() =>
             {
@@ -91,15 +92,19 @@ namespace BellaRia.Tests
             Assert.True(App.WaitFor(() => App.Form.aiHandler != null && Find("buttonDisconnect").Enabled));
             // the finder window runs on its own thread; it takes the requests once it is up
             if (routing != "rbSimple") Assert.True(App.WaitFor(() => Application.OpenForms.OfType<RouteFinderSC>().Any(f => !f._StopMe)));
-            Assert.True(App.Ui(() => App.Form.aiHandler.dispatchAiAircraft(ac)));
-            Assert.True(App.WaitFor(() => ac.trafficState == TRAFFICSTATE.SIMAI_ENROUTE));
-            string plan = File.ReadAllText(ac.aifp.flightPlanFile);
+            var plans = new List<string>();
+            foreach (var ac in flights)
+            {
+                Assert.True(App.Ui(() => App.Form.aiHandler.dispatchAiAircraft(ac)));
+                Assert.True(App.WaitFor(() => ac.trafficState == TRAFFICSTATE.SIMAI_ENROUTE), ac.callsign + " got no plan");
+                plans.Add(File.ReadAllText(ac.aifp.flightPlanFile));
+            }
             App.Ui(() =>
             {
                 ((Button)Find("buttonDisconnect")).PerformClick();
                 ((RadioButton)Find("rbLiveLive")).Checked = true;
             });
-            return plan;
+            return plans.ToArray();
         }
 
         // The user waypoints of a .pln (between the two airports), as latitude/longitude.
@@ -122,7 +127,7 @@ namespace BellaRia.Tests
         [Fact]
         public void DirectRoutingWritesThePlanWithTheHandPlacedPoints()
         {
-            string plan = PlanFor("rbSimple", Flight("RDIR1"));
+            string plan = PlanFor("rbSimple", Flight("RDIR1"))[0];
             Assert.Contains("<DepartureID>LSZH</DepartureID>", plan);
             Assert.Contains("<DestinationID>EDDF</DestinationID>", plan);
             var wps = UserWaypoints(plan);
@@ -137,7 +142,7 @@ namespace BellaRia.Tests
         public void ComplexRoutingWritesTheAirwayWaypointsInOrder()
         {
             App.Ui(() => AddAirway("TJ1", 48.40, 8.56, 48.80, 8.57, 49.10, 8.58));
-            var wps = UserWaypoints(PlanFor("rbComplex", Flight("RCPX1")));
+            var wps = UserWaypoints(PlanFor("rbComplex", Flight("RCPX1"))[0]);
             Assert.Equal(3, wps.Count);
             Near(48.40, 8.56, wps[0]);
             Near(48.80, 8.57, wps[1]);
@@ -156,11 +161,11 @@ namespace BellaRia.Tests
                 {
                     StandInProcess.SetAddress("RouteFinderUrl", "http://127.0.0.1:" + port + "/free/");
                     Assert.True(App.WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }));
-                    // one flight after the other: each answer must let its connection go, or the
-                    // third request waits for one
-                    foreach (string callsign in new[] { "RRTF1", "RRTF2", "RRTF3" })
+                    // three flights one after the other: each answer must let its connection go,
+                    // or the third request waits for one
+                    foreach (string plan in PlanFor("rbRouteFinder", Flight("RRTF1"), Flight("RRTF2"), Flight("RRTF3")))
                     {
-                        var wps = UserWaypoints(PlanFor("rbRouteFinder", Flight(callsign)));
+                        var wps = UserWaypoints(plan);
                         // the stand-in's route LSZH ZUNOR SWBLK KNEKA EDDF, airports left out
                         Assert.Equal(3, wps.Count);
                         Near(47.80, 8.56, wps[0]);
