@@ -43,18 +43,24 @@ namespace BellaRia.Tests
                 Assert.Equal(0, setup.ExitCode);
 
                 Assert.True(App.WaitFor(() => Find("buttonConnect").Enabled));
-                // the scanner opens modally: click through BeginInvoke and drive the dialog
-                App.Form.BeginInvoke((Action)(() => CallHandler("pictureBox1_Click")));
-                Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() != null));
-                App.Ui(() =>
-                {
-                    var scanner = OpenForm<SceneryScanner>();
-                    ((CheckBox)scanner.Controls.Find("cbNavData", true)[0]).Checked = true;
-                    ((Button)scanner.Controls.Find("button1", true)[0]).PerformClick();
-                });
+                StartScan(true);
                 Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() == null, 60000), "the scanner did not finish");
                 scanned = true;
             }
+        }
+
+        /// <summary>Opens the scanner (pictureBox1), sets the nav option and clicks "Scan".</summary>
+        static void StartScan(bool navData)
+        {
+            // the scanner opens modally: click through BeginInvoke and drive the dialog
+            App.Form.BeginInvoke((Action)(() => CallHandler("pictureBox1_Click")));
+            Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() != null));
+            App.Ui(() =>
+            {
+                var scanner = OpenForm<SceneryScanner>();
+                ((CheckBox)scanner.Controls.Find("cbNavData", true)[0]).Checked = navData;
+                ((Button)scanner.Controls.Find("button1", true)[0]).PerformClick();
+            });
         }
 
         internal static void Connect()
@@ -109,9 +115,7 @@ namespace BellaRia.Tests
             File.Move(cfg, cfg + ".away");
             try
             {
-                App.Form.BeginInvoke((Action)(() => CallHandler("pictureBox1_Click")));
-                Assert.True(App.WaitFor(() => OpenForm<SceneryScanner>() != null));
-                App.Ui(() => ((Button)OpenForm<SceneryScanner>().Controls.Find("button1", true)[0]).PerformClick());
+                StartScan(false);
                 Assert.Contains("scenery.cfg", ModelDialogs.Answer("OK"));
             }
             finally { File.Move(cfg + ".away", cfg); }
